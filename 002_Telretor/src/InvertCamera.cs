@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class InvertCamera : MonoBehaviour {
+
+	public Transform target;
+
+	public void Update()
+	{
+		transform.rotation = Quaternion.Inverse(target.rotation);	
+	}
+}
