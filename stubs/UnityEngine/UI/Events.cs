@@ -15,7 +15,7 @@ namespace UnityEngine.Events
         private readonly List<Delegate> calls = new List<Delegate>();
 
         protected void Add(Delegate d) { if (d != null) calls.Add(d); }
-        protected void Remove(Delegate d) { int i = calls.IndexOf(d); if (i >= 0) calls.RemoveAt(i); }
+        protected void Remove(Delegate d) { calls.RemoveAll(c => c.Equals(d)); }
         protected Delegate[] Snapshot() { return calls.ToArray(); }
 
         public void RemoveAllListeners() { calls.Clear(); }
@@ -31,7 +31,7 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public abstract class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
         public void RemoveListener(UnityAction<T0> call) { Remove(call); }
@@ -39,7 +39,7 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public abstract class UnityEvent<T0, T1> : UnityEventBase
+    public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) { Add(call); }
         public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
@@ -47,7 +47,7 @@ namespace UnityEngine.Events
     }
 
     [Serializable]
-    public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
         public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }

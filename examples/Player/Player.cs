@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// The Unity player's part: the screen, the data folder, the first scene, the frame loop, and the input a person gives.
+/// </summary>
+public static class Player
+{
+	/// <summary>Sets up the engine and loads the intro scene, as the player does at launch.</summary>
+	public static void Start(string dataPath, int width = 1024, int height = 768)
+	{
+		Engine.Reset();
+		Engine.PersistentDataPath = dataPath;
+		Screen.SetResolution(width, height, true);
+		Scenes.Register();
+		Engine.LoadScene(Scenes.Intro);
+	}
+
+	/// <summary>A click on the active UI element of that name, as the event system delivers it.</summary>
+	public static bool Press(string name)
+	{
+		GameObject target = GameObject.Find(name);
+		if (target == null)
+			return false;
+		foreach (var handler in target.GetComponents<IPointerClickHandler>())
+			handler.OnPointerClick(new PointerEventData(EventSystem.current));
+		return true;
+	}
+
+	public static int Main(string[] args)
+	{
+		int frames = 300;
+		string data = System.IO.Path.GetFullPath("PlayerData");
+		int width = 1024, height = 768;
+		var presses = new Dictionary<int, List<string>>();
+		for (int i = 0; i < args.Length; i++)
+		{
+			switch (args[i])
+			{
+				case "--frames": frames = int.Parse(args[++i]); break;
+				case "--data": data = System.IO.Path.GetFullPath(args[++i]); break;
+				case "--screen":
+					string[] size = args[++i].Split('x');
+					width = int.Parse(size[0]);
+					height = int.Parse(size[1]);
+					break;
+				case "--press":
+					// NAME or NAME@FRAME: a click on that button (default: frame 10)
+					string[] press = args[++i].Split('@');
+					int frame = press.Length > 1 ? int.Parse(press[1]) : 10;
+					if (!presses.ContainsKey(frame))
+						presses[frame] = new List<string>();
+					presses[frame].Add(press[0]);
+					break;
+				default:
+					Console.Error.WriteLine("usage: Player [--frames N] [--data DIR] [--screen WxH] [--press NAME[@FRAME]]...");
+					return 2;
+			}
+		}
+		Start(data, width, height);
+		int ran = Engine.Run(frames, frame =>
+		{
+			if (presses.ContainsKey(frame))
+				foreach (string name in presses[frame])
+					if (!Press(name))
+						Debug.LogWarning("Player: nothing to press named " + name);
+		});
+		Console.WriteLine("Player: ran " + ran + " frames, scene " + Application.loadedLevelName + (Engine.QuitRequested ? ", quit by the app" : ""));
+		return 0;
+	}
+}
