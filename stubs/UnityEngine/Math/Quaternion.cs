@@ -45,8 +45,7 @@ namespace UnityEngine
 
         public static float Angle(Quaternion a, Quaternion b)
         {
-            float dot = Mathf.Min(Mathf.Abs(Dot(a, b)), 1.0F);
-            return IsEqualUsingDot(dot) ? 0.0f : Mathf.Acos(dot) * 2.0F * Mathf.Rad2Deg;
+            return Mathf.Acos(Mathf.Min(Mathf.Abs(Dot(a, b)), 1.0F)) * 2.0F * Mathf.Rad2Deg;
         }
 
         public static Quaternion Inverse(Quaternion rotation) { return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w); }
@@ -61,78 +60,85 @@ namespace UnityEngine
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             float mag = axis.magnitude;
-            if (mag < Vector3.kEpsilon) return identity;
-            axis /= mag;
-            float half = angle * Mathf.Deg2Rad * 0.5F;
-            float s = (float)Math.Sin(half);
-            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
+            if (mag <= 0.000001F) return identity;
+            float halfAngle = angle * Mathf.Deg2Rad * 0.5F;
+            float s = (float)Math.Sin(halfAngle) / mag;
+            return new Quaternion(s * axis.x, s * axis.y, s * axis.z, (float)Math.Cos(halfAngle));
         }
 
         public void ToAngleAxis(out float angle, out Vector3 axis)
         {
-            Quaternion q = Normalize(this);
-            float w = Mathf.Clamp(q.w, -1F, 1F);
-            angle = 2.0F * (float)Math.Acos(w);
-            if (Mathf.Approximately(angle, 0.0F) || Math.Abs(angle) < 0.000001F)
-            {
+            float mag = (float)Math.Sqrt(Dot(this, this));
+            Quaternion q = mag < Vector3.kEpsilon ? identity : new Quaternion(x / mag, y / mag, z / mag, w / mag);
+            float qw = Mathf.Clamp(q.w, -1F, 1F);
+            angle = 2.0F * (float)Math.Acos(qw);
+            if (Math.Abs(angle) <= 0.000001F)
                 axis = Vector3.right;
-                angle = 0F;
-                return;
+            else
+            {
+                float div = 1.0F / (float)Math.Sqrt(1.0F - qw * qw);
+                axis = new Vector3(q.x * div, q.y * div, q.z * div);
             }
-            float div = 1.0F / (float)Math.Sqrt(1.0F - w * w);
-            axis = new Vector3(q.x * div, q.y * div, q.z * div);
             angle *= Mathf.Rad2Deg;
         }
 
         // Unity applies Z, then X, then Y: q = qY * qX * qZ.
         public static Quaternion Euler(float x, float y, float z)
         {
-            float hx = x * Mathf.Deg2Rad * 0.5F, hy = y * Mathf.Deg2Rad * 0.5F, hz = z * Mathf.Deg2Rad * 0.5F;
-            Quaternion qX = new Quaternion((float)Math.Sin(hx), 0F, 0F, (float)Math.Cos(hx));
-            Quaternion qY = new Quaternion(0F, (float)Math.Sin(hy), 0F, (float)Math.Cos(hy));
-            Quaternion qZ = new Quaternion(0F, 0F, (float)Math.Sin(hz), (float)Math.Cos(hz));
-            return qY * qX * qZ;
+            float rx = x * Mathf.Deg2Rad, ry = y * Mathf.Deg2Rad, rz = z * Mathf.Deg2Rad;
+            Quaternion qX = new Quaternion((float)Math.Sin(rx / 2.0F), 0F, 0F, (float)Math.Cos(rx / 2.0F));
+            Quaternion qY = new Quaternion(0F, (float)Math.Sin(ry / 2.0F), 0F, (float)Math.Cos(ry / 2.0F));
+            Quaternion qZ = new Quaternion(0F, 0F, (float)Math.Sin(rz / 2.0F), (float)Math.Cos(rz / 2.0F));
+            return (qY * qX) * qZ;
         }
         public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
 
+        // As Unity's native QuaternionToEuler (Y-X-Z decomposition of the rotation matrix; at gimbal lock z = 0),
+        // then Unity's C# Internal_MakePositive.
         public Vector3 eulerAngles
         {
             get
             {
-                Quaternion q = Normalize(this);
-                // Rotation matrix entries needed for the Y-X-Z decomposition.
-                double qx = q.x, qy = q.y, qz = q.z, qw = q.w;
-                double m00 = 1 - 2 * (qy * qy + qz * qz), m02 = 2 * (qx * qz + qw * qy);
-                double m10 = 2 * (qx * qy + qw * qz), m11 = 1 - 2 * (qx * qx + qz * qz), m12 = 2 * (qy * qz - qw * qx);
-                double m20 = 2 * (qx * qz - qw * qy), m22 = 1 - 2 * (qx * qx + qy * qy);
-                double ex, ey, ez;
-                double sx = -m12;
-                if (sx >= 0.999999)
+                float x2 = x * 2.0F, y2 = y * 2.0F, z2 = z * 2.0F;
+                float xx = x * x2, yy = y * y2, zz = z * z2;
+                float xy = x * y2, xz = x * z2, yz = y * z2;
+                float wx = w * x2, wy = w * y2, wz = w * z2;
+                float m00 = 1.0F - (yy + zz), m01 = xy - wz, m02 = xz + wy;
+                float m10 = xy + wz, m11 = 1.0F - (xx + zz), m12 = yz - wx;
+                float m22 = 1.0F - (xx + yy);
+                Vector3 v;
+                if (m12 < 0.99999F)
                 {
-                    ex = Math.PI / 2; ez = 0; ey = Math.Atan2(-m20, m00);
-                }
-                else if (sx <= -0.999999)
-                {
-                    ex = -Math.PI / 2; ez = 0; ey = Math.Atan2(-m20, m00);
+                    if (m12 > -0.99999F)
+                    {
+                        v.x = (float)Math.Asin(-m12);
+                        v.y = (float)Math.Atan2(m02, m22);
+                        v.z = (float)Math.Atan2(m10, m11);
+                    }
+                    else
+                    {
+                        v.x = Mathf.PI * 0.5F;
+                        v.y = (float)Math.Atan2(m01, m00);
+                        v.z = 0.0F;
+                    }
                 }
                 else
                 {
-                    ex = Math.Asin(sx); ey = Math.Atan2(m02, m22); ez = Math.Atan2(m10, m11);
+                    v.x = -Mathf.PI * 0.5F;
+                    v.y = (float)Math.Atan2(-m01, m00);
+                    v.z = 0.0F;
                 }
-                return MakePositive(new Vector3((float)ex, (float)ey, (float)ez) * Mathf.Rad2Deg);
+                v = MakePositive(v, -0.0001F, Mathf.PI * 2.0F);
+                return MakePositive(v * Mathf.Rad2Deg, -0.0001F * Mathf.Rad2Deg, 360.0F);
             }
             set { this = Euler(value); }
         }
-        // As Unity's Internal_MakePositive: wraps into 0..360, leaving values within 0.0001 rad of 0 (or 360) near 0.
-        static Vector3 MakePositive(Vector3 euler)
+        static Vector3 MakePositive(Vector3 euler, float negativeFlip, float fullTurn)
         {
-            float negativeFlip = -0.0001f * Mathf.Rad2Deg;
-            float positiveFlip = 360.0f + negativeFlip;
-            for (int i = 0; i < 3; i++)
-            {
-                if (euler[i] < negativeFlip) euler[i] += 360.0f;
-                else if (euler[i] > positiveFlip) euler[i] -= 360.0f;
-            }
+            float positiveFlip = fullTurn + negativeFlip;
+            if (euler.x < negativeFlip) euler.x += fullTurn; else if (euler.x > positiveFlip) euler.x -= fullTurn;
+            if (euler.y < negativeFlip) euler.y += fullTurn; else if (euler.y > positiveFlip) euler.y -= fullTurn;
+            if (euler.z < negativeFlip) euler.z += fullTurn; else if (euler.z > positiveFlip) euler.z -= fullTurn;
             return euler;
         }
 
@@ -184,7 +190,7 @@ namespace UnityEngine
                 {
                     xAxis /= xMag;
                     Vector3 yAxis = Vector3.Cross(z, xAxis);
-                    if (Math.Abs(yAxis.sqrMagnitude - 1F) <= Vector3.kEpsilon)
+                    if (Math.Abs(yAxis.sqrMagnitude - 1F) <= 0.000001F)
                         return FromBasis(xAxis, yAxis, z);
                 }
                 return FromToRotation(Vector3.forward, z);

@@ -9,12 +9,11 @@ namespace UnityEngine
         public static int seed
         {
             get { return s_Seed; }
-            set { InitState(value); }
-        }
-        public static void InitState(int seed)
-        {
-            s_Seed = seed;
-            s_Rng = new System.Random(seed);
+            set
+            {
+                s_Seed = value;
+                s_Rng = new System.Random(value);
+            }
         }
 
         // 0..1, both inclusive.
@@ -22,7 +21,5 @@ namespace UnityEngine
 
         // min and max inclusive.
         public static float Range(float min, float max) { return min + (max - min) * value; }
-
-        static uint NextUInt() { return (uint)s_Rng.NextInt64(0, 1L << 32); }
     }
 }
