@@ -9,9 +9,6 @@ namespace UnityEngine
         public float time { get; set; }
         public string functionName { get; set; }
         public string stringParameter { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
         public SendMessageOptions messageOptions { get; set; }
     }
 
@@ -38,8 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public AnimationEvent[] events { get { return m_Events.ToArray(); } }
-
         // A null curve removes the binding, as in Unity.
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
@@ -47,17 +42,18 @@ namespace UnityEngine
             if (curve != null) m_Curves.Add(new Binding { path = relativePath, type = type, property = propertyName, curve = curve });
         }
 
+        public AnimationEvent[] events { get { return m_Events.ToArray(); } }
+
         public void AddEvent(AnimationEvent evt)
         {
             if (evt == null) throw new ArgumentNullException("evt");
             m_Events.Add(evt);
-            m_Events.Sort((a, b) => a.time.CompareTo(b.time));
         }
 
         public void EnsureQuaternionContinuity() { }
     }
 
-    // Legacy animation component: clips are kept by name; Play records which one was asked for, nothing moves.
+    // Legacy animation component: clips are kept by name; Play records which one was asked for (IsPlaying), nothing moves and no event fires.
     public sealed class Animation : Behaviour
     {
         private readonly Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
@@ -67,12 +63,6 @@ namespace UnityEngine
         {
             if (clip == null) return;
             m_Clips[newName] = clip;
-        }
-
-        public AnimationClip GetClip(string name)
-        {
-            AnimationClip c;
-            return m_Clips.TryGetValue(name, out c) ? c : null;
         }
 
         public bool Play(string animation)
@@ -88,31 +78,22 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         private int m_FullPath;
-        private float m_NormalizedTime;
-        internal AnimatorStateInfo(int fullPath, float normalizedTime) { m_FullPath = fullPath; m_NormalizedTime = normalizedTime; }
+        internal AnimatorStateInfo(int fullPath) { m_FullPath = fullPath; }
         public int fullPathHash { get { return m_FullPath; } }
-        public float normalizedTime { get { return m_NormalizedTime; } }
     }
 
-    // No controller runs: parameters are kept as set, and the current state is the one last given to Play.
+    // No controller runs: bools are kept as set, triggers are never consumed, and the current state is the one last given to Play.
     public sealed class Animator : Behaviour
     {
         private readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
-        private readonly HashSet<string> m_Triggers = new HashSet<string>();
         private int m_State;
-        private float m_StateTime;
 
         public void SetBool(string name, bool value) { m_Bools[name] = value; }
         public bool GetBool(string name) { bool b; return m_Bools.TryGetValue(name, out b) && b; }
-        public void SetTrigger(string name) { m_Triggers.Add(name); }
-        public void ResetTrigger(string name) { m_Triggers.Remove(name); }
+        public void SetTrigger(string name) { }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(m_State, m_StateTime); }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(m_State); }
 
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
-        {
-            m_State = stateNameHash;
-            if (!float.IsNegativeInfinity(normalizedTime)) m_StateTime = normalizedTime;
-        }
+        public void Play(int stateNameHash, int layer, float normalizedTime) { m_State = stateNameHash; }
     }
 }

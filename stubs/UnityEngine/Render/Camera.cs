@@ -42,8 +42,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount { get { return allCameras.Length; } }
-
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
         public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
@@ -55,7 +53,7 @@ namespace UnityEngine
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
 
-        // Aspect follows the pixel rect until set; ResetAspect returns to that.
+        // Aspect follows the pixel rect until set.
         public float aspect
         {
             get
@@ -66,7 +64,6 @@ namespace UnityEngine
             }
             set { m_Aspect = value; }
         }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         // Normalized viewport rect (0,0,1,1 = the whole target).
         public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
@@ -211,6 +208,8 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
-        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+        private static readonly Color DefaultAmbient = new Color(0.2f, 0.2f, 0.2f, 1f);
+        static RenderSettings() { Engine.OnReset += () => ambientLight = DefaultAmbient; }
+        public static Color ambientLight { get; set; } = DefaultAmbient;
     }
 }

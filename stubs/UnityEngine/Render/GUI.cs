@@ -6,18 +6,9 @@ namespace UnityEngine
     // Legacy screen-space element placed by its transform: position x/y are viewport fractions, scale x/y fractions of the screen.
     public abstract class GUIElement : Behaviour
     {
-        public bool HitTest(Vector3 screenPosition) { return HitTest(screenPosition, null); }
-        public bool HitTest(Vector3 screenPosition, Camera camera)
-        {
-            return GetScreenRect(camera).Contains(new Vector2(screenPosition.x, screenPosition.y));
-        }
+        public bool HitTest(Vector3 screenPosition) { return GetScreenRect().Contains(new Vector2(screenPosition.x, screenPosition.y)); }
 
-        public Rect GetScreenRect() { return GetScreenRect(null); }
-        public Rect GetScreenRect(Camera camera)
-        {
-            Rect screen = camera != null ? camera.pixelRect : new Rect(0f, 0f, Screen.width, Screen.height);
-            return ScreenRect(screen);
-        }
+        public Rect GetScreenRect() { return ScreenRect(new Rect(0f, 0f, Screen.width, Screen.height)); }
 
         internal abstract Rect ScreenRect(Rect screen);
     }
@@ -78,7 +69,6 @@ namespace UnityEngine
     public class GUIStyleState
     {
         public Color textColor { get; set; } = Color.black;
-        public Texture2D background { get; set; }
     }
 
     [Serializable]
@@ -91,7 +81,7 @@ namespace UnityEngine
         public GUIStyle(GUIStyle other)
         {
             if (other == null) return;
-            m_Normal = new GUIStyleState { textColor = other.m_Normal.textColor, background = other.m_Normal.background };
+            m_Normal = new GUIStyleState { textColor = other.m_Normal.textColor };
             m_FontSize = other.m_FontSize;
         }
 
@@ -114,6 +104,7 @@ namespace UnityEngine
     public static class GUI
     {
         private static GUISkin s_Skin;
+        static GUI() { Engine.OnReset += () => { s_Skin = null; color = Color.white; }; }
 
         public static Color color { get; set; } = Color.white;
 

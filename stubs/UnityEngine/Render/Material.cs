@@ -22,14 +22,13 @@ namespace UnityEngine
         }
     }
 
-    // Properties are kept by name; a colour never set reads white, a float 0, a texture null.
+    // Properties are kept by name; a colour never set reads white, a texture null.
     public class Material : Object
     {
         private Shader m_Shader;
         private Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         private Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         private Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-        private Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
         internal Renderer owner;   // the renderer whose own copy this is (Renderer.material)
 
         public Material() : this(Shader.Find("Standard")) { }
@@ -38,7 +37,9 @@ namespace UnityEngine
         {
             m_Shader = source.m_Shader;
             name = source.name;
-            CopyPropertiesFromMaterial(source);
+            m_Colors = new Dictionary<string, Color>(source.m_Colors);
+            m_Floats = new Dictionary<string, float>(source.m_Floats);
+            m_Textures = new Dictionary<string, Texture>(source.m_Textures);
         }
 
         public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
@@ -48,23 +49,7 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
         public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : Color.white; }
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
-        public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
-        public void SetVector(string name, Vector4 value) { m_Vectors[name] = value; }
-        public Vector4 GetVector(string name) { Vector4 v; return m_Vectors.TryGetValue(name, out v) ? v : Vector4.zero; }
-
-        public bool HasProperty(string name)
-        {
-            return m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name) || m_Textures.ContainsKey(name) || m_Vectors.ContainsKey(name);
-        }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            m_Colors = new Dictionary<string, Color>(mat.m_Colors);
-            m_Floats = new Dictionary<string, float>(mat.m_Floats);
-            m_Textures = new Dictionary<string, Texture>(mat.m_Textures);
-            m_Vectors = new Dictionary<string, Vector4>(mat.m_Vectors);
-        }
     }
 }

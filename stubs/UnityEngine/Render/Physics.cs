@@ -6,26 +6,22 @@ namespace UnityEngine
 {
     public struct RaycastHit
     {
-        private Vector3 m_Point, m_Normal, m_Barycentric;
+        private Vector3 m_Point, m_Normal;
         private float m_Distance;
-        private int m_TriangleIndex;
         private Vector2 m_TextureCoord;
         private Collider m_Collider;
 
         public Vector3 point { get { return m_Point; } set { m_Point = value; } }
         public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public Vector3 barycentricCoordinate { get { return m_Barycentric; } set { m_Barycentric = value; } }
-        public int triangleIndex { get { return m_TriangleIndex; } }
         // The uv at the hit point (mesh colliders only; zero otherwise).
         public Vector2 textureCoord { get { return m_TextureCoord; } }
         public Collider collider { get { return m_Collider; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
 
-        internal RaycastHit(Collider c, Vector3 point, Vector3 normal, float distance, int triangle, Vector3 bary, Vector2 uv)
+        internal RaycastHit(Collider c, Vector3 point, Vector3 normal, float distance, Vector2 uv)
         {
-            m_Collider = c; m_Point = point; m_Normal = normal; m_Distance = distance;
-            m_TriangleIndex = triangle; m_Barycentric = bary; m_TextureCoord = uv;
+            m_Collider = c; m_Point = point; m_Normal = normal; m_Distance = distance; m_TextureCoord = uv;
         }
     }
 
@@ -92,7 +88,7 @@ namespace UnityEngine
             if (axis < 0 || tNear < 0f || tNear > maxDistance) return false;   // starting inside the box is no hit
             var n = Vector3.zero; n[axis] = sign;
             Vector3 worldNormal = toLocal.transpose.MultiplyVector(n).normalized;
-            hit = new RaycastHit(this, origin + dir * tNear, worldNormal, tNear, -1, Vector3.zero, Vector2.zero);
+            hit = new RaycastHit(this, origin + dir * tNear, worldNormal, tNear, Vector2.zero);
             return true;
         }
     }
@@ -130,7 +126,7 @@ namespace UnityEngine
             float t = -b - Mathf.Sqrt(disc);
             if (t < 0f || t > maxDistance) return false;
             Vector3 p = origin + dir * t;
-            hit = new RaycastHit(this, p, (p - c).normalized, t, -1, Vector3.zero, Vector2.zero);
+            hit = new RaycastHit(this, p, (p - c).normalized, t, Vector2.zero);
             return true;
         }
     }
@@ -139,7 +135,6 @@ namespace UnityEngine
     {
         [SerializeField] private Mesh m_Mesh;
         [SerializeField] private bool m_MeshSet;
-        [SerializeField] private bool m_Convex;
 
         // Until one is assigned, the collider uses the MeshFilter's mesh, as AddComponent<MeshCollider>() does in Unity.
         public Mesh sharedMesh
@@ -155,7 +150,6 @@ namespace UnityEngine
             }
             set { m_Mesh = value; m_MeshSet = true; }
         }
-        public bool convex { get { return m_Convex; } set { m_Convex = value; } }
 
         internal override Bounds WorldBounds()
         {
@@ -164,7 +158,7 @@ namespace UnityEngine
             return Renderer.TransformBounds(transform.localToWorldMatrix, m.bounds);
         }
 
-        // Ray against every triangle in world space; back faces are not hit (Unity's default).
+        // Ray against every triangle in world space; back faces are not hit (Unity's default). A mirroring scale flips the winding.
         internal override bool Cast(Vector3 origin, Vector3 dir, float maxDistance, out RaycastHit hit)
         {
             hit = default(RaycastHit);
@@ -174,9 +168,9 @@ namespace UnityEngine
             Vector3[] lv = m.RawVertices;
             var v = new Vector3[lv.Length];
             for (int i = 0; i < lv.Length; i++) v[i] = toWorld.MultiplyPoint3x4(lv[i]);
+            float facing = Vector3.Dot(Vector3.Cross(toWorld.MultiplyVector(Vector3.right), toWorld.MultiplyVector(Vector3.up)), toWorld.MultiplyVector(Vector3.forward)) < 0f ? -1f : 1f;
             float best = maxDistance; bool found = false;
-            int triBase = 0;
-            foreach (int[] tris in m.RawTriangleLists)
+            foreach (int[] tris in m.RawSubMeshes)
             {
                 for (int i = 0; i + 2 < tris.Length; i += 3)
                 {
@@ -184,7 +178,7 @@ namespace UnityEngine
                     Vector3 e1 = b - a, e2 = c - a;
                     Vector3 p = Vector3.Cross(dir, e2);
                     float det = Vector3.Dot(e1, p);
-                    if (det < 1e-12f) continue;   // parallel, or seen from behind (front faces are wound clockwise)
+                    if (det * facing < 1e-12f) continue;   // parallel, or seen from behind (front faces are wound clockwise)
                     float inv = 1f / det;
                     Vector3 s = origin - a;
                     float u = Vector3.Dot(s, p) * inv;
@@ -195,14 +189,12 @@ namespace UnityEngine
                     float t = Vector3.Dot(e2, qv) * inv;
                     if (t < 0f || t > best) continue;
                     best = t; found = true;
-                    Vector3 bary = new Vector3(1f - u - w, u, w);
                     Vector2 uv = Vector2.zero;
                     Vector2[] uvs = m.RawUV;
                     if (uvs.Length == lv.Length)
-                        uv = uvs[tris[i]] * bary.x + uvs[tris[i + 1]] * bary.y + uvs[tris[i + 2]] * bary.z;
-                    hit = new RaycastHit(this, origin + dir * t, Vector3.Cross(e1, e2).normalized, t, (triBase + i) / 3, bary, uv);
+                        uv = uvs[tris[i]] * (1f - u - w) + uvs[tris[i + 1]] * u + uvs[tris[i + 2]] * w;
+                    hit = new RaycastHit(this, origin + dir * t, Vector3.Cross(e1, e2).normalized * facing, t, uv);
                 }
-                triBase += tris.Length;
             }
             return found;
         }
@@ -215,9 +207,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 1 << 2;
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
+        public const int DefaultRaycastLayers = ~(1 << 2);   // all but "Ignore Raycast"
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {

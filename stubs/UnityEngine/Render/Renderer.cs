@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Renderer, MeshRenderer, SpriteRenderer, LineRenderer and MeshFilter (Unity engine, absent here).
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -56,14 +55,13 @@ namespace UnityEngine
         }
 
         // World-space axis-aligned box around what the renderer shows.
-        public Bounds bounds
+        public Bounds bounds { get { return WorldBounds(); } }
+
+        internal virtual Bounds WorldBounds()
         {
-            get
-            {
-                Bounds local;
-                if (!LocalBounds(out local)) return new Bounds(transform.position, Vector3.zero);
-                return TransformBounds(transform.localToWorldMatrix, local);
-            }
+            Bounds local;
+            if (!LocalBounds(out local)) return new Bounds(transform.position, Vector3.zero);
+            return TransformBounds(transform.localToWorldMatrix, local);
         }
 
         internal virtual bool LocalBounds(out Bounds b) { b = default(Bounds); return false; }
@@ -121,16 +119,14 @@ namespace UnityEngine
         }
     }
 
-    // Positions are kept (world space unless useWorldSpace is off); nothing is drawn.
+    // Positions are kept (world space); nothing is drawn. positionCount/GetPosition read them back.
     public sealed class LineRenderer : Renderer
     {
         [SerializeField] private Vector3[] m_Positions = new Vector3[0];
-        [SerializeField] private bool m_UseWorldSpace = true;
         [SerializeField] private float m_StartWidth = 1f, m_EndWidth = 1f;
         [SerializeField] private Color m_StartColor = Color.white, m_EndColor = Color.white;
 
-        public bool useWorldSpace { get { return m_UseWorldSpace; } set { m_UseWorldSpace = value; } }
-        public int positionCount { get { return m_Positions.Length; } set { SetVertexCount(value); } }
+        public int positionCount { get { return m_Positions.Length; } }
 
         public void SetVertexCount(int count)
         {
@@ -154,15 +150,12 @@ namespace UnityEngine
         public void SetWidth(float start, float end) { m_StartWidth = start; m_EndWidth = end; }
         public void SetColors(Color start, Color end) { m_StartColor = start; m_EndColor = end; }
 
-        internal override bool LocalBounds(out Bounds b)
+        internal override Bounds WorldBounds()
         {
-            b = default(Bounds);
-            if (m_Positions.Length == 0) return false;
-            Matrix4x4 toLocal = m_UseWorldSpace ? transform.worldToLocalMatrix : Matrix4x4.identity;
-            Vector3 min = toLocal.MultiplyPoint3x4(m_Positions[0]), max = min;
-            foreach (var w in m_Positions) { var p = toLocal.MultiplyPoint3x4(w); min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
-            b = new Bounds((min + max) * 0.5f, max - min);
-            return true;
+            if (m_Positions.Length == 0) return new Bounds(transform.position, Vector3.zero);
+            Vector3 min = m_Positions[0], max = min;
+            foreach (var p in m_Positions) { min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
+            return new Bounds((min + max) * 0.5f, max - min);
         }
     }
 

@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
+    public enum TextureFormat { ARGB32 = 5 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
@@ -22,7 +22,6 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         private int m_Width, m_Height;
-        private TextureFormat m_Format;
         private Color32[] m_Pixels;
 
         // Stand-in only: the blank texture made by Activator (Resources placeholders) is 1x1 white.
@@ -31,16 +30,15 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
             if (width <= 0 || height <= 0) throw new ArgumentException("Texture dimensions must be positive");
-            Allocate(width, height, format);
+            Allocate(width, height);
         }
 
         public override int width { get { return m_Width; } set { throw new NotSupportedException("Texture2D.width can't be set"); } }
         public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D.height can't be set"); } }
-        public TextureFormat format { get { return m_Format; } }
 
-        private void Allocate(int w, int h, TextureFormat format)
+        private void Allocate(int w, int h)
         {
-            m_Width = w; m_Height = h; m_Format = format;
+            m_Width = w; m_Height = h;
             m_Pixels = new Color32[w * h];
             var white = new Color32(255, 255, 255, 255);
             for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = white;
@@ -61,18 +59,7 @@ namespace UnityEngine
             return y * m_Width + x;
         }
 
-        private Color32 Store(Color c)
-        {
-            var q = new Color32(Quantize(c.r), Quantize(c.g), Quantize(c.b), Quantize(c.a));
-            if (m_Format == TextureFormat.RGB24) q.a = 255;
-            return q;
-        }
-
-        private Color32 Store(Color32 c)
-        {
-            if (m_Format == TextureFormat.RGB24) c.a = 255;
-            return c;
-        }
+        private static Color32 Store(Color c) { return new Color32(Quantize(c.r), Quantize(c.g), Quantize(c.b), Quantize(c.a)); }
 
         private static byte Quantize(float v)
         {
@@ -112,23 +99,28 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors)
         {
             if (colors == null || colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            for (int i = 0; i < colors.Length; i++) m_Pixels[i] = Store(colors[i]);
+            m_Pixels = (Color32[])colors.Clone();
         }
 
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
+        // As Unity: a new size; the pixels are not kept (here they become white).
+        public bool Resize(int width, int height)
+        {
+            if (width <= 0 || height <= 0) return false;
+            Allocate(width, height);
+            return true;
+        }
 
         // Nothing is ever rendered, so what is read from the active render target is blank (transparent black).
-        public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        public void ReadPixels(Rect source, int destX, int destY)
         {
             int w = (int)source.width, h = (int)source.height;
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
                     int px = destX + x, py = destY + y;
-                    if (px >= 0 && py >= 0 && px < m_Width && py < m_Height) m_Pixels[py * m_Width + px] = Store(new Color32(0, 0, 0, 0));
+                    if (px >= 0 && py >= 0 && px < m_Width && py < m_Height) m_Pixels[py * m_Width + px] = new Color32(0, 0, 0, 0);
                 }
         }
 
@@ -143,16 +135,8 @@ namespace UnityEngine
         {
             int w, h; Color32[] px;
             if (data == null || !Png.TryDecode(data, out w, out h, out px)) return false;
-            m_Width = w; m_Height = h; m_Format = TextureFormat.ARGB32; m_Pixels = px;
+            m_Width = w; m_Height = h; m_Pixels = px;
             return true;
-        }
-
-        internal Texture2D Copy()
-        {
-            var t = new Texture2D(m_Width, m_Height, m_Format, true);
-            t.name = name; t.filterMode = filterMode; t.wrapMode = wrapMode;
-            t.m_Pixels = (Color32[])m_Pixels.Clone();
-            return t;
         }
     }
 
@@ -160,23 +144,14 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private static RenderTexture s_Active;
-        [SerializeField] private int m_Depth;
-        [SerializeField] private RenderTextureFormat m_Format;
-        private bool m_Created;
+        static RenderTexture() { Engine.OnReset += () => s_Active = null; }
 
-        public RenderTexture() : this(256, 256, 24) { }
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            this.width = width; this.height = height; m_Depth = depth; m_Format = format;
-        }
+        public RenderTexture() : this(256, 256, 24, RenderTextureFormat.ARGB32) { }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
 
         public static RenderTexture active { get { return s_Active; } set { s_Active = value; } }
-        public int depth { get { return m_Depth; } set { m_Depth = value; } }
-        public RenderTextureFormat format { get { return m_Format; } set { m_Format = value; } }
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
-        public bool IsCreated() { return m_Created; }
+        public bool Create() { return true; }
+        public void Release() { }
     }
 
     public sealed class Sprite : Object
@@ -192,15 +167,13 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             var s = new Sprite();
-            s.m_Texture = texture; s.m_Rect = rect; s.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height); s.m_PixelsPerUnit = pixelsPerUnit;
+            s.m_Texture = texture; s.m_Rect = rect; s.m_PixelsPerUnit = pixelsPerUnit;
+            s.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);   // in pixels, as Unity keeps it
             return s;
         }
 
         public Texture2D texture { get { return m_Texture; } }
         public Rect rect { get { return m_Rect; } }
-        // In pixels from the rect's bottom-left corner, as Unity reports it.
-        public Vector2 pivot { get { return m_Pivot; } }
-        public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
 
         // Local-space bounds: the rect in units, placed so that the pivot is at the origin (depth 0.2 as Unity gives sprites).
         public Bounds bounds

@@ -9,9 +9,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : MonoBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private bool m_RaycastTarget = true;
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
     }
 
     public class Text : Graphic
@@ -22,14 +20,8 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private Type m_Type = Type.Simple;
-        [SerializeField] private float m_FillAmount = 1f;
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-        public Type type { get { return m_Type; } set { m_Type = value; } }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class Selectable : MonoBehaviour
@@ -108,38 +100,28 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
-        [SerializeField] private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
-        public Vector2 normalizedPosition { get { return m_NormalizedPosition; } set { m_NormalizedPosition = value; } }
-        public float horizontalNormalizedPosition { get { return m_NormalizedPosition.x; } set { m_NormalizedPosition = new Vector2(value, m_NormalizedPosition.y); } }
-        public float verticalNormalizedPosition { get { return m_NormalizedPosition.y; } set { m_NormalizedPosition = new Vector2(m_NormalizedPosition.x, value); } }
+        // No content is laid out here, so the position is kept as set (1 = top).
+        [SerializeField] private float m_VerticalNormalizedPosition = 1f;
+        public float verticalNormalizedPosition { get { return m_VerticalNormalizedPosition; } set { m_VerticalNormalizedPosition = value; } }
     }
 
     public class InputField : Selectable
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; } }
 
-        // As Unity: the text set is filtered by the content type's validation; onValueChanged fires on a change.
+        // As Unity (single-line field): line breaks and tabs are dropped, then the content type's validation filters the text.
         public string text
         {
             get { return m_Text; }
-            set
-            {
-                string v = Validate(value ?? string.Empty);
-                if (m_Text == v) return;
-                m_Text = v;
-                m_OnValueChanged.Invoke(m_Text);
-            }
+            set { m_Text = Validate((value ?? string.Empty).Replace("\0", "").Replace("\n", "").Replace("\t", "")); }
         }
 
         private string Validate(string s)

@@ -19,7 +19,6 @@ namespace UnityEngine.Events
         protected Delegate[] Snapshot() { return calls.ToArray(); }
 
         public void RemoveAllListeners() { calls.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
     }
 
     [Serializable]
