@@ -26,6 +26,18 @@ namespace BestHTTP
         static readonly ConcurrentQueue<Action> mainThread = new ConcurrentQueue<Action>();
         static readonly object setupLock = new object();
         static HTTPUpdateDelegator updater;
+        static int generation;
+
+        // A host reset (Engine.Reset) starts a new run: callbacks of requests sent before it are dropped.
+        static HTTPManager()
+        {
+            Engine.OnReset += () =>
+            {
+                Interlocked.Increment(ref generation);
+                Action a;
+                while (mainThread.TryDequeue(out a)) { }
+            };
+        }
 
         // Makes (once; again if it was destroyed) the "HTTP Update Delegator" GameObject whose Update runs the callbacks.
         public static void Setup()
@@ -63,6 +75,7 @@ namespace BestHTTP
 
         static async Task Process(HTTPRequest request)
         {
+            int sentIn = Volatile.Read(ref generation);
             request.State = HTTPRequestStates.Processing;
             HTTPRequestStates final;
             HTTPResponse response = null;
@@ -105,6 +118,7 @@ namespace BestHTTP
                     error = e;
                 }
             }
+            if (sentIn != Volatile.Read(ref generation)) return;
             mainThread.Enqueue(() =>
             {
                 request.Response = response;

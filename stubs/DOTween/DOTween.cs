@@ -9,6 +9,12 @@ namespace DG.Tweening
         static readonly List<Tween> tweens = new List<Tween>();
         static DOTweenComponent updater;
 
+        // A host reset (Engine.Reset) destroys every object; the tweens go with them.
+        static DOTween()
+        {
+            Engine.OnReset += () => tweens.Clear();
+        }
+
         // True if a tween of this target is running (a delayed one counts).
         public static bool IsTweening(object targetOrId)
         {
@@ -44,11 +50,10 @@ namespace DG.Tweening
             return tween;
         }
 
-        // The updater is made on the first tween; if it was destroyed (a host reset), the tweens of that world go with it.
+        // The updater is made on the first tween, and again if it was destroyed.
         static void EnsureUpdater()
         {
             if (updater != null) return;
-            if (!ReferenceEquals(updater, null)) tweens.Clear();
             GameObject go = new GameObject("[DOTween]");
             Object.DontDestroyOnLoad(go);
             updater = go.AddComponent<DOTweenComponent>();

@@ -1,7 +1,5 @@
 // Stand-in for TextureScale (community Unity script, absent here): scales a Texture2D's pixels in place, by bilinear filtering or nearest point.
 using System;
-using System.IO;
-using System.IO.Compression;
 using UnityEngine;
 
 public class TextureScale
@@ -68,75 +66,10 @@ public class TextureScale
         return v < 0 ? 0 : v >= size ? size - 1 : v;
     }
 
-    // Texture2D has no call in this stand-in to change its size other than LoadImage (which, as in Unity, takes
-    // the image's size), so the scaled pixels are handed over as an uncompressed-filter 8-bit RGBA PNG.
+    // As the Unity script does: the texture takes the new size, then the scaled pixels.
     static void Replace(Texture2D tex, int w, int h, Color32[] pixels)
     {
-        if (!tex.LoadImage(EncodePng(w, h, pixels)))
-            throw new InvalidOperationException("TextureScale: the texture did not take the scaled pixels");
-    }
-
-    static byte[] EncodePng(int w, int h, Color32[] pixels)
-    {
-        byte[] raw = new byte[h * (1 + w * 4)];
-        int o = 0;
-        for (int row = h - 1; row >= 0; row--) // PNG rows run top-down; the pixels are stored bottom row first.
-        {
-            raw[o++] = 0;
-            for (int x = 0; x < w; x++)
-            {
-                Color32 c = pixels[row * w + x];
-                raw[o++] = c.r; raw[o++] = c.g; raw[o++] = c.b; raw[o++] = c.a;
-            }
-        }
-        byte[] compressed;
-        using (MemoryStream ms = new MemoryStream())
-        {
-            using (ZLibStream z = new ZLibStream(ms, CompressionLevel.Fastest, true)) z.Write(raw, 0, raw.Length);
-            compressed = ms.ToArray();
-        }
-        using (MemoryStream png = new MemoryStream())
-        {
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-            byte[] ihdr = new byte[13];
-            BigEndian(ihdr, 0, (uint)w);
-            BigEndian(ihdr, 4, (uint)h);
-            ihdr[8] = 8;  // bit depth
-            ihdr[9] = 6;  // RGBA
-            Chunk(png, "IHDR", ihdr);
-            Chunk(png, "IDAT", compressed);
-            Chunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-    }
-
-    static void Chunk(Stream s, string type, byte[] data)
-    {
-        byte[] len = new byte[4];
-        BigEndian(len, 0, (uint)data.Length);
-        s.Write(len, 0, 4);
-        byte[] body = new byte[4 + data.Length];
-        for (int i = 0; i < 4; i++) body[i] = (byte)type[i];
-        Buffer.BlockCopy(data, 0, body, 4, data.Length);
-        s.Write(body, 0, body.Length);
-        byte[] crc = new byte[4];
-        BigEndian(crc, 0, Crc32(body));
-        s.Write(crc, 0, 4);
-    }
-
-    static void BigEndian(byte[] b, int at, uint v)
-    {
-        b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v;
-    }
-
-    static uint Crc32(byte[] data)
-    {
-        uint crc = 0xFFFFFFFF;
-        foreach (byte b in data)
-        {
-            crc ^= b;
-            for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-        }
-        return ~crc;
+        if (!tex.Resize(w, h)) throw new InvalidOperationException("TextureScale: the texture could not be resized");
+        tex.SetPixels32(pixels);
     }
 }

@@ -14,6 +14,16 @@ public static class Upsight
     // Stand-in only: set by init().
     public static bool Initialized { get; private set; }
 
+    // A host reset (Engine.Reset) starts a new run: nothing recorded, not initialized.
+    static Upsight()
+    {
+        Engine.OnReset += () =>
+        {
+            lock (Recorded) Recorded.Clear();
+            Initialized = false;
+        };
+    }
+
     public static void init()
     {
         Initialized = true;

@@ -23,6 +23,8 @@ namespace UnityEngine
         public static Color gray { get { return new Color(.5F, .5F, .5F, 1F); } }
         public static Color grey { get { return new Color(.5F, .5F, .5F, 1F); } }
 
+        public float grayscale { get { return 0.299F * r + 0.587F * g + 0.114F * b; } }
+
         public static Color Lerp(Color a, Color b, float t)
         {
             t = Mathf.Clamp01(t);
