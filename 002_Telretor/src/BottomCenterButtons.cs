@@ -1,4 +1,5 @@
 using UnityEngine;
+using Telretor;
 
 public class BottomCenterButtons : Controller {
     

@@ -262,8 +262,8 @@ public class DrawerLevel : MonoBehaviour {
 					
 					hilite.gameObject.SetActive(true);
 									
-					float pulse = Mathf.Cos(Mathf.PI + Time.time * Mathf.PI * HILITE_GLOW_SPEED) * 0.5f;
-					float alpha = HILITTE_GLOW_BASE + (pulse + 0.5f) * (1f - HILITTE_GLOW_BASE);
+					float pulse = Mathf.Cos(Mathf.PI + Time.time * Mathf.PI * DrawerItem.HILITE_GLOW_SPEED) * 0.5f;
+					float alpha = DrawerItem.HILITTE_GLOW_BASE + (pulse + 0.5f) * (1f - DrawerItem.HILITTE_GLOW_BASE);
 					hilite.color = HILITTE_TEX_GLOW_COLOR;
 					Color c = hilite.color;
 					c.a = alpha;

@@ -357,7 +357,7 @@ public class SparkAuthenticatedEvent : TelretorEvent{
         Access
     }
 
-    public AuthType Type { get; set; }
+    public SparkAuthType Type { get; set; }
 }
 
 public class SparkGalleryReceivedEvent : TelretorEvent{

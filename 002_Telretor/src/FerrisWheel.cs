@@ -86,7 +86,7 @@ public class FerrisWheel : Controller
 		car.removeMethod = removeMethod;
 	}
 	
-	public void SetCarPosition(GameObject go, Vector3 pos, float animLen, float animStart, System.Func<float, float> timeWarp)
+	public void SetCarPosition(GameObject go, Vector3 pos, float animLen, float animStart, System.Func<float, float> timeWarp = null)
 	{
 		int id = go.GetInstanceID();
 		

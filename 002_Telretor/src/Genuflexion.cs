@@ -523,7 +523,7 @@ public class Pulser : LinearInterpol
 		this.sharpness = sharpness;
 	}
 
-	public Pulser (float from, float to, float length, float sharpness) : base(from,to,length)
+	public Pulser (float from, float to, float length, float sharpness = 1f) : base(from,to,length)
 	{
 		this.sharpness = sharpness;
 	}

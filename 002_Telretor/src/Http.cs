@@ -565,7 +565,7 @@ public class Http
   public string Status(
     string pre,
     string post,
-    string def
+    string def = ""
   )
   {
     if( exception != null ) { return def; }

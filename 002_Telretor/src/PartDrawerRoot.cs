@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using TelretorData.Structure;
+using static TelretorData.Structure;
 
 [Serializable]
 public class PartDrawerRoot : DrawerRoot

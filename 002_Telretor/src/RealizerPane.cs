@@ -1288,7 +1288,7 @@ public class RealizerPane : Controller
 
                 ArchiveEntry[] plate = geoms[i];
 
-                server.SetFile(plateFileName + ".zip", new ArchiveDownloadHandler(plate));
+                server.SetFile(plateFileName + ".zip", new ArchiveDownloadHandler(plate, files));
 
                 string fileHtml = @"
             <li class=""download"">
@@ -1362,7 +1362,7 @@ public class RealizerPane : Controller
 
         for (int i = 0; i < this.plates.Count; ++i)
         {
-            var archiveStreamer = new ArchiveStreamer(this.plates[i]);
+            var archiveStreamer = new ArchiveStreamer(this.plates[i], null);
             byte[] bytes = archiveStreamer.GetArchive();
         }
 

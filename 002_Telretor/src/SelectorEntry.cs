@@ -290,7 +290,7 @@ public class SelectorEntry : MonoBehaviour
     	{
     		case SelectorFilter.FilterType.UserGallery:
     			return this.UserSelectionIndicatorPrefab;
-    		case SelectorFilter.FilterType.BlueprintGallery:
+    		case SelectorFilter.FilterType.FiguresGalley:
     			return this.BlueprintSelectionIndicatorPrefab;
     		default:
     			return this.BlueprintSelectionIndicatorPrefab;

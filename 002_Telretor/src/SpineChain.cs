@@ -169,7 +169,7 @@ public class SpineChain : PartChain {
 		List<AtomicPart> spineConnectedParts = partChain[0].GetConnectedParts();
 		for (int i = 0; i < spineConnectedParts.Count; i++)
 		{
-			if (spineConnectedParts[i].partType == PartType.Hub)
+			if (spineConnectedParts[i].partType == PartControl.PartType.HEAD)
 			{
 				heads.Add(spineConnectedParts[i]);
 			}

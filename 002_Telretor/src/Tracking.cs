@@ -74,6 +74,18 @@ public static class Tracking
 	public static void LogSceneModeButtonPressed(string button, string mode) { Send("scene_mode_button", Props("button", button, "mode", mode)); }
 	public static void LogEditModeButtonPressed(string button, string mode) { Send("edit_mode_button", Props("button", button, "mode", mode)); }
 	public static void LogContructionButtonPressed(string button, string mode) { Send("construction_button", Props("button", button, "mode", mode)); }
+	public static void LogSelectorEntered(string fromMode) { Send("selector_entered", Props("from", fromMode)); }
+	public static void LogSelectorEntryModelButtonClicked(string button) { Send("selector_entry_button", Props("button", button)); }
+	public static void LogSelectorDeleteConfirmed() { Send("selector_delete_confirmed"); }
+	public static void LogSelectorItemDeleted() { Send("selector_item_deleted"); }
+	public static void LogSelectorItemDuplicated() { Send("selector_item_duplicated"); }
+	public static void LogSelectorItemCreated(string category) { Send("selector_item_created", Props("category", category)); }
+	public static void LogSelectorNewCharacterClicked() { Send("selector_new_character"); }
+	public static void LogSelectorNewJewllereeyeClicked() { Send("selector_new_jewellery"); }
+	public static void LogEditorEntered() { Send("editor_entered"); }
+	public static void LogConstructionModeEntered(string blueprint) { Send("construction_entered", Props("blueprint", blueprint)); }
+	public static void LogConstructionModeResumed(string blueprint) { Send("construction_resumed", Props("blueprint", blueprint)); }
+	public static void LogEnterDetailMode(string partID) { Send("detail_mode_entered", Props("part", partID)); }
 	public static void LogSelectorTabClick(string tab) { Send("selector_tab_click", Props("tab", tab)); }
 	public static void LogMaximumModelCountReached() { Send("maximum_model_count_reached"); }
 	public static void LogScreenshotTaken() { Send("screenshot_taken"); }

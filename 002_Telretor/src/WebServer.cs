@@ -69,7 +69,7 @@ public class WebServer : MonoBehaviour {
         }
     }
 
-    public virtual bool StartServer(object prt, int numWorkers)
+    public virtual bool StartServer(object prt, int numWorkers = 1)
     {
         int port = (int)prt;
         isDisabled = false;
@@ -114,7 +114,7 @@ public class WebServer : MonoBehaviour {
         set{ isDisabled = value;}
     }
 
-    public void StopServer(bool waitForWorkers)
+    public void StopServer(bool waitForWorkers = true)
     {
         if (listener != null)
         {
@@ -148,7 +148,7 @@ public class WebServer : MonoBehaviour {
         }
     }
   
-    protected virtual void RequestHandler(Object task)
+    protected virtual void RequestHandler(object task)
     {
         try
         {

@@ -13,7 +13,11 @@ namespace TelretorData
 			Character = 1,
 			
 			[global::ProtoBuf.ProtoEnum(Name=@"Jewelry", Value=2)]
-			Jewelry = 2
+			Jewelry = 2,
+			
+			CHARACTER = Character,
+			JEWELRY = Jewelry,
+			LEGACY = Character
 		}
 		
 		private Pose.PoseType _Type = Pose.PoseType.Character;

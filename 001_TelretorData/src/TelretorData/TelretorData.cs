@@ -282,6 +282,9 @@ namespace TelretorData {
             Character = 1,
             [global::ProtoBuf.ProtoEnum(Name=@"Jewelry", Value=2)]
             Jewelry = 2,
+            CHARACTER = Character,
+            JEWELRY = Jewelry,
+            EMBODIMENT = Jewelry,
         }
 
         [global::ProtoBuf.ProtoContract(Name=@"StructureType")]
@@ -292,6 +295,11 @@ namespace TelretorData {
             Structure = 1,
             [global::ProtoBuf.ProtoEnum(Name=@"Blueprint", Value=2)]
             Blueprint = 2,
+            [global::ProtoBuf.ProtoEnum(Name=@"ConstructedBlueprint", Value=3)]
+            ConstructedBlueprint = 3,
+            MODEL = Structure,
+            BLUEPRINT = Blueprint,
+            PartAssembly = Structure,
         }
 
         private readonly List<Part> _Parts = new List<Part>();

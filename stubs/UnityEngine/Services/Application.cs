@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application (Unity engine, absent here): paths, quit, URLs, reachability, platform. Scene loading is in Core/Application.Scenes.cs.
+// Stand-in for UnityEngine.Application (Unity engine, absent here): paths, quit, URLs, reachability, platform, the log callback. Scene loading is in Core/Application.Scenes.cs.
 namespace UnityEngine
 {
     public enum NetworkReachability
@@ -22,6 +22,17 @@ namespace UnityEngine
     public static partial class Application
     {
         private static NetworkReachability reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        // Raised for every logged line, on the thread that logged it (Debug raises it; the stand-in has no stack traces).
+        public static event LogCallback logMessageReceivedThreaded;
+
+        internal static void LogReceived(string condition, LogType type)
+        {
+            LogCallback handlers = logMessageReceivedThreaded;
+            if (handlers != null) handlers(condition, "", type);
+        }
 
         public static string persistentDataPath { get { return Engine.PersistentDataPath; } }
 
@@ -48,6 +59,7 @@ namespace UnityEngine
         internal static void ResetState()
         {
             reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            logMessageReceivedThreaded = null;
         }
     }
 }

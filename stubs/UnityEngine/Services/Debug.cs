@@ -1,10 +1,19 @@
-// Stand-in for UnityEngine.Debug (Unity engine, absent here): logs to the console and to Debug.Lines; drawing does nothing.
+// Stand-in for UnityEngine.Debug (Unity engine, absent here): logs to the console, to Debug.Lines and to Application's log callback; drawing does nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
 {
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
+    }
+
     public static class Debug
     {
         // Stand-in only: every logged line ("[Log] …", "[Warning] …", "[Error] …"), for tests.
@@ -50,9 +59,11 @@ namespace UnityEngine
 
         private static void Write(string kind, object message)
         {
-            string line = "[" + kind + "] " + (message == null ? "Null" : message.ToString());
+            string text = message == null ? "Null" : message.ToString();
+            string line = "[" + kind + "] " + text;
             lock (Lines) Lines.Add(line);
             if (Echo) Console.WriteLine(line);
+            Application.LogReceived(text, kind == "Error" ? LogType.Error : kind == "Warning" ? LogType.Warning : LogType.Log);
         }
     }
 }
