@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using ProtoBuf.Meta;
 using TelretorData;
 using UnityEngine;
@@ -76,16 +75,21 @@ public class DataTests
 	[Fact]
 	public void OptOutOfTrackingIsKeptInPlayerPrefs()
 	{
-		App.Start();
+		string data = App.NewDataFolder();
+		App.Launch(typeof(DataTests), nameof(OptOut), data);
+		App.Launch(typeof(DataTests), nameof(ReadOptOut), data);
+	}
+
+	public static void OptOut(string data)
+	{
+		App.Start(data);
 		UserSettings.Instance.OptOutOfTracking = true;
 		UserSettings.Instance.Syncronize();
+	}
 
-		Engine.Reset(); // the next launch reads PlayerPrefs from its file
-		var load = typeof(UserSettings).GetMethod("LoadUserSettings", BindingFlags.NonPublic | BindingFlags.Static);
-		var loaded = (UserSettings)load.Invoke(null, null);
-
-		Assert.True(loaded.OptOutOfTracking);
-		UserSettings.Instance.OptOutOfTracking = false;
-		UserSettings.Instance.Syncronize();
+	public static void ReadOptOut(string data)
+	{
+		App.Start(data);
+		Assert.True(UserSettings.Instance.OptOutOfTracking);
 	}
 }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Loader;
 
 namespace UnityEngine
 {
@@ -655,7 +656,7 @@ namespace UnityEngine
                 }
         }
 
-        // [RuntimeInitializeOnLoadMethod] static methods of the loaded assemblies that reference UnityEngine.
+        // [RuntimeInitializeOnLoadMethod] static methods of the assemblies, loaded beside the engine, that reference UnityEngine.
         private static void RunRuntimeInitializers(RuntimeInitializeLoadType when)
         {
             foreach (Assembly asm in ScriptAssemblies())
@@ -679,7 +680,8 @@ namespace UnityEngine
         {
             var result = new List<Assembly>();
             var seen = new HashSet<string>();
-            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            AssemblyLoadContext context = AssemblyLoadContext.GetLoadContext(typeof(Engine).Assembly);
+            var queue = new Queue<Assembly>(context.Assemblies);
             while (queue.Count > 0)
             {
                 Assembly asm = queue.Dequeue();
@@ -690,7 +692,7 @@ namespace UnityEngine
                 foreach (AssemblyName r in refs)
                 {
                     if (seen.Contains(r.Name) || IsFramework(r.Name)) continue;
-                    try { queue.Enqueue(Assembly.Load(r)); }
+                    try { queue.Enqueue(context.LoadFromAssemblyName(r)); }
                     catch (Exception) { }
                 }
             }
