@@ -335,7 +335,7 @@ public abstract class PartControl : MonoBehaviour
 			cp = fromPart.GetConnectorPositionFor(this);
 		}
 		
-		endPosition = partTransform.InverseTransformPoint(CalculatePartEndPosition(cp, cp));
+		endPosition = partTransform.InverseTransformPoint(CalculatePartEndPosition(op, cp));
 		return endPosition;
 	}
 	

@@ -32,8 +32,8 @@ public class PartMesh
 	/// <param name="swapXY"> Copies the vertices component by component; the axes stay as they are. </param>
 	public PartMesh DeepCopyFrom(PartMesh srcMesh, int allocVerts, int allocTids, float scale, bool swapXY)
 	{
-		int newVerts = allocVerts > this.numVerts ? allocVerts : this.numVerts;
-		int newTids = allocTids > this.numTids ? allocTids : this.numTids;
+		int newVerts = allocVerts > srcMesh.verts.Length ? allocVerts : srcMesh.verts.Length;
+		int newTids = allocTids > srcMesh.tids.Length ? allocTids : srcMesh.tids.Length;
 		this.numVerts = srcMesh.verts.Length;
 		this.numTids = srcMesh.tids.Length;
 		this.verts = new Vector3[newVerts];

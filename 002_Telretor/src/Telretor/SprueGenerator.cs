@@ -169,7 +169,7 @@ namespace Telretor
                             //check if right side has another vertex
                             if (r3Index < rightColumn.Count)
                             {
-                                var r3 = rightColumn[r2Index];
+                                var r3 = rightColumn[r3Index];
 
                                 var r3Y = verts[r3].y;
                                 if (r3Y <= l2Y)
