@@ -921,7 +921,7 @@ public class SettingsPane : SlidePane {
       makerNames = names.ToArray();
     } catch (Exception e) {
       Debug.Log("Failed to read or parse PrinterTypes.json  (" + e + "), no printers will be available");
-      makerNames = new string[0];
+      makerNames = new string[] { string.Empty + OTHER_PRINTER };
       makerPrinters = new Dictionary<string, Dictionary<string, object>[]>();
     }
   }

@@ -35,6 +35,7 @@ public static class Player
 		string data = System.IO.Path.GetFullPath("PlayerData");
 		int width = 1024, height = 768;
 		var presses = new Dictionary<int, List<string>>();
+		var input = new Dictionary<int, List<System.Action>>();
 		for (int i = 0; i < args.Length; i++)
 		{
 			switch (args[i])
@@ -54,14 +55,31 @@ public static class Player
 						presses[frame] = new List<string>();
 					presses[frame].Add(press[0]);
 					break;
+				case "--tap":
+					// X,Y@FRAME: a finger (the mouse) down at that screen point in that frame and up in the next
+					string[] tap = args[++i].Split('@');
+					string[] xy = tap[0].Split(',');
+					var point = new Vector3(float.Parse(xy[0]), float.Parse(xy[1]), 0f);
+					At(input, int.Parse(tap[1]), () => Input.SetMouse(point, true));
+					At(input, int.Parse(tap[1]) + 1, () => Input.SetMouse(point, false));
+					break;
+				case "--key":
+					// KEY@FRAME: a key press (Escape: the phone's back key)
+					string[] key = args[++i].Split('@');
+					var code = (KeyCode)Enum.Parse(typeof(KeyCode), key[0]);
+					At(input, int.Parse(key[1]), () => Input.PressKey(code));
+					break;
 				default:
-					Console.Error.WriteLine("usage: Player [--frames N] [--data DIR] [--screen WxH] [--press NAME[@FRAME]]...");
+					Console.Error.WriteLine("usage: Player [--frames N] [--data DIR] [--screen WxH] [--press NAME[@FRAME]]... [--tap X,Y@FRAME]... [--key KEY@FRAME]...");
 					return 2;
 			}
 		}
 		Start(data, width, height);
 		int ran = Engine.Run(frames, frame =>
 		{
+			if (input.ContainsKey(frame))
+				foreach (System.Action give in input[frame])
+					give();
 			if (presses.ContainsKey(frame))
 				foreach (string name in presses[frame])
 					if (!Press(name))
@@ -69,5 +87,12 @@ public static class Player
 		});
 		Console.WriteLine("Player: ran " + ran + " frames, scene " + Application.loadedLevelName + (Engine.QuitRequested ? ", quit by the app" : ""));
 		return 0;
+	}
+
+	private static void At(Dictionary<int, List<System.Action>> input, int frame, System.Action give)
+	{
+		if (!input.ContainsKey(frame))
+			input[frame] = new List<System.Action>();
+		input[frame].Add(give);
 	}
 }

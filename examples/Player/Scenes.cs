@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// The app's two scenes as the player loads them: the intro scene, which starts the app and holds the terms
 /// dialog, and "TelretorMain", which the intro loads.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
 	public const string Intro = "Intro";
 	public const string Main = "TelretorMain";
@@ -46,11 +46,5 @@ public static class Scenes
 
 		Scene.Set(intro, "TermsDialog", dialog);
 		Scene.Set(intro, "LoadingIndicatorPrefab", Scene.Prefab("LoadingIndicator"));
-	}
-
-	private static void BuildMain()
-	{
-		Scene.Object("Main Camera", null, "MainCamera").AddComponent<Camera>();
-		Scene.Object("Sun").AddComponent<Light>();
 	}
 }

@@ -17,7 +17,7 @@ public class IntroTests
 		App.StartMain(data);
 		Assert.True(Startup.Complete);
 		Assert.Equal(data, Const.PersistentDataPath);
-		Assert.Equal(2, FileControl.SelectorState.ModelGuids.Count);
+		Assert.Equal(2, ((System.Collections.IDictionary)MiniJSON.Json.Deserialize(System.IO.File.ReadAllText(System.IO.Path.Combine(data, "SelectorPositions")))).Count);
 		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(data, "localstate.bin")));
 		Assert.Equal(new[] { "first_launch", "tos_shown", "tos_accepted" }, Upsight.Recorded.Select(e => e.Split(' ')[0]).Where(e => e != "selector_entered"));
 	}

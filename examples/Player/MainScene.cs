@@ -1,0 +1,436 @@
+using System.Collections.Generic;
+using Telretor;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// "TelretorMain": the objects the app's code looks up (by tag, name or type) with the app's components on them and the
+/// fields the editor had set, and the prefabs it loads by path. The legacy GUI is laid out on a 1024x768 virtual screen.
+/// Art is absent: materials, textures and meshes are blank.
+/// </summary>
+public static partial class Scenes
+{
+	private static void BuildMain()
+	{
+		GameObject camera = Scene.Object("Main Camera", null, Tags.MAIN_CAMERA);
+		camera.AddComponent<Camera>();
+		camera.transform.position = new Vector3(0f, 2.3f, -7f);
+		GameObject skyboxCamera = Scene.Object("Skybox Camera");
+		skyboxCamera.AddComponent<Camera>();
+		Skybox skybox = skyboxCamera.AddComponent<Skybox>();
+		skybox.material = new Material();
+
+		GameObject sun = Scene.Object("Sun");
+		Scene.Add<Sun>(sun).maxBounceIntensity = 0.5f;
+		Scene.Object("SunLight", sun, Tags.SUN_LIGHT).AddComponent<Light>();
+		Scene.Object("SunBounce", sun, Tags.SUN_BOUNCE).AddComponent<Light>();
+
+		GameObject managers = Scene.Object("Managers", null, Tags.MANAGERS);
+		Scene.Add<Inv.Inventory>(managers);
+		Scene.Add<StateControl>(managers);
+		ModelPersistence persistence = Scene.Add<ModelPersistence>(managers);
+		GUIController gui = Scene.Add<GUIController>(managers);
+		CameraController cameraController = Scene.Add<CameraController>(managers);
+		TouchControl touch = Scene.Add<TouchControl>(managers);
+		PartController partController = Scene.Add<PartController>(managers);
+		TexPaint texPaint = Scene.Add<TexPaint>(managers);
+		MusicPlayer music = Scene.Add<MusicPlayer>(managers);
+		music.songs = new[] { new AudioClip(), new AudioClip() };
+		music.musicVolume = 0.5f;
+		music.songPause = 2f;
+		Scene.Add<Interpolator>(managers);
+		Scene.Add<GCHack>(managers);
+		URLInvoker urlInvoker = Scene.Add<URLInvoker>(managers);
+
+		GameObject audio = Scene.Object("Audio", null, Tags.AUDIO);
+		audio.AddComponent<AudioSource>();
+		Scene.Add<GUIAudio>(audio);
+
+		persistence.floatingHolder = Scene.Object("FloatingHolder");
+
+		GameObject gridCube = Scene.Object("GridCube", null, Tags.GRID_CUBE);
+		Scene.Add<GridCube>(gridCube);
+		gridCube.AddComponent<Animator>();
+		Scene.Object("PlacementGrid", gridCube);
+		Scene.Object("RootReference", gridCube);
+		Scene.Add<BorderCylinder>(Scene.Object("BorderCylinder", gridCube));
+		EnvironmentTransition environment = Environment(gridCube, skybox);
+
+		PlacementControl placement = Placement(gridCube);
+		partController.placementController = placement;
+
+		MusicButton musicButton = BuildSelector();
+
+		GameObject overlay = Scene.Object("Overlay", null, Tags.OVERLAY);
+		Scene.Add<OverlayComponent>(overlay).overlayPrefab = Scene.Prefab("OverlayTexture", go => go.AddComponent<GUITexture>());
+
+		SettingsPane settings = Pane<SettingsPane>("SettingsPane", null, 212, 134, 600, 500);
+		Scene.Add<OAuthServer>(settings.gameObject);
+		settings.CloseButton = Gui("CloseButton", settings.gameObject, 742, 564, 60, 60);
+		settings.urlInvoker = urlInvoker;
+		settings.gameObject.SetActive(false);
+		musicButton.m_settings = settings;
+
+		RealizerPane realizer = Realizer(settings, skyboxCamera);
+		settings.realizerPane = realizer;
+
+		SnapshotPane snapshot = Snapshot(skyboxCamera);
+
+		gui.realizerGUI = realizer;
+		gui.settingsGUI = settings;
+		gui.snapshotPane = snapshot;
+		gui.backButton = Pane<ButtonPane>("BackButton", null, 10, 678, 80, 80);
+		BottomCenterButtons bottom = BottomButtons(realizer, snapshot);
+
+		gui.partDrawer = Drawer<PartDrawerRoot>("PartDrawer", DrawerRoot.AnchorPosition.TopRight, 180f);
+		Scene.Set(gui.partDrawer, "jewelryIcon", Scene.Object("JewelryIcon", gui.partDrawer.gameObject));
+		Scene.Set(gui.partDrawer, "characterIcon", Scene.Object("CharacterIcon", gui.partDrawer.gameObject));
+		gui.modifyDrawer = Drawer<ModDrawerRoot>("ModifyDrawer", DrawerRoot.AnchorPosition.BotRight, 90f);
+		EnvironDrawerRoot environDrawer = Drawer<EnvironDrawerRoot>("EnvironDrawer", DrawerRoot.AnchorPosition.TopRight, 180f);
+		environDrawer.gameObject.tag = Tags.ENV_DRAWER;
+		environDrawer.environmentTransition = environment;
+		environDrawer.kitBackgrounds = new int[6]; // the background field of each of the six environment kits: none
+		gui.environDrawer = environDrawer;
+		PoseDrawerRoot poseDrawer = Drawer<PoseDrawerRoot>("PoseDrawer", DrawerRoot.AnchorPosition.BotLeft, 0f);
+		poseDrawer.selectionMask = new Texture2D(64, 64);
+		poseDrawer.selectedOverlay = new Texture2D(64, 64);
+		poseDrawer.unselectedOverlay = new Texture2D(64, 64);
+		gui.poseDrawer = poseDrawer;
+		PropDrawerRoot propDrawer = Drawer<PropDrawerRoot>("PropDrawer", DrawerRoot.AnchorPosition.TopLeft, 270f);
+		propDrawer.m_pControl = placement;
+		gui.propDrawer = propDrawer;
+		texPaint.selWheel_ = gui.modifyDrawer;
+
+		// highest priority first; the drawers and panes put themselves after the GUIController
+		touch.startControllers = new Controller[] { gui, bottom, partController, texPaint, cameraController };
+
+		Resources.Register("Root", Scene.Prefab("Root", go =>
+		{
+			go.tag = Tags.ROOT;
+			BotControl bot = Scene.Add<BotControl>(go);
+			bot.defaultMaterial = new Material();
+			bot.transparentMaterial0 = new Material();
+			bot.transparentMaterial1 = new Material();
+			bot.lightningMaterial = new Material();
+			// the model is no prop to move about: its PropControl takes no touches
+			Scene.Add<PropControl>(go).m_registerTouch = false;
+			Scene.Add<PoseAnalyzer>(go).splinePrefab = Scene.Prefab("Spline", spline => Scene.Add<CardinalHermiteSplineComponent>(spline));
+		}));
+	}
+
+	// The environment on the grid cube: background props, foreground, sky and ambient light, swapped by index.
+	// Their lists name art prefabs and skies, absent here: they are empty.
+	private static EnvironmentTransition Environment(GameObject gridCube, Skybox skybox)
+	{
+		EnvironmentTransition environment = Scene.Add<EnvironmentTransition>(gridCube);
+		GameObject background = Scene.Object("BackgroundSwapper", gridCube);
+		environment.backgroundSwapper = Scene.Add<EnvironmentMultiSwapper>(background);
+		environment.backgroundSwapper.holder = background.transform;
+		GameObject foreground = Scene.Object("ForegroundSwapper", gridCube);
+		foreground.AddComponent<Animator>();
+		environment.foregroundSwapper = Scene.Add<EnvironmentSwapper>(foreground);
+		environment.foregroundSwapper.holder = foreground.transform;
+		GameObject sky = Scene.Object("SkySwapper", gridCube);
+		sky.AddComponent<Animator>();
+		EnvironmentSkySwapper skySwapper = Scene.Add<EnvironmentSkySwapper>(sky);
+		skySwapper.targetSkybox = skybox;
+		skySwapper.transitionSkybox = new Material();
+		skySwapper.sourceSkyboxMat = skybox.material;
+		environment.skyboxSwapper = skySwapper;
+		GameObject ambient = Scene.Object("AmbientTransition", gridCube);
+		environment.ambientAnim = ambient.AddComponent<Animator>();
+		environment.ambientTransition = Scene.Add<AmbientTransition>(ambient);
+		return environment;
+	}
+
+	// The prop placement controls (tag PlacementControl): move on the grid, lift, turn
+	private static PlacementControl Placement(GameObject gridCube)
+	{
+		GameObject go = Scene.Object("PlacementControl", null, Tags.PLACEMENTCONTROL);
+		PlacementControl placement = Scene.Add<PlacementControl>(go);
+		GameObject planarObject = Scene.Object("PlanarPlacement", go);
+		Shown<MeshRenderer>(planarObject);
+		planarObject.AddComponent<BoxCollider>();
+		PlanarPlacement planar = Scene.Add<PlanarPlacement>(planarObject);
+		planar.m_pControl = placement;
+		planar.m_gridCube = gridCube;
+		GameObject verticalObject = Scene.Object("VerticalPlacement", go);
+		Shown<LineRenderer>(verticalObject).SetVertexCount(2);
+		verticalObject.AddComponent<SphereCollider>();
+		Shown<MeshRenderer>(Scene.Object("Button", verticalObject));
+		Scene.Add<VerticalPlacement>(verticalObject).m_pControl = placement;
+		GameObject rotationObject = Scene.Object("RotationPlacement", go);
+		Shown<MeshRenderer>(rotationObject);
+		rotationObject.AddComponent<BoxCollider>();
+		Scene.Object("DegreeDisp", rotationObject);
+		Shown<MeshRenderer>(Scene.Object("InnerCircle", rotationObject));
+		RotationPlacement rotation = Scene.Add<RotationPlacement>(rotationObject);
+		rotation.m_pControl = placement;
+		rotation.m_gridCube = gridCube;
+		return placement;
+	}
+
+	// The selector: the table of models (TableSelectorController) and its canvas (tabs, categories, new model, About)
+	private static MusicButton BuildSelector()
+	{
+		GameObject table = Scene.Object("Table");
+		table.transform.rotation = Quaternion.Euler(30f, 0f, 0f);
+		TableSelectorController selector = Scene.Add<TableSelectorController>(Scene.Object("TableSelector"));
+		selector.tableObject = table;
+		selector.RowSpacing = 2f;
+		selector.cameraFocusOffset = new Vector3(0f, 0f, 5f);
+		selector.sweepDistance = 10f;
+		selector.sweepTime = 0.5f;
+		selector.EntryActionDuration = 0.3f;
+		selector.riseTime = 0.5f;
+		selector.selectorDragSpeed = 10f;
+		selector.focusSnapSpeed = 0.3f;
+		selector.inertia = 3f;
+		selector.stopVelocity = 0.01f;
+		selector.forceFocusThreshold = 0.05f;
+		selector.forceFocusDelay = 0.2f;
+		Scene.Set(selector, "gridObject", Scene.Object("SelectorGrid"));
+		Scene.Set(selector, "selectorModelBoxSize", new Vector3(1.5f, 1.5f, 1.5f));
+		Scene.Set(selector, "selectorModelMaxScale", 1f);
+		Scene.Set(selector, "SelectorIndexOffset", 2);
+		// by SelectorFilter.FilterType: the user's models (from the data folder), figure kits, jewellery kits
+		Scene.Set(selector, "SelectorFilterPaths", new[] { "", "SaveData/blueprints/kits", "SaveData/blueprints/bling" });
+		Scene.Set(selector, "EntryPrefab", Scene.Prefab("SelectorEntry", go =>
+		{
+			SelectorEntry entry = Scene.Add<SelectorEntry>(go);
+			Scene.Set(entry, "LoadingModelIndicatorPrefab", Scene.Prefab("LoadingModelIndicator"));
+			Scene.Set(entry, "UserSelectionIndicatorPrefab", SelectionIndicator("UserSelectionIndicator"));
+			Scene.Set(entry, "BlueprintSelectionIndicatorPrefab", SelectionIndicator("BlueprintSelectionIndicator"));
+		}).GetComponent<SelectorEntry>());
+
+		GameObject canvas = Scene.Object("SelectorCanvas", null, Tags.SELECTOR_CANVAS);
+		canvas.AddComponent<CanvasGroup>();
+		TableSelectorCanvasController controller = Scene.Add<TableSelectorCanvasController>(canvas);
+		Scene.Set(selector, "SelectorCanvas", controller);
+
+		GameObject tabs = Container("Tabs", canvas);
+		Scene.Set(controller, "TabsContainer", tabs.GetComponent<RectTransform>());
+		Scene.Set(controller, "UserGalleryTabButton", Scene.Button("UserGalleryTab", tabs, controller.UserGalleryTabHandler));
+		Scene.Set(controller, "BlueprintGalleryTabButton", Scene.Button("BlueprintGalleryTab", tabs, controller.BlueprintGalleryTabHandler));
+		Button addNew = Scene.Button("AddNewTab", tabs, controller.AddNewTabHandler);
+		addNew.gameObject.AddComponent<Image>();
+		Scene.Set(controller, "AddNewTabButton", addNew);
+		GameObject categories = Container("Categories", canvas);
+		Scene.Set(controller, "CategoryContainer", categories.GetComponent<RectTransform>());
+		Scene.Set(controller, "FigureGalleryCategoryButton", Scene.Button("FigureCategory", categories, controller.FigureGalleryCategoryHandler));
+		Scene.Set(controller, "JewelleryGalleryCategoryButton", Scene.Button("JewelleryCategory", categories, controller.JewelleryGalleryCategoryHandler));
+		GameObject newCategories = Container("NewCategories", canvas);
+		Scene.Set(controller, "NewCategoryContainer", newCategories.GetComponent<RectTransform>());
+		Scene.Button("NewCharacter", newCategories, controller.AddNewCharacterHandler);
+		Scene.Button("NewJewelry", newCategories, controller.AddNewJewleryHandler);
+		Button background = Scene.Button("Background", canvas, controller.BackgroundHandler);
+		Scene.Set(controller, "Background", background);
+
+		GameObject about = About(canvas);
+		Scene.Set(controller, "About", about);
+		GameObject utilPanel = Scene.Object("UtilPanel", canvas);
+		Scene.Set(controller, "m_utilPanel", utilPanel);
+		// the About button's persistent calls: About.SetActive(true), Background.SetActive(true)
+		Scene.Button("AboutButton", utilPanel, () => { about.SetActive(true); background.gameObject.SetActive(true); });
+		GameObject music = Scene.Object("MusicButton", utilPanel);
+		music.AddComponent<Image>();
+		MusicButton musicButton = Scene.Add<MusicButton>(music);
+		music.AddComponent<Button>().onClick.AddListener(musicButton.ToggleMusic);
+		return musicButton;
+	}
+
+	private static GameObject Container(string name, GameObject parent)
+	{
+		GameObject go = Scene.Object(name, parent);
+		go.AddComponent<RectTransform>();
+		return go;
+	}
+
+	private static SelectionIndicator SelectionIndicator(string name)
+	{
+		return Scene.Prefab(name, go =>
+		{
+			SelectionIndicator indicator = Scene.Add<SelectionIndicator>(go);
+			Scene.Set(indicator, "DeleteButton", Shown<SpriteRenderer>(Scene.Object("DeleteButton", go)));
+			Scene.Set(indicator, "DuplicateButton", Shown<SpriteRenderer>(Scene.Object("DuplicateButton", go)));
+			Scene.Set(indicator, "EditButton", Shown<SpriteRenderer>(Scene.Object("EditButton", go)));
+		}).GetComponent<SelectionIndicator>();
+	}
+
+	// The About dialog: credits and trademarks, or the EULA page by page; the FAQ button; the data-collection switch.
+	// The credit and trademark texts are absent: their lists are empty.
+	private static GameObject About(GameObject canvas)
+	{
+		GameObject dialog = Scene.Object("About", canvas);
+		dialog.SetActive(false);
+		AboutDialogController about = Scene.Add<AboutDialogController>(dialog);
+		Toggle dataCollection = Scene.Object("DataCollection", dialog).AddComponent<Toggle>();
+		dataCollection.isOn = true;
+		dataCollection.onValueChanged.AddListener(about.DataCollectionToggleHandler);
+		Scene.Set(about, "DataCollectionToggle", dataCollection);
+		Scene.Set(about, "EULAButton", Scene.Button("EULA", dialog, about.EULAButtonHandler));
+		Scene.Set(about, "TrademarkButton", Scene.Button("Trademarks", dialog, about.TrademarkButtonHandler));
+		Scene.Button("Support", dialog, about.SupportButtonHandler);
+		GameObject scrollView = Scene.Object("ScrollView", dialog);
+		Scene.Set(about, "ScrollView", scrollView.AddComponent<ScrollRect>());
+		Scene.Set(about, "ScrollViewContainer", Scene.Object("Content", scrollView));
+		var eula = new List<TextAsset> { Resources.Load<TextAsset>("Legal/EULA_1"), Resources.Load<TextAsset>("Legal/EULA_2") };
+		Scene.Set(about, "AppleEULA", eula);
+		Scene.Set(about, "GoogleEULA", eula);
+		GameObject pages = Scene.Object("Pages", dialog);
+		Scene.Set(about, "PageContainer", pages);
+		Scene.Set(about, "NextEULAButton", Scene.Button("NextPage", pages, about.NextEULAPageButtonHandler));
+		Scene.Set(about, "PreviousEULAButton", Scene.Button("PreviousPage", pages, about.PreviousEULAPageButtonHandler));
+		Scene.Set(about, "PageIndicator", Scene.Text("PageIndicator", pages));
+		Scene.Set(about, "LegalPageFieldPrefab", Scene.Prefab("LegalPageField", go => go.AddComponent<Text>()).GetComponent<Text>());
+		return dialog;
+	}
+
+	// A renderer with its (blank) material
+	private static T Shown<T>(GameObject go) where T : Renderer
+	{
+		T renderer = go.AddComponent<T>();
+		renderer.sharedMaterial = new Material();
+		return renderer;
+	}
+
+	// A mesh (blank) and its renderer
+	private static void Shape(GameObject go)
+	{
+		go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		Shown<MeshRenderer>(go);
+	}
+
+	// A legacy GUI element placed by its pixelInset (at the screen origin, scale 0)
+	private static GUITexture Gui(string name, GameObject parent, float x, float y, float width, float height)
+	{
+		GameObject go = Scene.Object(name, parent);
+		go.transform.localScale = Vector3.zero;
+		GUITexture texture = go.AddComponent<GUITexture>();
+		texture.pixelInset = new Rect(x, y, width, height);
+		return texture;
+	}
+
+	private static GUIText Label(string name, GameObject parent, float x, float y)
+	{
+		GameObject go = Scene.Object(name, parent);
+		GUIText text = go.AddComponent<GUIText>();
+		text.pixelOffset = new Vector2(x, y);
+		text.fontSize = 20;
+		return text;
+	}
+
+	private static T Pane<T>(string name, GameObject parent, float x, float y, float width, float height) where T : SlidePane
+	{
+		T pane = Scene.Add<T>(Gui(name, parent, x, y, width, height).gameObject);
+		pane.virtualWidth = 1024;
+		pane.virtualHeight = 768;
+		return pane;
+	}
+
+	// The bottom bar: undo, redo, play, realize, scene mode, center camera, snapshot
+	private static BottomCenterButtons BottomButtons(RealizerPane realizer, SnapshotPane snapshot)
+	{
+		GameObject go = Scene.Object("BottomCenterButtons");
+		BottomCenterButtons bottom = Scene.Add<BottomCenterButtons>(go);
+		bottom.snapshotButton = Pane<ButtonPane>("SnapshotButton", go, 300, 10, 64, 64);
+		bottom.centerCameraButton = Pane<ButtonPane>("CenterCameraButton", go, 300, 10, 64, 64);
+		bottom.undoButton = Pane<UndoGUI>("UndoButton", go, 372, 10, 64, 64);
+		bottom.undoButton.undo = true;
+		bottom.redoButton = Pane<UndoGUI>("RedoButton", go, 444, 10, 64, 64);
+		bottom.realizeButton = Pane<ButtonPane>("RealizeButton", go, 516, 10, 64, 64);
+		bottom.sceneModeButton = Pane<ButtonPane>("SceneModeButton", go, 588, 10, 64, 64);
+		bottom.playButton = Pane<PlayButton>("PlayButton", go, 660, 10, 64, 64);
+		bottom.realizerGUI = realizer;
+		bottom.snapshotPane = snapshot;
+		return bottom;
+	}
+
+	private static SnapshotPane Snapshot(GameObject skyboxCamera)
+	{
+		SnapshotPane pane = Pane<SnapshotPane>("SnapshotPane", null, 212, 134, 600, 500);
+		GameObject go = pane.gameObject;
+		pane.snapshot = Gui("Snapshot", go, 232, 234, 560, 380);
+		pane.mailButton = Gui("MailButton", go, 232, 154, 64, 64);
+		pane.saveButton = Gui("SaveButton", go, 312, 154, 64, 64);
+		pane.shareButton = Gui("ShareButton", go, 392, 154, 64, 64);
+		pane.fbButton = Gui("FbButton", go, 472, 154, 64, 64);
+		pane.twitterButton = Gui("TwitterButton", go, 552, 154, 64, 64);
+		pane.skyboxCamera = skyboxCamera;
+		GUITexture flash = Gui("Flash", null, 0, 0, 1024, 768);
+		pane.flash = Scene.Add<FlashComponent>(flash.gameObject);
+		return pane;
+	}
+
+	// The print view: the panes (layout, download, upload), the Ferris wheel of build plates, the web server
+	private static RealizerPane Realizer(SettingsPane settings, GameObject skyboxCamera)
+	{
+		GameObject go = Scene.Object("RealizerPane");
+		RealizerPane realizer = Scene.Add<RealizerPane>(go);
+		Scene.Add<WebServer>(go);
+		realizer.settings = settings;
+		realizer.skyboxCamera = skyboxCamera;
+		realizer.partMaterial = new Material();
+		realizer.plateMaterial = new Material();
+		GameObject wheel = Scene.Object("FerrisWheel");
+		wheel.transform.position = new Vector3(3f, 2.3f, 0f);
+		wheel.AddComponent<BoxCollider>();
+		realizer.ferrisWheel = Scene.Add<FerrisWheel>(wheel);
+		GameObject plate = Scene.Object("Plate", wheel);
+		Shape(plate);
+		plate.SetActive(false);
+		GameObject help = Scene.Object("PrintModeHelp", go);
+		help.SetActive(false);
+		Scene.Set(realizer, "printModeHelp", help);
+
+		SlidePane layout = Pane<SlidePane>("LayoutPane", go, 0, 0, 1024, 100);
+		Gui("MakeButton", layout.gameObject, 900, 10, 80, 80);
+		Gui("SplitByColor", layout.gameObject, 20, 10, 80, 80);
+		Scene.Add<AnimGUITexture>(Gui("SplitByColorAnimation", layout.gameObject, 20, 10, 80, 80).gameObject);
+		Label("TimeText", layout.gameObject, 400, 60);
+		Label("WeightText", layout.gameObject, 600, 60);
+		SlidePane download = Pane<SlidePane>("DownloadPane", go, 212, 234, 600, 300);
+		Gui("CancelButton", download.gameObject, 472, 254, 80, 80);
+		Label("URLText", download.gameObject, 232, 480);
+		SlidePane upload = Pane<SlidePane>("UploadPane", go, 212, 234, 600, 300);
+		Gui("CancelButton", upload.gameObject, 472, 254, 80, 80);
+		Label("Text", upload.gameObject, 232, 480);
+		Label("ProgPercent", upload.gameObject, 232, 420);
+		foreach (SlidePane pane in new[] { layout, download, upload })
+			pane.gameObject.SetActive(false);
+		return realizer;
+	}
+
+	// A drawer: a wheel of items in a screen corner whose levels (DrawerLevel) open around it
+	private static T Drawer<T>(string name, DrawerRoot.AnchorPosition anchor, float arcStart) where T : DrawerRoot
+	{
+		GameObject go = Scene.Object(name);
+		go.transform.position = new Vector3(0f, 0f, -6f);
+		Shape(go);
+		T drawer = Scene.Add<T>(go);
+		drawer.anchor = anchor;
+		drawer.arcStart = arcStart;
+		drawer.arc = 90f;
+		drawer.rootRadius = 0.08f;
+		drawer.levelWidth = 0.06f;
+		drawer.itemScale = 0.04f;
+		drawer.itemSpacing = 0.05f;
+		drawer.arcOffset = new Vector3(0f, 0f, -0.001f);
+		drawer.openTime = 0.3f;
+		drawer.closeTime = 0.3f;
+		drawer.shrinkTime = 0.2f;
+		drawer.fadeTime = 0.3f;
+		drawer.maxValue = 2f;
+		drawer.hangTime = 3f;
+		drawer.levelObject = Scene.Prefab(name + "Level", level =>
+		{
+			Shape(level);
+			Scene.Add<DrawerLevel>(level);
+		});
+		drawer.overlayObject = Scene.Prefab(name + "Overlay", overlay =>
+		{
+			Shape(overlay);
+		});
+		return drawer;
+	}
+}
