@@ -68,7 +68,6 @@ public static partial class Scenes
 		Scene.Add<OAuthServer>(settings.gameObject);
 		settings.CloseButton = Gui("CloseButton", settings.gameObject, 742, 564, 60, 60);
 		settings.urlInvoker = urlInvoker;
-		settings.gameObject.SetActive(false);
 		musicButton.m_settings = settings;
 
 		RealizerPane realizer = Realizer(settings, skyboxCamera);
@@ -235,6 +234,8 @@ public static partial class Scenes
 		GameObject music = Scene.Object("MusicButton", utilPanel);
 		music.AddComponent<Image>();
 		MusicButton musicButton = Scene.Add<MusicButton>(music);
+		musicButton.m_onIcon = new Sprite();
+		musicButton.m_offIcon = new Sprite();
 		music.AddComponent<Button>().onClick.AddListener(musicButton.ToggleMusic);
 		return musicButton;
 	}
