@@ -53,7 +53,7 @@ public class MunkresMatcher
     {
         currentIteration = 0;
         
-        while (result == null && currentIteration < maxIterations)
+        while (result == null && currentIteration < maxIterations * numRows)
         {
             nextStep();
             currentIteration++;

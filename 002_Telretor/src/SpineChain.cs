@@ -24,11 +24,11 @@ public class SpineChain : PartChain {
 		
 			for (int i = rootEntry + 1; i < partChain.Count; i++)
 			{
-				PosePart(partChain[i], keyframe.GetOrientationForPart(rootEntry));
+				PosePart(partChain[i], keyframe.GetOrientationForPart(i));
 			}
 			for (int i = rootEntry - 1; i >= 0; i--)
 			{
-				PosePart(partChain[i], keyframe.GetOrientationForPart(rootEntry));
+				PosePart(partChain[i], keyframe.GetOrientationForPart(i));
 			}
 		}
 	}

@@ -91,9 +91,10 @@ public static partial class Scenes
 		environDrawer.kitBackgrounds = new int[6]; // the background field of each of the six environment kits: none
 		gui.environDrawer = environDrawer;
 		PoseDrawerRoot poseDrawer = Drawer<PoseDrawerRoot>("PoseDrawer", DrawerRoot.AnchorPosition.BotLeft, 0f);
-		poseDrawer.selectionMask = new Texture2D(64, 64);
-		poseDrawer.selectedOverlay = new Texture2D(64, 64);
-		poseDrawer.unselectedOverlay = new Texture2D(64, 64);
+		// the saved-pose icons are composited at the snapshot's size
+		poseDrawer.selectionMask = new Texture2D(120, 120);
+		poseDrawer.selectedOverlay = new Texture2D(120, 120);
+		poseDrawer.unselectedOverlay = new Texture2D(120, 120);
 		gui.poseDrawer = poseDrawer;
 		PropDrawerRoot propDrawer = Drawer<PropDrawerRoot>("PropDrawer", DrawerRoot.AnchorPosition.TopLeft, 270f);
 		propDrawer.m_pControl = placement;
@@ -113,8 +114,18 @@ public static partial class Scenes
 			bot.lightningMaterial = new Material();
 			// the model is no prop to move about: its PropControl takes no touches
 			Scene.Add<PropControl>(go).m_registerTouch = false;
-			Scene.Add<PoseAnalyzer>(go).splinePrefab = Scene.Prefab("Spline", spline => Scene.Add<CardinalHermiteSplineComponent>(spline));
+			PoseAnalyzer poseAnalyzer = Scene.Add<PoseAnalyzer>(go);
+			poseAnalyzer.splinePrefab = Scene.Prefab("Spline", spline =>
+			{
+				// as the pose files' splines (GeneralizedChain)
+				CardinalHermiteSplineComponent component = Scene.Add<CardinalHermiteSplineComponent>(spline);
+				component.tension = 0.5f;
+				component.endPointModifier = 0.5f;
+			});
+			poseAnalyzer.animate = true;
+			poseAnalyzer.animateTime = 1f;
 		}));
+		BuildPosing();
 	}
 
 	// The environment on the grid cube: background props, foreground, sky and ambient light, swapped by index.

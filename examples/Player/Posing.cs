@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// The posing prefabs the app loads by path: the rotation gizmo, a ring about each of its axes ("x", "y", "z") that a
+/// finger turns, and the context sphere that opens it after a part was posed. Art is absent: the rings are thin
+/// colliders, the sphere a collider and a blank sprite, on the layer part picking ignores.
+/// </summary>
+public static partial class Scenes
+{
+	private static void BuildPosing()
+	{
+		Resources.Register("Prefabs/Posing/TorusGizmo", Scene.Prefab("TorusGizmo", go =>
+		{
+			go.AddComponent<Animator>();
+			Scene.Add<RotationGizmo>(go);
+			Ring(go, "x", new Vector3(0.05f, 1f, 1f));
+			Ring(go, "y", new Vector3(1f, 0.05f, 1f));
+			Ring(go, "z", new Vector3(1f, 1f, 0.05f));
+		}));
+		Resources.Register("Poser/ContextSphere", Scene.Prefab("ContextSphere", go =>
+		{
+			go.AddComponent<Animator>();
+			ContextSphere contextSphere = Scene.Add<ContextSphere>(go);
+			contextSphere.sprite = Scene.Object("Sprite", go);
+			Shown<SpriteRenderer>(contextSphere.sprite);
+			GameObject sphere = Scene.Object("Sphere", go);
+			sphere.layer = LayerMask.NameToLayer("Ignore");
+			contextSphere.sphere = sphere.AddComponent<SphereCollider>();
+		}));
+	}
+
+	private static void Ring(GameObject gizmo, string axis, Vector3 size)
+	{
+		GameObject ring = Scene.Object(axis, gizmo);
+		ring.layer = LayerMask.NameToLayer("Ignore");
+		ring.AddComponent<BoxCollider>().size = size;
+	}
+}
