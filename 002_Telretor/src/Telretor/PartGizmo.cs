@@ -184,10 +184,10 @@ namespace Telretor {
                 Part.SetParent(ConnectedPart, BotConnector is Joint ? BotConnector.RootIndex : -1);
                 if (PartConnector is Socket || !Part.justDetached || ConnectedPart != Part.lastConnectedPart) {
                     Part.Align(
-                        -socket.WorldDirection,
-                        socket.WorldUp,
-                        joint.WorldDirection,
-                        joint.WorldUp,
+                        BotConnector.WorldDirection,
+                        BotConnector.WorldUp,
+                        -PartConnector.WorldDirection,
+                        PartConnector.WorldUp,
                         Part.transform.position);
                 }
                 Vector3 difference = BotConnector.WorldPosition - PartConnector.WorldPosition;

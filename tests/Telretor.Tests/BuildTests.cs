@@ -1,0 +1,109 @@
+using System.IO;
+using System.Linq;
+using Telretor;
+using TelretorData;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Building a model as a person does: parts dragged onto the model, snapped, saved, thrown away and changed.</summary>
+public class BuildTests
+{
+	// A model the person made earlier whose content the test gives: a first launch makes a new model and leaves it,
+	// then its file holds the parts; the launch after opens it from the selector.
+	private static void Made(System.Type test, string body, Structure model)
+	{
+		string data = App.NewDataFolder();
+		App.Launch(typeof(BuildTests), nameof(NewModel), data);
+		model.Guid = File.ReadAllText(Path.Combine(data, "new-model"));
+		File.WriteAllBytes(Path.Combine(data, "Models", model.Guid + ".bin"), ProtoLoader.serializeProtoObject(model));
+		App.Launch(test, body, data);
+	}
+
+	public static void NewModel(string data)
+	{
+		App.StartMain(data);
+		Player.Press("AddNewTab");
+		Player.Press("NewCharacter");
+		App.Frames(40);
+		File.WriteAllText(Path.Combine(data, "new-model"), Bot.ModelID);
+		Input.PressKey(KeyCode.Escape);
+		App.Frames(60);
+	}
+
+	// Starts the app with the kit and opens the model from the selector: a tap focuses it, the next opens it
+	private static BotControl Open(string data)
+	{
+		App.Start(data);
+		Kit.Register();
+		App.Frames(2);
+		Player.Press("Accept");
+		App.Frames(5);
+		string guid = File.ReadAllText(Path.Combine(data, "new-model"));
+		GameObject model = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid).Model;
+		Vector2 at = Camera.main.WorldToScreenPoint(model.GetComponentInChildren<Renderer>().bounds.center);
+		Tap(at);
+		App.Frames(30);
+		Tap(at);
+		App.Frames(60);
+		return Bot;
+	}
+
+	private static BotControl Bot { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<ModelPersistence>().activeBotControl; } }
+
+	private static Vector2 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+
+	private static void Finger(Vector2 at, TouchPhase phase)
+	{
+		Input.SetTouches(new Touch { fingerId = 1, position = at, phase = phase });
+		App.Frames(1);
+	}
+
+	private static void Tap(Vector2 at)
+	{
+		Finger(at, TouchPhase.Began);
+		Finger(at, TouchPhase.Ended);
+		Input.SetTouches();
+		App.Frames(10);
+	}
+
+	// A finger down at from, moved to to in steps, held, and lifted
+	private static void Drag(Vector2 from, Vector2 to, int steps = 10)
+	{
+		Finger(from, TouchPhase.Began);
+		for (int i = 1; i <= steps; i++)
+			Finger(from + (to - from) * (i / (float)steps), TouchPhase.Moved);
+		for (int i = 0; i < 5; i++)
+			Finger(to, TouchPhase.Stationary);
+		Finger(to, TouchPhase.Ended);
+		Input.SetTouches();
+		App.Frames(10);
+	}
+
+	[Fact]
+	public void APartDroppedNearAnOpenConnectorSnapsOnAndTheModelIsSaved()
+	{
+		Made(typeof(BuildTests), nameof(Snap), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero), Kit.FilePart(Kit.Head, new Vector3(-2f, 1f, 0f), floating: true) } });
+	}
+
+	public static void Snap(string data)
+	{
+		BotControl bot = Open(data);
+		PartControl torso = bot.RootPart, head = bot.FloatingParts.Single();
+		Vector3 neck = torso.JointTransforms[0].position;
+		Drag(Screen(head.transform.position), Screen(neck + new Vector3(0.1f, 0.4f, 0f)));
+		Assert.Equal(new[] { torso, head }, bot.Parts);
+		Assert.Empty(bot.FloatingParts);
+		Assert.Same(head, torso.JointConnections[0]);
+		Assert.Same(torso, head.SocketConnections[0]);
+		Assert.Same(torso, head.ParentPart);
+		Assert.Same(bot.transform, head.transform.parent);
+		Assert.True(Vector3.Distance(neck, head.Sockets[0].position) < 1e-4f);
+		Assert.Equal(180f, Vector3.Angle(torso.transform.TransformDirection(torso.JointDirections[0]), head.transform.TransformDirection(head.SocketDirections[0])), 2);
+		Structure saved = ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin");
+		Assert.Equal(new[] { Kit.Torso, Kit.Head }, saved.Parts.Select(p => p.PartName));
+		Assert.Equal(new[] { 1, -1, -1, -1, -1 }, saved.Parts[0].JointConnectedParts);
+		Assert.Equal(new[] { 0 }, saved.Parts[1].SocketConnectedParts);
+		Assert.False(saved.Parts[1].Floating);
+	}
+}
