@@ -209,8 +209,8 @@ public static partial class Scenes
 		{
 			SelectorEntry entry = Scene.Add<SelectorEntry>(go);
 			Scene.Set(entry, "LoadingModelIndicatorPrefab", Scene.Prefab("LoadingModelIndicator"));
-			Scene.Set(entry, "UserSelectionIndicatorPrefab", SelectionIndicator("UserSelectionIndicator"));
-			Scene.Set(entry, "BlueprintSelectionIndicatorPrefab", SelectionIndicator("BlueprintSelectionIndicator"));
+			Scene.Set(entry, "UserSelectionIndicatorPrefab", SelectionIndicator("UserSelectionIndicator", true));
+			Scene.Set(entry, "BlueprintSelectionIndicatorPrefab", SelectionIndicator("BlueprintSelectionIndicator", false));
 		}).GetComponent<SelectorEntry>());
 
 		GameObject canvas = Scene.Object("SelectorCanvas", null, Tags.SELECTOR_CANVAS);
@@ -258,15 +258,28 @@ public static partial class Scenes
 		return go;
 	}
 
-	private static SelectionIndicator SelectionIndicator(string name)
+	// The buttons in front of an entry's model: a user's model has delete, edit and duplicate, a blueprint edit only
+	private static SelectionIndicator SelectionIndicator(string name, bool user)
 	{
 		return Scene.Prefab(name, go =>
 		{
 			SelectionIndicator indicator = Scene.Add<SelectionIndicator>(go);
-			Scene.Set(indicator, "DeleteButton", Shown<SpriteRenderer>(Scene.Object("DeleteButton", go)));
-			Scene.Set(indicator, "DuplicateButton", Shown<SpriteRenderer>(Scene.Object("DuplicateButton", go)));
-			Scene.Set(indicator, "EditButton", Shown<SpriteRenderer>(Scene.Object("EditButton", go)));
+			if (user)
+			{
+				Scene.Set(indicator, "DeleteButton", EntryButton("DeleteButton", go, -0.6f));
+				Scene.Set(indicator, "DuplicateButton", EntryButton("DuplicateButton", go, 0.6f));
+			}
+			Scene.Set(indicator, "EditButton", EntryButton("EditButton", go, 0f));
 		}).GetComponent<SelectionIndicator>();
+	}
+
+	// A button sprite (blank) on the table, in front of the model
+	private static SpriteRenderer EntryButton(string name, GameObject parent, float x)
+	{
+		SpriteRenderer button = Shown<SpriteRenderer>(Scene.Object(name, parent));
+		button.sprite = Sprite.Create(new Texture2D(40, 40), new Rect(0f, 0f, 40f, 40f), new Vector2(0.5f, 0.5f));
+		button.transform.localPosition = new Vector3(x, 0f, 1f);
+		return button;
 	}
 
 	// The About dialog: credits and trademarks, or the EULA page by page; the FAQ button; the data-collection switch.
