@@ -10,7 +10,7 @@ public class BuildTests
 {
 	// A model the person made earlier whose content the test gives: a first launch makes a new model and leaves it,
 	// then its file holds the parts; the launch after opens it from the selector.
-	private static void Made(System.Type test, string body, Structure model)
+	internal static void Made(System.Type test, string body, Structure model)
 	{
 		string data = App.NewDataFolder();
 		App.Launch(typeof(BuildTests), nameof(NewModel), data);
@@ -31,7 +31,7 @@ public class BuildTests
 	}
 
 	// Starts the app with the kit and opens the model from the selector: a tap focuses it, the next opens it
-	private static BotControl Open(string data)
+	internal static BotControl Open(string data)
 	{
 		App.Start(data);
 		Kit.Register();
@@ -48,17 +48,17 @@ public class BuildTests
 		return Bot;
 	}
 
-	private static BotControl Bot { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<ModelPersistence>().activeBotControl; } }
+	internal static BotControl Bot { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<ModelPersistence>().activeBotControl; } }
 
-	private static Vector2 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+	internal static Vector2 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
-	private static void Finger(Vector2 at, TouchPhase phase)
+	internal static void Finger(Vector2 at, TouchPhase phase)
 	{
 		Input.SetTouches(new Touch { fingerId = 1, position = at, phase = phase });
 		App.Frames(1);
 	}
 
-	private static void Tap(Vector2 at)
+	internal static void Tap(Vector2 at)
 	{
 		Finger(at, TouchPhase.Began);
 		Finger(at, TouchPhase.Ended);
@@ -66,13 +66,13 @@ public class BuildTests
 		App.Frames(10);
 	}
 
-	// A finger down at from, moved to to in steps, held, and lifted
-	private static void Drag(Vector2 from, Vector2 to, int steps = 10)
+	// A finger down at from, moved to to in steps, held (or not: a swipe), and lifted
+	internal static void Drag(Vector2 from, Vector2 to, int steps = 10, bool hold = true)
 	{
 		Finger(from, TouchPhase.Began);
 		for (int i = 1; i <= steps; i++)
 			Finger(from + (to - from) * (i / (float)steps), TouchPhase.Moved);
-		for (int i = 0; i < 5; i++)
+		for (int i = 0; hold && i < 5; i++)
 			Finger(to, TouchPhase.Stationary);
 		Finger(to, TouchPhase.Ended);
 		Input.SetTouches();
@@ -105,5 +105,68 @@ public class BuildTests
 		Assert.Equal(new[] { 1, -1, -1, -1, -1 }, saved.Parts[0].JointConnectedParts);
 		Assert.Equal(new[] { 0 }, saved.Parts[1].SocketConnectedParts);
 		Assert.False(saved.Parts[1].Floating);
+	}
+
+	[Fact]
+	public void TheFirstPartOntoAnEmptyModelFillsTheRoot()
+	{
+		Made(typeof(BuildTests), nameof(FillRoot), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero), Kit.FilePart(Kit.Head, new Vector3(-2f, 1f, 0f), floating: true) } });
+	}
+
+	public static void FillRoot(string data)
+	{
+		BotControl bot = Open(data);
+		PartControl torso = bot.RootPart, head = bot.FloatingParts.Single();
+		Vector2 center = Screen(torso.transform.position);
+		// the root part pulled off and left aside: the model is empty, its root marker where the torso stood
+		Drag(center, center + new Vector2(300f, 0f), 20);
+		Assert.True(bot.IsEmpty);
+		Assert.True(torso.Floating);
+		Vector3 root = bot.EmptyRootObject.transform.position;
+		Drag(Screen(head.transform.position), center + new Vector2(40f, 30f));
+		Assert.False(bot.IsEmpty);
+		Assert.Null(bot.EmptyRootObject);
+		Assert.Same(head, bot.RootPart);
+		Assert.Equal(new[] { head }, bot.Parts);
+		Assert.True(Vector3.Distance(root, head.transform.position) < 1e-4f);
+		Assert.True(Quaternion.Angle(bot.gridCube.transform.rotation, head.transform.rotation) < 0.1f);
+		Structure saved = ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin");
+		Assert.Equal(new[] { Kit.Head, Kit.Torso }, saved.Parts.Select(p => p.PartName));
+		Assert.Equal(new[] { false, true }, saved.Parts.Select(p => p.Floating));
+	}
+
+	[Fact]
+	public void PartsDroppedInEmptySpaceFloatAndSwipedOrTrashedOnesGo()
+	{
+		Made(typeof(BuildTests), nameof(FloatAndTrash), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
+			Kit.FilePart(Kit.Arm, new Vector3(-2f, 1f, 0f), floating: true), Kit.FilePart(Kit.Leg, new Vector3(2f, 1f, 0f), floating: true) } });
+	}
+
+	public static void FloatAndTrash(string data)
+	{
+		BotControl bot = Open(data);
+		PartControl torso = bot.RootPart, head = bot.Parts[1], arm = bot.FloatingParts[0], leg = bot.FloatingParts[1];
+		Assert.Same(head, torso.JointConnections[0]);
+		// the head pulled off the torso and let go in empty space
+		Vector2 from = Screen(head.transform.position);
+		Drag(from, from + new Vector2(-250f, 60f), 20);
+		Assert.Null(torso.JointConnections[0]);
+		Assert.Null(head.SocketConnections[0]);
+		Assert.Null(head.ParentPart);
+		Assert.True(head.Floating && head.grounded);
+		Assert.Equal(new[] { torso }, bot.Parts);
+		Assert.Contains(head, bot.FloatingParts);
+		// a fast swipe throws the arm away, the leg let go on the screen's edge goes to the trash
+		from = Screen(arm.transform.position);
+		Drag(from, from + new Vector2(0f, 240f), 3, false);
+		Drag(Screen(leg.transform.position), new Vector2(30f, 300f));
+		App.Frames(30);
+		Assert.True(arm == null && leg == null);
+		Assert.Equal(new[] { head }, bot.FloatingParts);
+		Structure saved = ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin");
+		Assert.Equal(new[] { Kit.Torso, Kit.Head }, saved.Parts.Select(p => p.PartName));
+		Assert.Equal(new[] { false, true }, saved.Parts.Select(p => p.Floating));
 	}
 }
