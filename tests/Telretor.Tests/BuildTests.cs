@@ -169,4 +169,39 @@ public class BuildTests
 		Assert.Equal(new[] { Kit.Torso, Kit.Head }, saved.Parts.Select(p => p.PartName));
 		Assert.Equal(new[] { false, true }, saved.Parts.Select(p => p.Floating));
 	}
+
+	[Fact]
+	public void APartDroppedOnItsGhostMakesItRealAndFastForwardFinishesTheConstruction()
+	{
+		Made(typeof(BuildTests), nameof(Construct), new Structure { Category = Structure.StructureCategory.CHARACTER,
+			Type = Structure.StructureType.ConstructedBlueprint, blueprintID = 14, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, 2, -1 }),
+			Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }, ghost: true, order: 1),
+			Kit.FilePart(Kit.Leg, new Vector3(-0.3f, -1.2f, 0f), sockets: new[] { 0 }, ghost: true, order: 2),
+			Kit.FilePart(Kit.Head, new Vector3(-2.5f, 0.5f, 0f), floating: true) } });
+	}
+
+	public static void Construct(string data)
+	{
+		BotControl bot = Open(data);
+		StateControl state = GameObject.FindWithTag(Tags.MANAGERS).GetComponent<StateControl>();
+		Assert.Equal(Modes.constructionView, state.mode);
+		PartControl head = bot.Parts[1], leg = bot.Parts[2], loose = bot.FloatingParts.Single();
+		Assert.Equal(1, bot.currentStep);
+		Assert.True(head.gameObject.activeSelf && !leg.gameObject.activeSelf);
+		Drag(Screen(loose.transform.position), Screen(head.transform.position) + new Vector2(20f, -15f));
+		Assert.True(loose == null);
+		Assert.False(head.blueprint);
+		Assert.Same(bot.defaultMaterial, head.OrigMaterial);
+		Assert.Equal(2, bot.currentStep);
+		Assert.True(leg.gameObject.activeSelf && leg.blueprint);
+		Assert.Equal(new[] { false, false, true }, ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin").Parts.Select(p => p.IsBlueprint));
+
+		Tap(new Vector2(692f, 42f)); // fast forward
+		App.Frames(60);
+		Assert.False(bot.InConstruction);
+		Assert.Equal(Modes.modelEditing, state.mode);
+		Assert.All(bot.Parts, p => Assert.False(p.blueprint));
+		Assert.All(ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin").Parts, p => Assert.False(p.IsBlueprint));
+	}
 }
