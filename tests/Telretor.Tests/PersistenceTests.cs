@@ -140,6 +140,33 @@ public class PersistenceTests
 	}
 
 	[Fact]
+	public void AnEditIsSavedAndUndoAndRedoRewriteTheModelThroughTheHistory()
+	{
+		App.Launch(typeof(PersistenceTests), nameof(UndoRedo), App.NewDataFolder());
+	}
+
+	public static void UndoRedo(string data)
+	{
+		Start(data);
+		TapModel(Focus());
+		ModelPersistence persistence = Managers<ModelPersistence>();
+		string guid = persistence.activeBotControl.ModelID;
+		Vector2 head = Camera.main.WorldToScreenPoint(persistence.activeBotControl.Parts[1].transform.position);
+		Drag(head, head + new Vector2(-250f, 150f), 5);
+		Assert.True(Model(guid).Parts.Single(p => p.PartName == Kit.Head).Floating);
+
+		Tap(new Vector2(404f, 42f)); // undo
+		App.Frames(10);
+		Assert.DoesNotContain(Model(guid).Parts, p => p.Floating);
+		Assert.Empty(persistence.activeBotControl.FloatingParts);
+		Assert.Equal(6, persistence.activeBotControl.Parts.Count);
+		Tap(new Vector2(476f, 42f)); // redo
+		App.Frames(10);
+		Assert.True(Model(guid).Parts.Single(p => p.PartName == Kit.Head).Floating);
+		Assert.Equal(Kit.Head, persistence.activeBotControl.FloatingParts.Single().PartID);
+	}
+
+	[Fact]
 	public void DuplicateAndDeleteFollowTheFilesAndTheIndex()
 	{
 		App.Launch(typeof(PersistenceTests), nameof(DuplicateAndDelete), App.NewDataFolder());
