@@ -30,14 +30,20 @@ public class BuildTests
 		App.Frames(60);
 	}
 
-	// Starts the app with the kit and opens the model from the selector: a tap focuses it, the next opens it
-	internal static BotControl Open(string data)
+	// Starts the app with the kit (and the terms accepted on a first start)
+	internal static void Start(string data)
 	{
 		App.Start(data);
 		Kit.Register();
 		App.Frames(2);
 		Player.Press("Accept");
 		App.Frames(5);
+	}
+
+	// Starts the app and opens the model from the selector: a tap focuses it, the next opens it
+	internal static BotControl Open(string data)
+	{
+		Start(data);
 		string guid = File.ReadAllText(Path.Combine(data, "new-model"));
 		GameObject model = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid).Model;
 		Vector2 at = Camera.main.WorldToScreenPoint(model.GetComponentInChildren<Renderer>().bounds.center);
@@ -203,5 +209,36 @@ public class BuildTests
 		Assert.Equal(Modes.modelEditing, state.mode);
 		Assert.All(bot.Parts, p => Assert.False(p.blueprint));
 		Assert.All(ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin").Parts, p => Assert.False(p.IsBlueprint));
+	}
+
+	[Fact]
+	public void APartsPrintMeshIsSubdividedAtPrintSizeKeepingItsAreaAndVolume()
+	{
+		App.Launch(typeof(BuildTests), nameof(PrintMesh), App.NewDataFolder());
+	}
+
+	public static void PrintMesh(string data)
+	{
+		Start(data);
+		// the torso, a 1 x 1.2 x 0.6 box: 24 vertices (4 a side), 12 triangles; at print size (x50, mm) 50 x 60 x 30
+		PartMesh part = Inv.Inventory.global.GetPart(0, 101, 0, Inv.PartFlags.ForPrint);
+		Assert.Equal(new[] { 24, 36 }, new[] { part.numVerts, part.numTids });
+		Assert.True(Geometry.IsValidMasterMap(part.masterMap, part.numVerts));
+		Assert.Equal(8 * (1 + 3), Geometry.CreateMultiVertexList(part.masterMap).Length); // each corner: 3 vertices
+		float[] metrics = MeshUtils.MeshAreaAndVolume(Kit.Box(new Vector3(1f, 1.2f, 0.6f)), 50f);
+		Assert.Equal(12600f, metrics[0], 1f);
+		Assert.Equal(90000f, metrics[1], 1f);
+
+		// subdivided for print as GeomFileEntry does: every edge over 0.5 mm halved, four passes; each side becomes a
+		// 16 x 16 grid of its own (17 x 17 vertices), with the same area and volume
+		var print = new PartMesh().DeepCopyFrom(part, 120000, 600000, 50f, true);
+		Geometry.Tesselate(print, 0.5f, 0.01f, SubDivisionConstant.SUBDIVLEV_PRINT);
+		print.ShrinkToFit();
+		Assert.Equal(new[] { 6 * 17 * 17, 12 * 16 * 16 * 3 }, new[] { print.numVerts, print.numTids });
+		Assert.Equal(print.numVerts, print.verts.Length);
+		Assert.True(Geometry.IsValidMasterMap(print.masterMap, print.numVerts));
+		metrics = MeshUtils.MeshAreaAndVolume(new Mesh { vertices = print.verts, triangles = print.tids }, 1f);
+		Assert.Equal(12600f, metrics[0], 1f);
+		Assert.Equal(90000f, metrics[1], 1f);
 	}
 }
