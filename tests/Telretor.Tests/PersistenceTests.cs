@@ -195,6 +195,46 @@ public class PersistenceTests
 	}
 
 	[Fact]
+	public void TheSceneIsSavedAndRestoredOnTheNextStart()
+	{
+		string data = App.NewDataFolder();
+		App.Launch(typeof(PersistenceTests), nameof(SceneEdited), data);
+		App.Launch(typeof(PersistenceTests), nameof(SceneRestored), data);
+	}
+
+	public static void SceneEdited(string data)
+	{
+		Start(data);
+		TapModel(Focus());
+		Tap(new Vector2(620f, 42f)); // the scene-mode button
+		App.Frames(40);
+		// in the environment drawer: the ocean ground, then the backgrounds and the planet among them
+		foreach (string icon in new[] { "ocean", "bg", "planet" })
+		{
+			Tap(Object.FindObjectsOfType<GUITexture>().Single(g => g.name == "icon" && g.texture.name.StartsWith(icon + "_")).pixelInset.center);
+			App.Frames(30);
+		}
+		TelretorData.Scene scene = ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + Managers<ModelPersistence>().activeBotControl.ModelID + ".bin");
+		Assert.Equal(1, scene.ForegroundIndex);
+		Assert.Equal(1 << 1, scene.BackgroundIndex);
+		Assert.Equal(32, scene.EnvironmentPositions.Count);
+	}
+
+	public static void SceneRestored(string data)
+	{
+		Start(data);
+		TapModel(Focus());
+		BotControl bot = Managers<ModelPersistence>().activeBotControl;
+		TelretorData.Scene scene = ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + bot.ModelID + ".bin");
+		GameObject grid = GameObject.FindWithTag(Tags.GRID_CUBE);
+		EnvironmentTransition environment = grid.GetComponent<EnvironmentTransition>();
+		Assert.True(bot.ActiveForeground == 1 && environment.activeForeground == 1);
+		Assert.True(bot.ActiveBackground == 1 << 1 && environment.backgroundSwapper.objectActive == 1 << 1);
+		Assert.Equal(32, bot.ActiveBackgroundPositions.Length);
+		Assert.Equal(scene.rootPosition.Y, grid.transform.Find("RootReference").localPosition.y);
+	}
+
+	[Fact]
 	public void BackToTheGalleryDropsEmptyCreationsAndComesBackOnTheModel()
 	{
 		App.Launch(typeof(PersistenceTests), nameof(Back), App.NewDataFolder());
