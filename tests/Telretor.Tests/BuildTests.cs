@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Telretor;
+using Telretor.Extensions;
 using TelretorData;
 using UnityEngine;
 using Xunit;
@@ -40,11 +41,16 @@ public class BuildTests
 		App.Frames(5);
 	}
 
-	// Starts the app and opens the model from the selector: a tap focuses it, the next opens it
+	// Starts the app and opens the model from the selector
 	internal static BotControl Open(string data)
 	{
 		Start(data);
-		string guid = File.ReadAllText(Path.Combine(data, "new-model"));
+		return Reopen(File.ReadAllText(Path.Combine(data, "new-model")));
+	}
+
+	// Opens a model shown in the selector: a tap focuses it, the next opens it
+	internal static BotControl Reopen(string guid)
+	{
 		GameObject model = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid).Model;
 		Vector2 at = Camera.main.WorldToScreenPoint(model.GetComponentInChildren<Renderer>().bounds.center);
 		Tap(at);
@@ -240,5 +246,40 @@ public class BuildTests
 		metrics = MeshUtils.MeshAreaAndVolume(new Mesh { vertices = print.verts, triangles = print.tids }, 1f);
 		Assert.Equal(12600f, metrics[0], 1f);
 		Assert.Equal(90000f, metrics[1], 1f);
+	}
+
+	[Fact]
+	public void TheModelSavedAsAStructureIsBuiltBackTheSame()
+	{
+		Made(typeof(BuildTests), nameof(BuiltBack), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }),
+			Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }, paint: Kit.Red),
+			Kit.FilePart(Kit.Arm, new Vector3(-2.5f, 0.5f, 0f), floating: true) } });
+	}
+
+	public static void BuiltBack(string data)
+	{
+		BotControl bot = Open(data);
+		PartControl torso = bot.RootPart, arm = bot.FloatingParts.Single();
+		Vector3 shoulder = torso.JointTransforms[1].position;
+		Vector2 from = Screen(arm.transform.position);
+		Drag(from, from + Screen(shoulder + new Vector3(-0.2f, 0.1f, 0f)) - Screen(arm.Sockets[0].position));
+		Assert.Same(arm, torso.JointConnections[1]);
+		Structure built = bot.GetStructureData();
+		Assert.Equal(new[] { Kit.Torso, Kit.Head, Kit.Arm }, built.Parts.Select(p => p.PartName));
+		Assert.Equal(new[] { 1, 2, -1, -1, -1 }, built.Parts[0].JointConnectedParts);
+		Assert.Equal(new[] { Kit.Paint, Kit.Red, Kit.Paint }, built.Parts.Select(p => p.PaintMaterial));
+		byte[] saved = bot.Serialize();
+		Assert.Equal(saved, ProtoLoader.serializeProtoObject(ProtoLoader.deserializeProtoObject<Structure>(saved)));
+
+		// back to the gallery and opened again: built from its file, the same parts, joins, paints and poses
+		Input.PressKey(KeyCode.Escape);
+		App.Frames(60);
+		BotControl again = Reopen(built.Guid);
+		Assert.NotSame(bot, again);
+		Assert.Equal(saved, again.Serialize());
+		Assert.Same(again.Parts[2], again.Parts[0].JointConnections[1]);
+		Assert.Same(again.Parts[0], again.Parts[2].ParentPart);
+		Assert.Equal(Kit.Red, again.Parts[1].OrigMaterial.name);
 	}
 }

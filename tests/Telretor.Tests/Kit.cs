@@ -7,7 +7,8 @@ using UnityEngine;
 /// <summary>
 /// A test kit, held as the app's part prefabs hold it (the art is absent): a figure (torso, head, arm, leg) and
 /// jewellery (link, clasp, charm). Each prefab is a root with AtomicPart and BoxCollider, a box mesh child
-/// (MeshFilter, MeshRenderer) and an empty child per connector (a loose part's DestroyAfterTimer on the root too), registered where PartSupplier loads it
+/// (MeshFilter, MeshRenderer) and an empty child per connector (a loose part's DestroyAfterTimer on the root too)
+/// and the paints white and red, registered where PartSupplier loads it
 /// (Kits/0/Prefabs/&lt;id&gt;), with the part drawer's part lists of the starter kits naming them.
 /// Connector directions point out of the part; a joint meets a socket.
 /// </summary>
@@ -15,7 +16,7 @@ public static class Kit
 {
 	public const string Torso = "00101", Head = "00102", Arm = "00103", Leg = "00104";
 	public const string Link = "00201", Clasp = "00202", Charm = "00203";
-	public const string Paint = "PrintPaint_Default_White";
+	public const string Paint = "PrintPaint_Default_White", Red = "PrintPaint_Default_Red";
 
 	// A connector: joint or socket, where, which way out, and its up
 	private struct C
@@ -31,6 +32,9 @@ public static class Kit
 	/// <summary>Registers the prefabs and the part drawer's lists. Call after the app started (Engine.Reset clears them).</summary>
 	public static void Register()
 	{
+		// the paints, where StructureLoader loads a part's paint by its name
+		foreach (var paint in new[] { (Paint, Color.white), (Red, Color.red) })
+			Resources.Register("Materials/PrintPaint/Default/" + paint.Item1, new Material { name = paint.Item1, color = paint.Item2 });
 		Vector3 up = Vector3.up, down = -up, right = Vector3.right, left = -right, fwd = Vector3.forward;
 		// torso: neck, shoulders, hips; parts on the right joints are mirrored
 		Prefab(Torso, PartControl.PartType.TORSO, new Vector3(1f, 1.2f, 0.6f), false, p => p.symmetricJointIndex = new[] { 2, 4 },
@@ -54,10 +58,11 @@ public static class Kit
 	}
 
 	/// <summary>A part of a model file: its id, where it lies (local to the model), what is on its joints and sockets
-	/// (part indices in the file, -1 open), floating or a blueprint ghost of a construction step.</summary>
-	public static Part FilePart(string id, Vector3 at, int[] joints = null, int[] sockets = null, bool floating = false, bool ghost = false, int order = 0)
+	/// (part indices in the file, -1 open), floating or a blueprint ghost of a construction step, its paint.</summary>
+	public static Part FilePart(string id, Vector3 at, int[] joints = null, int[] sockets = null, bool floating = false, bool ghost = false,
+		int order = 0, string paint = Paint)
 	{
-		var part = new Part { PartName = id, Floating = floating, IsBlueprint = ghost, Order = order, PaintMaterial = Paint,
+		var part = new Part { PartName = id, Floating = floating, IsBlueprint = ghost, Order = order, PaintMaterial = paint,
 			Position = at.GetAsPosition(), Rotation = Quaternion.identity.GetAsRotation() };
 		part.JointConnectedParts.AddRange(joints ?? new int[0]);
 		part.SocketConnectedParts.AddRange(sockets ?? new int[0]);
