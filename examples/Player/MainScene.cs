@@ -64,9 +64,7 @@ public static partial class Scenes
 		GameObject overlay = Scene.Object("Overlay", null, Tags.OVERLAY);
 		Scene.Add<OverlayComponent>(overlay).overlayPrefab = Scene.Prefab("OverlayTexture", go => go.AddComponent<GUITexture>());
 
-		SettingsPane settings = Pane<SettingsPane>("SettingsPane", null, 212, 134, 600, 500);
-		Scene.Add<OAuthServer>(settings.gameObject);
-		settings.CloseButton = Gui("CloseButton", settings.gameObject, 742, 564, 60, 60);
+		SettingsPane settings = Settings();
 		settings.urlInvoker = urlInvoker;
 		musicButton.m_settings = settings;
 
@@ -353,6 +351,35 @@ public static partial class Scenes
 		return pane;
 	}
 
+	// The print settings: the fields (Fld*) where the pane draws its controls, printer maker and model, size and units,
+	// output, the local web server's port (in its own group, shown for that output), the connect button and messages
+	private static SettingsPane Settings()
+	{
+		SettingsPane settings = Pane<SettingsPane>("SettingsPane", null, 212, 134, 600, 500);
+		GameObject go = settings.gameObject;
+		Scene.Add<OAuthServer>(go);
+		settings.CloseButton = Gui("CloseButton", go, 762, 584, 40, 40);
+		Gui("FldPrintMaker", go, 232, 574, 170, 40);
+		Gui("FldPrintName", go, 412, 574, 170, 40);
+		Gui("FldOutput", go, 592, 574, 150, 40);
+		string[] sizes = { "FldWidth", "FldDepth", "FldHeight" };
+		for (int i = 0; i < 3; i++)
+		{
+			Gui(sizes[i], go, 232 + 70 * i, 504, 60, 40);
+			Label("TextUnits" + i, go, 232 + 70 * i, 494);
+		}
+		Label("TextDepth", go, 302, 464);
+		Label("TextHeight", go, 372, 464);
+		Gui("FldUnits0", go, 442, 504, 60, 40);
+		Gui("FldUnits1", go, 512, 504, 60, 40);
+		GameObject localWeb = Scene.Object("LocalWeb", go);
+		Gui("FldPort", localWeb, 592, 504, 150, 40);
+		Gui("WebMessageArea", localWeb, 232, 154, 560, 60);
+		Gui("ConnectButton", go, 592, 504, 150, 40);
+		Gui("OauthMessageArea", go, 232, 154, 560, 60);
+		return settings;
+	}
+
 	// The bottom bar: undo, redo, play, realize, scene mode, center camera, snapshot
 	private static BottomCenterButtons BottomButtons(RealizerPane realizer, SnapshotPane snapshot)
 	{
@@ -397,6 +424,7 @@ public static partial class Scenes
 		realizer.skyboxCamera = skyboxCamera;
 		realizer.partMaterial = new Material();
 		realizer.plateMaterial = new Material();
+		realizer.partScale = 1f / Const.PRINT_SIZE_RATIO; // plate millimetres to the wheel's units, as the parts' own
 		GameObject wheel = Scene.Object("FerrisWheel");
 		wheel.transform.position = new Vector3(3f, 2.3f, 0f);
 		wheel.AddComponent<BoxCollider>();
@@ -404,13 +432,19 @@ public static partial class Scenes
 		GameObject plate = Scene.Object("Plate", wheel);
 		Shape(plate);
 		plate.SetActive(false);
+		// the help's close button: its persistent call PrintModeHelp.SetActive(false)
 		GameObject help = Scene.Object("PrintModeHelp", go);
+		Scene.Button("ClosePrintHelp", help, () => help.SetActive(false));
 		help.SetActive(false);
 		Scene.Set(realizer, "printModeHelp", help);
 
 		SlidePane layout = Pane<SlidePane>("LayoutPane", go, 0, 0, 1024, 100);
 		Gui("MakeButton", layout.gameObject, 900, 10, 80, 80);
 		Gui("SplitByColor", layout.gameObject, 20, 10, 80, 80);
+		Gui("AllParts", layout.gameObject, 110, 10, 80, 80);
+		Gui("NoParts", layout.gameObject, 200, 10, 80, 80);
+		Gui("Help", layout.gameObject, 710, 10, 80, 80);
+		Gui("Settings", layout.gameObject, 800, 10, 80, 80);
 		Scene.Add<AnimGUITexture>(Gui("SplitByColorAnimation", layout.gameObject, 20, 10, 80, 80).gameObject);
 		Label("TimeText", layout.gameObject, 400, 60);
 		Label("WeightText", layout.gameObject, 600, 60);
