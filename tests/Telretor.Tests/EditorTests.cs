@@ -1,0 +1,76 @@
+using System.Linq;
+using TelretorData;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The editor with a model open: the camera, the scene editor, the drawers, props, painting and snapshots.</summary>
+public class EditorTests
+{
+	private static StateControl State { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<StateControl>(); } }
+
+	// Start, accept the terms and open a new model of the category ("NewCharacter" or "NewJewelry") in the editor
+	private static void OpenNew(string data, string category = "NewCharacter")
+	{
+		App.StartMain(data);
+		Player.Press("AddNewTab");
+		Player.Press(category);
+		App.Frames(40);
+	}
+
+	// Fingers down at their start points, moved by their steps frame by frame, then lifted
+	private static void Drag(int frames, params Vector2[] startAndStep)
+	{
+		var touches = new Touch[startAndStep.Length / 2];
+		for (int i = 0; i < touches.Length; i++)
+			touches[i] = new Touch { fingerId = i + 1, position = startAndStep[2 * i], phase = TouchPhase.Began };
+		for (int f = 0; f <= frames + 1; f++)
+		{
+			Input.SetTouches(touches);
+			App.Frames(1);
+			for (int i = 0; i < touches.Length; i++)
+			{
+				touches[i].phase = f < frames ? TouchPhase.Moved : TouchPhase.Ended;
+				if (f < frames)
+					touches[i].position += startAndStep[2 * i + 1];
+			}
+		}
+		Input.SetTouches();
+		App.Frames(1);
+	}
+
+	[Fact]
+	public void CameraOrbitsTiltsZoomsAndPans()
+	{
+		BuildTests.Made(typeof(EditorTests), nameof(Camera), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }) } });
+	}
+
+	public static void Camera(string data)
+	{
+		BotControl bot = BuildTests.Open(data);
+		Transform grid = bot.gridCube.transform, torso = bot.RootPart.transform;
+		float degreesPerPixel = Time.deltaTime * 12000f / 1024; // CameraController's rotate rate on a 1024 wide screen
+		// one finger: 50 pixels right orbits the view, then 50 up tilts it, the model turning with the grid
+		Drag(5, new Vector2(100, 600), new Vector2(10, 0));
+		Quaternion orbit = Quaternion.AngleAxis(-50 * degreesPerPixel, Vector3.up);
+		Assert.True(Quaternion.Angle(orbit, grid.rotation) < 0.01f && Quaternion.Angle(orbit, torso.rotation) < 0.01f);
+		Drag(5, new Vector2(100, 600), new Vector2(0, 10));
+		Quaternion tilt = Quaternion.AngleAxis(50 * degreesPerPixel, Vector3.right) * orbit;
+		Assert.True(Quaternion.Angle(tilt, grid.rotation) < 0.1f && Quaternion.Angle(tilt, torso.rotation) < 0.1f);
+		// two fingers spreading 20 pixels a frame about the centre zoom in, the wheel too: the model comes toward the camera
+		float z = bot.transform.position.z;
+		Drag(5, new Vector2(112, 384), new Vector2(-10, 0), new Vector2(912, 384), new Vector2(10, 0));
+		Assert.Equal(z - 5 * CameraConstants.pinchSpeed * (20f / 1024) * Time.deltaTime, bot.transform.position.z, 3);
+		z = bot.transform.position.z;
+		Input.SetMouse(new Vector3(512, 384, 0), false);
+		Input.SetScroll(0.1f);
+		App.Frames(1);
+		Assert.Equal(z - CameraConstants.pinchSpeed * 0.045f * Time.deltaTime, bot.transform.position.z, 3);
+		// two fingers moving together pan: the model follows them on the screen
+		Vector2 at = BuildTests.Screen(bot.transform.position);
+		Drag(5, new Vector2(112, 184), new Vector2(10, 5), new Vector2(912, 184), new Vector2(10, 5));
+		Assert.True(Vector2.Distance(at + new Vector2(50, 25), BuildTests.Screen(bot.transform.position)) < 0.1f);
+		Assert.Equal(z - CameraConstants.pinchSpeed * 0.045f * Time.deltaTime, bot.transform.position.z, 3);
+		Assert.True(Quaternion.Angle(tilt, grid.rotation) < 0.1f);
+	}
+}
