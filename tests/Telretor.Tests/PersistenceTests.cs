@@ -261,6 +261,19 @@ public class PersistenceTests
 		Assert.False(File.Exists(Path.Combine(data, "Models", empty + ".bin")));
 		Assert.DoesNotContain(empty, Index());
 		Assert.Equal(2, Entries().Length);
+
+		// a construction left unbuilt: back on its blueprint, and gone from the user's gallery
+		Player.Press("BlueprintGalleryTab");
+		App.Frames(20);
+		TapModel(Focus());
+		string unbuilt = Managers<ModelPersistence>().activeBotControl.ModelID;
+		Input.PressKey(KeyCode.Escape);
+		App.Frames(60);
+		Assert.Equal(14, Focus().Structure.blueprintID);
+		Player.Press("UserGalleryTab");
+		App.Frames(5);
+		Assert.False(File.Exists(Path.Combine(data, "Models", unbuilt + ".bin")));
+		Assert.Equal(2, Entries().Length);
 	}
 
 	// The start with the kit's part prefabs; the terms accepted
