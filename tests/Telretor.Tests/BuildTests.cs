@@ -78,10 +78,10 @@ public class BuildTests
 		App.Frames(10);
 	}
 
-	// A finger down at from, moved to to in steps, held (or not: a swipe), and lifted
-	internal static void Drag(Vector2 from, Vector2 to, int steps = 10, bool hold = true)
+	// A finger down at from (or there already), moved to to in steps, held (or not: a swipe), and lifted
+	internal static void Drag(Vector2 from, Vector2 to, int steps = 10, bool hold = true, bool down = false)
 	{
-		Finger(from, TouchPhase.Began);
+		Finger(from, down ? TouchPhase.Moved : TouchPhase.Began);
 		for (int i = 1; i <= steps; i++)
 			Finger(from + (to - from) * (i / (float)steps), TouchPhase.Moved);
 		for (int i = 0; hold && i < 5; i++)
@@ -281,5 +281,46 @@ public class BuildTests
 		Assert.Same(again.Parts[2], again.Parts[0].JointConnections[1]);
 		Assert.Same(again.Parts[0], again.Parts[2].ParentPart);
 		Assert.Equal(Kit.Red, again.Parts[1].OrigMaterial.name);
+	}
+
+	[Fact]
+	public void ASecondFingerTurnsTheGrabbedPartAndASnappedPartLightsUpAWhile()
+	{
+		Made(typeof(BuildTests), nameof(TurnAndLight), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero), Kit.FilePart(Kit.Arm, new Vector3(-2.5f, 0.5f, 0f), floating: true, paint: Kit.Red) } });
+	}
+
+	public static void TurnAndLight(string data)
+	{
+		BotControl bot = Open(data);
+		PartControl torso = bot.RootPart, arm = bot.FloatingParts.Single();
+		Vector2 at = Screen(arm.transform.position);
+		Finger(at, TouchPhase.Began);
+		Finger(at + new Vector2(5f, 5f), TouchPhase.Moved);
+		// a second finger beside the part, not on it, turns it about the view axis while the first holds it
+		Quaternion before = arm.transform.rotation;
+		var hold = new Touch { fingerId = 1, position = at + new Vector2(5f, 5f), phase = TouchPhase.Stationary };
+		var turn = new Touch { fingerId = 2, position = at + new Vector2(70f, 0f), phase = TouchPhase.Began };
+		for (int i = 0; i < 8; i++) {
+			Input.SetTouches(hold, turn);
+			App.Frames(1);
+			turn.phase = TouchPhase.Moved;
+			turn.position += new Vector2(0f, 12f);
+		}
+		Assert.True(arm.rotatingGrabbed);
+		Assert.True(Quaternion.Angle(before, arm.transform.rotation) > 20f);
+		Assert.True(Vector3.Angle(Vector3.forward, arm.transform.forward) < 1f);
+		turn.phase = TouchPhase.Ended;
+		Input.SetTouches(hold, turn);
+		App.Frames(1);
+		Assert.False(arm.rotatingGrabbed);
+
+		// the first finger takes it onto the torso: it snaps and lights up, then goes back to its paint
+		Vector2 from = hold.position;
+		Drag(from, from + Screen(torso.JointTransforms[1].position + new Vector3(-0.2f, 0.1f, 0f)) - Screen(arm.Sockets[0].position), down: true);
+		Assert.Same(torso, arm.ParentPart);
+		Assert.True(arm.mesh.materials[0].color.g > 0.01f);
+		App.Frames(120);
+		Assert.Equal(Color.red, arm.mesh.materials[0].color);
 	}
 }
