@@ -44,9 +44,8 @@ public class DropboxUploader : BaseUploader
         if( retryFunc != null && ! retryFunc( tries ) )
         { break; }
 
-        Http conn = httpConn.SSLConnect(
+        Http conn = ServiceAddress.Connect( httpConn,
               "api-content.dropbox.com",
-              443,
               20000
             );
 

@@ -96,7 +96,7 @@ public class GoogleDriveUploader : BaseUploader
 
           HTTPRequest req = new HTTPRequest(
             new Uri(
-              "https://www.googleapis.com/upload/drive/v2/" +
+              ServiceAddress.Url( "www.googleapis.com" ) + "/upload/drive/v2/" +
               "files?uploadType=multipart"
             ),
             (
@@ -286,7 +286,7 @@ public class GoogleDriveUploader : BaseUploader
 
     HTTPRequest req = new HTTPRequest(
       new Uri(
-        "https://www.googleapis.com/drive/v2/files"
+        ServiceAddress.Url( "www.googleapis.com" ) + "/drive/v2/files"
       ),
       (
         HTTPRequest _request,
@@ -381,7 +381,7 @@ public class GoogleDriveUploader : BaseUploader
 
       HTTPRequest req = new HTTPRequest(
         new Uri(
-          "https://www.googleapis.com/"
+          ServiceAddress.Url( "www.googleapis.com" ) + "/"
           + "/drive/v2/"
             + "files" + "?q=" + q + "&maxResults=" + 1
         ),
@@ -483,9 +483,8 @@ public class GoogleDriveUploader : BaseUploader
 
     try
     {
-      Http conn = http.SSLConnect(
+      Http conn = ServiceAddress.Connect( http,
         "accounts.google.com",
-        443,
         20000
       );
 

@@ -451,10 +451,10 @@ public class SettingsPane : SlidePane {
         OnGUILocalWeb();
         break;
       case OUTPUT_DROPBOX:
-        OnGUIFileService("Dropbox", "https://www.dropbox.com/1/oauth2/authorize?response_type=token&disable_signup=true&client_id=DROPBOX_APP_KEY_PLACEHOLDER&redirect_uri=thingmakerdesigndropbox://oauth2#", string.Format(uploadStr, "Dropbox"), string.Format(disconnectStr, "Dropbox"));
+        OnGUIFileService("Dropbox", ServiceAddress.Url("www.dropbox.com") + "/1/oauth2/authorize?response_type=token&disable_signup=true&client_id=DROPBOX_APP_KEY_PLACEHOLDER&redirect_uri=thingmakerdesigndropbox://oauth2#", string.Format(uploadStr, "Dropbox"), string.Format(disconnectStr, "Dropbox"));
         break;
       case OUTPUT_GOOGLEDRIVE:
-        OnGUIFileService("Google Drive", "https://accounts.google.com/o/oauth2/auth?response_type=code" +
+        OnGUIFileService("Google Drive", ServiceAddress.Url("accounts.google.com") + "/o/oauth2/auth?response_type=code" +
             "&client_id=GOOGLE_CLIENT_ID_PLACEHOLDER" +
             "&redirect_uri=http://localhost:$$$PORT$$$" +
             "&scope=https://www.googleapis.com/auth/drive.file", string.Format(uploadStr, "Google Drive"), string.Format(disconnectStr, "Google Drive"));
@@ -1044,7 +1044,7 @@ public class SettingsPane : SlidePane {
 
     try {
       Debug.Log("Making DB account info request");
-      Dictionary<string, object> dict = TPNetUtils.JSONRequest(this.AuthHttp.SSLConnect("www.dropbox.com", 443, 20000),
+      Dictionary<string, object> dict = TPNetUtils.JSONRequest(ServiceAddress.Connect(this.AuthHttp, "www.dropbox.com", 20000),
           "GET /1/account/info HTTP/1.1\r\n" +
           "User-Agent: ThingMaker Design App\r\n" +
           "Host: www.dropbox.com\r\n" +
@@ -1110,7 +1110,7 @@ public class SettingsPane : SlidePane {
         "&redirect_uri=" + redirect_uri +
         "&grant_type=authorization_code";
 
-      Dictionary<string, object> dict = TPNetUtils.RESTRequest(this.AuthHttp.SSLConnect("accounts.google.com", 443, 20000),
+      Dictionary<string, object> dict = TPNetUtils.RESTRequest(ServiceAddress.Connect(this.AuthHttp, "accounts.google.com", 20000),
         "POST /o/oauth2/token HTTP/1.1\r\n" +
         "User-Agent: ThingMaker Design App\r\n" +
         "Host: accounts.google.com\r\n" +
@@ -1137,7 +1137,7 @@ public class SettingsPane : SlidePane {
       googleUsername = "(Anonymous User)";
 
       // Got access token, look up the account info; reconnect if the first connection was closed.
-      if (this.AuthHttp.connection == null) this.AuthHttp.SSLConnect("www.googleapis.com", 443, 20000);
+      if (this.AuthHttp.connection == null) ServiceAddress.Connect(this.AuthHttp, "www.googleapis.com", 20000);
 
       dict = TPNetUtils.RESTRequest(this.AuthHttp,
           "GET /drive/v2/about HTTP/1.1\r\n" +

@@ -1011,6 +1011,8 @@ public class TableSelectorController : Controller
 
 	public void UserGalleryButtonHandler()
 	{		
+		if (CurrentActiveFilter != null && CurrentActiveFilter.Type != SelectorFilter.FilterType.UserGallery)
+			EventMessenger.SendEvent (new GallerySelectorExitedEvent ());
 		ReloadSelector (SelectorFilter.FilterType.UserGallery);
 		Tracking.LogSelectorTabClick ("user gallery");
 	}
@@ -1020,6 +1022,13 @@ public class TableSelectorController : Controller
 		SavePositionData ();
 		ReloadSelector (SelectorFilter.FilterType.FiguresGalley);
 		Tracking.LogSelectorTabClick ("blueprints");
+		EventMessenger.SendEvent (new GallerySelectorEnteredEvent ());
+	}
+
+	public void PublishButtonHandler()
+	{
+		if (FocusEntry != null && CurrentActiveFilter.Type == SelectorFilter.FilterType.UserGallery)
+			EventMessenger.SendEvent (new TableSelectorModelSelectedEvent { Guid = FocusEntry.Structure.Guid, Action = TableSelectorModelSelectedEvent.SelectorAction.Upload });
 	}
 
 	public void FigureCategoryButtonHandler()

@@ -60,6 +60,7 @@ public static partial class Scenes
 		partController.placementController = placement;
 
 		MusicButton musicButton = BuildSelector();
+		Spark(urlInvoker);
 
 		GameObject overlay = Scene.Object("Overlay", null, Tags.OVERLAY);
 		Scene.Add<OverlayComponent>(overlay).overlayPrefab = Scene.Prefab("OverlayTexture", go => go.AddComponent<GUITexture>());

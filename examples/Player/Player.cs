@@ -29,6 +29,17 @@ public static class Player
 		return true;
 	}
 
+	/// <summary>A native plug-in's message to the scripts (UnitySendMessage): the method of that name on the named object, given the text.
+	/// The system hands the app a URL of its own scheme this way: ("Managers", "URLInvoked", url).</summary>
+	public static bool SendMessage(string objectName, string method, string text)
+	{
+		GameObject target = GameObject.Find(objectName);
+		if (target == null)
+			return false;
+		target.SendMessage(method, text);
+		return true;
+	}
+
 	public static int Main(string[] args)
 	{
 		int frames = 300;

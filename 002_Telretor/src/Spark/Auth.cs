@@ -20,7 +20,7 @@ namespace Spark
     /// </summary>
     public class Auth : MonoBehaviour
     {
-        // PlayerPrefs key of the Spark API's base address, so it can point elsewhere (e.g. a server on this machine)
+        // PlayerPrefs key of the Spark API's base address (e.g. a server on this machine); while it is unset Spark stays signed out
         public const string API_BASE_KEY = "spark_api_base";
         const string DEFAULT_API_BASE = "https://sandbox.api.example/api/v1";
         const string REFRESH_TOKEN_KEY = "spark_refresh_token";
@@ -52,6 +52,10 @@ namespace Spark
 
         void Start ()
         {
+            if (!PlayerPrefs.HasKey (API_BASE_KEY)) {
+                Debug.Log ("No Spark API address set, Spark stays signed out");
+                return;
+            }
             StartCoroutine (GetGuestToken ());
 
             string refreshToken = PlayerPrefs.GetString (REFRESH_TOKEN_KEY, string.Empty);
@@ -147,19 +151,44 @@ namespace Spark
             return false;
         }
 
-        // The DTOs have properties, which JsonUtility leaves alone: copy the reply's plain values onto them by name
-        static T FromJson<T> (string json) where T : new()
+        // The DTOs have properties (and lists of DTOs), which JsonUtility leaves alone: copy the reply's values onto them by name
+        public static T FromJson<T> (string json) where T : new()
         {
-            T dto = new T ();
-            Dictionary<string, object> dict = Json.Deserialize (json) as Dictionary<string, object>;
+            return (T)FromDict (typeof (T), Json.Deserialize (json) as Dictionary<string, object>);
+        }
+
+        static object FromDict (Type type, Dictionary<string, object> dict)
+        {
+            object dto = Activator.CreateInstance (type);
             if (dict == null)
                 return dto;
-            foreach (PropertyInfo property in typeof (T).GetProperties ()) {
+            foreach (MemberInfo member in type.GetMembers ()) {
+                PropertyInfo property = member as PropertyInfo;
+                FieldInfo field = member as FieldInfo;
                 object value;
-                if (dict.TryGetValue (property.Name, out value) && value is IConvertible)
-                    property.SetValue (dto, Convert.ChangeType (value, property.PropertyType, CultureInfo.InvariantCulture), null);
+                if ((property == null || !property.CanWrite) && field == null || !dict.TryGetValue (member.Name, out value) || value == null)
+                    continue;
+                Type memberType = property != null ? property.PropertyType : field.FieldType;
+                object converted = FromValue (memberType, value);
+                if (property != null)
+                    property.SetValue (dto, converted, null);
+                else
+                    field.SetValue (dto, converted);
             }
             return dto;
+        }
+
+        static object FromValue (Type type, object value)
+        {
+            if (value is Dictionary<string, object>)
+                return FromDict (type, (Dictionary<string, object>)value);
+            if (value is List<object>) {
+                System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance (type);
+                foreach (object item in (List<object>)value)
+                    list.Add (FromValue (type.GetGenericArguments () [0], item));
+                return list;
+            }
+            return Convert.ChangeType (value, type, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Spark
             yield return StartCoroutine (assetRequest);
             Debug.Log ("Waiting for public assets.");
 
-            AssetQueryResponse response = JsonUtility.FromJson<AssetQueryResponse> (assetRequest.Response.DataAsText);
+            AssetQueryResponse response = Auth.FromJson<AssetQueryResponse> (assetRequest.Response.DataAsText);
 
             int total = response.count;
 
@@ -58,9 +58,9 @@ namespace Spark
 
                 sourceRequest.Callback = (request, sourceResponse) => {
                     string sourceString = sourceResponse.DataAsText;
-                    Sources parsedSources = JsonUtility.FromJson<Sources> (sourceString);
+                    Sources parsedSources = Auth.FromJson<Sources> (sourceString);
 
-                    Uri uri = new Uri ("https://sandbox.api.example/api/v1" + parsedSources.sources [0]._link);
+                    Uri uri = new Uri (Auth.ApiBase + parsedSources.sources [0]._link);
                     HTTPRequest structRequest = new HTTPRequest (uri, HTTPMethods.Get);
                     structRequest.AddHeader ("Authorization", "Bearer " + sparkAuth.GuestToken);
                     structRequest.DisableCache = false;
@@ -110,12 +110,12 @@ namespace Spark
             yield return StartCoroutine (request);
             Debug.Log (request.Response.DataAsText);
 
-            Files files = JsonUtility.FromJson<Files> (request.Response.DataAsText);
+            Files files = Auth.FromJson<Files> (request.Response.DataAsText);
             Debug.Log (files.files [0].file_id);
             HTTPRequest asset = GetCreateAssetRequest (sparkAuth.AccessToken, gallery, "ThingMaker Design Gallery Item", "ThingMaker Design Gallery Item");
             yield return StartCoroutine (asset);
 
-            Asset response = JsonUtility.FromJson<Asset> (asset.Response.DataAsText);
+            Asset response = Auth.FromJson<Asset> (asset.Response.DataAsText);
 
             int asset_id = response.asset_id;
             HTTPRequest update = GetAddFilesToAssetRequest (asset_id, files.files, sparkAuth.AccessToken);
@@ -140,7 +140,7 @@ namespace Spark
         public HTTPRequest GetFindTelretorSaveGameAssetRequest(string accessToken)
         {
             Uri uri = new Uri (
-                "https://sandbox.api.example/api/v1/members/" +
+                Auth.ApiBase + "/members/" +
                 sparkAuth.sparkMemberData.id + "/assets?q=" +
                 TelretorSaveGameIdentifier + "&app_only=true");
             HTTPRequest request = new HTTPRequest (uri, HTTPMethods.Get);
@@ -152,7 +152,7 @@ namespace Spark
         public HTTPRequest GetPublicTelretorAssets(string accessToken)
         {
             Uri uri = new Uri (
-                "https://sandbox.api.example/api/v1/assets/?app_only=true");
+                Auth.ApiBase + "/assets/?app_only=true");
             HTTPRequest request = new HTTPRequest (uri, HTTPMethods.Get);
             request.AddHeader ("Authorization", "Bearer " + accessToken);
             request.DisableCache = true;
@@ -166,7 +166,7 @@ namespace Spark
         {
 
             Uri uri = new Uri (
-                "https://sandbox.api.example/api/v1/files/upload");
+                Auth.ApiBase + "/files/upload");
             HTTPRequest request = new HTTPRequest (uri, HTTPMethods.Post);
             request.AddHeader ("Authorization", "Bearer " + accessToken);
 
@@ -191,7 +191,7 @@ namespace Spark
         {
 
             Uri uri = new Uri (
-                "https://sandbox.api.example/api/v1/assets");
+                Auth.ApiBase + "/assets");
 
             HTTPRequest request = new HTTPRequest (uri, HTTPMethods.Post);
             request.AddHeader ("Authorization", "Bearer " + accessToken);
@@ -213,7 +213,7 @@ namespace Spark
             builder.Remove (builder.Length - 1, 1);
 
             Uri uri = new Uri (
-                "https://sandbox.api.example/api/v1/assets/" +
+                Auth.ApiBase + "/assets/" +
                 assetID + "/sources?file_ids=" +
                 builder.ToString());
             HTTPRequest request = new HTTPRequest (uri, HTTPMethods.Post);
@@ -227,7 +227,7 @@ namespace Spark
         {
 
             Uri uri = new Uri (
-                "https://sandbox.api.example/api/v1/assets/" +
+                Auth.ApiBase + "/assets/" +
                 assetID);
             HTTPRequest request = new HTTPRequest (uri, HTTPMethods.Put);
             request.AddHeader ("Authorization", "Bearer " + accessToken);
@@ -242,7 +242,7 @@ namespace Spark
         public static HTTPRequest GetSourcesForAsset(string assetID, string accessToken)
         {
             Uri uri = new Uri (
-                "https://sandbox.api.example/api/v1/assets/" +
+                Auth.ApiBase + "/assets/" +
                 assetID + "/sources");
             HTTPRequest request = new HTTPRequest (uri, HTTPMethods.Get);
             request.AddHeader ("Authorization", "Bearer " + accessToken);
