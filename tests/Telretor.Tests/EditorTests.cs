@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using TelretorData;
 using UnityEngine;
@@ -72,5 +73,39 @@ public class EditorTests
 		Assert.True(Vector2.Distance(at + new Vector2(50, 25), BuildTests.Screen(bot.transform.position)) < 0.1f);
 		Assert.Equal(z - CameraConstants.pinchSpeed * 0.045f * Time.deltaTime, bot.transform.position.z, 3);
 		Assert.True(Quaternion.Angle(tilt, grid.rotation) < 0.1f);
+	}
+
+	[Fact]
+	public void SnapshotIsTakenSavedToTheGalleryAndMailed()
+	{
+		App.Launch(typeof(EditorTests), nameof(Snapshot), App.NewDataFolder());
+	}
+
+	public static void Snapshot(string data)
+	{
+		OpenNew(data);
+		BuildTests.Tap(new Vector2(330, 40)); // the snapshot button
+		App.Frames(20);
+		SnapshotPane pane = Object.FindObjectOfType<SnapshotPane>();
+		string shot = Assert.Single(Directory.GetFiles(Path.Combine(data, "Snapshots")));
+		Assert.True(pane.open);
+		Assert.Matches("^[0-9A-Z]{6}\\.png$", Path.GetFileName(shot));
+		Texture2D image = new Texture2D(2, 2);
+		image.LoadImage(File.ReadAllBytes(shot));
+		Assert.Equal(new[] { 512, 384 }, new[] { image.width, image.height }); // the screen's view at half size, shown in the pane
+		Assert.Equal(new[] { 512, 384 }, new[] { pane.snapshot.texture.width, pane.snapshot.texture.height });
+
+		BuildTests.Tap(new Vector2(340, 180)); // save: to the device's pictures
+		App.Frames(5);
+		string saved = Assert.Single(Directory.GetFiles(Path.Combine(NativeUtil.GetExternalStorageDirectory(), "ThingMakerDesign")));
+		Assert.Equal(new[] { "permissions: granted", "media store: " + saved, "toast: " + TKPLocalizationManager.Instance.GetTranslationForKey("SNAPSHOT_ALERT_SAVED_MESSAGE") }, NativeUtil.Shown);
+		Assert.Equal(new[] { shot }, Directory.GetFiles(Path.Combine(data, "Snapshots")));
+
+		BuildTests.Tap(new Vector2(260, 180)); // mail: the snapshot attached
+		Assert.EndsWith("<" + shot + ">", NativeUtil.Shown.Last());
+		Application.SetReachability(NetworkReachability.NotReachable);
+		BuildTests.Tap(new Vector2(260, 180));
+		Assert.Equal("alert: ThingMaker Design: Internet connection is not available. [OK]", NativeUtil.Shown.Last());
+		Assert.Equal(new[] { "screenshot_taken", "screenshot_saved", "screenshot_share_attempt" }, Upsight.Recorded.Select(e => e.Split(' ')[0]).Where(e => e.StartsWith("screenshot")));
 	}
 }
