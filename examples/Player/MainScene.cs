@@ -473,7 +473,7 @@ public static partial class Scenes
 		drawer.arc = 90f;
 		drawer.rootRadius = 0.08f;
 		drawer.levelWidth = 0.06f;
-		drawer.itemScale = 0.04f;
+		drawer.itemScale = 0.8f; // of a level's width
 		drawer.itemSpacing = 0.05f;
 		drawer.arcOffset = new Vector3(0f, 0f, -0.001f);
 		drawer.openTime = 0.3f;

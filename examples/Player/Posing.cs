@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The posing prefabs the app loads by path: the rotation gizmo, a ring about each of its axes ("x", "y", "z") that a
 /// finger turns, and the context sphere that opens it after a part was posed. Art is absent: the rings are thin
-/// colliders, the sphere a collider and a blank sprite, on the layer part picking ignores.
+/// colliders, the sphere a collider and a blank sprite, on the layer part picking ignores; and the context wheel's item that
+/// the gizmo opens with it.
 /// </summary>
 public static partial class Scenes
 {
@@ -27,6 +28,8 @@ public static partial class Scenes
 			sphere.layer = LayerMask.NameToLayer("Ignore");
 			contextSphere.sphere = sphere.AddComponent<SphereCollider>();
 		}));
+		// the context wheel's item, that its sprite sits on
+		Resources.Register("Context/Sprites/ContextItem", Scene.Prefab("ContextItem", go => go.AddComponent<Animator>()));
 	}
 
 	private static void Ring(GameObject gizmo, string axis, Vector3 size)
