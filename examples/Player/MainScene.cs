@@ -132,6 +132,7 @@ public static partial class Scenes
 	private static EnvironmentTransition Environment(GameObject gridCube, Skybox skybox)
 	{
 		EnvironmentTransition environment = Scene.Add<EnvironmentTransition>(gridCube);
+		environment.defaultForeground = 5; // the grid: a scene's ground until one is chosen (TelretorData.Scene's default)
 		GameObject background = Scene.Object("BackgroundSwapper", gridCube);
 		environment.backgroundSwapper = Scene.Add<EnvironmentMultiSwapper>(background);
 		environment.backgroundSwapper.holder = background.transform;

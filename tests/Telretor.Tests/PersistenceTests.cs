@@ -210,10 +210,7 @@ public class PersistenceTests
 		App.Frames(40);
 		// in the environment drawer: the ocean ground, then the backgrounds and the planet among them
 		foreach (string icon in new[] { "ocean", "bg", "planet" })
-		{
-			Tap(Object.FindObjectsOfType<GUITexture>().Single(g => g.name == "icon" && g.texture.name.StartsWith(icon + "_")).pixelInset.center);
-			App.Frames(30);
-		}
+			TapIcon(icon);
 		TelretorData.Scene scene = ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + Managers<ModelPersistence>().activeBotControl.ModelID + ".bin");
 		Assert.Equal(1, scene.ForegroundIndex);
 		Assert.Equal(1 << 1, scene.BackgroundIndex);
@@ -232,6 +229,32 @@ public class PersistenceTests
 		Assert.True(bot.ActiveBackground == 1 << 1 && environment.backgroundSwapper.objectActive == 1 << 1);
 		Assert.Equal(32, bot.ActiveBackgroundPositions.Length);
 		Assert.Equal(scene.rootPosition.Y, grid.transform.Find("RootReference").localPosition.y);
+	}
+
+	[Fact]
+	public void ASceneEditIsUndoneToTheGroundShownBeforeAndRedone()
+	{
+		App.Launch(typeof(PersistenceTests), nameof(SceneUndo), App.NewDataFolder());
+	}
+
+	public static void SceneUndo(string data)
+	{
+		Start(data);
+		TapModel(Focus());
+		BotControl bot = Managers<ModelPersistence>().activeBotControl;
+		Tap(new Vector2(620f, 42f)); // the scene-mode button
+		App.Frames(40);
+		int ground = bot.ActiveForeground;
+		Assert.NotEqual(1, ground);
+		TapIcon("ocean");
+		Assert.Equal(1, bot.ActiveForeground);
+		Tap(new Vector2(404f, 42f)); // undo
+		App.Frames(10);
+		Assert.Equal(ground, bot.ActiveForeground);
+		Assert.Equal(ground, ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + bot.ModelID + ".bin").ForegroundIndex);
+		Tap(new Vector2(476f, 42f)); // redo
+		App.Frames(10);
+		Assert.Equal(1, bot.ActiveForeground);
 	}
 
 	[Fact]
@@ -326,6 +349,13 @@ public class PersistenceTests
 	{
 		Tap(Camera.main.WorldToScreenPoint(entry.Model.GetComponentInChildren<Renderer>().bounds.center));
 		App.Frames(40);
+	}
+
+	// A drawer's icon, by the name of its texture
+	private static void TapIcon(string icon)
+	{
+		Tap(Object.FindObjectsOfType<GUITexture>().Single(g => g.name == "icon" && g.texture.name.StartsWith(icon + "_")).pixelInset.center);
+		App.Frames(30);
 	}
 
 	private static void TapButton(SelectorEntry entry, string button)
