@@ -427,6 +427,7 @@ public static partial class Scenes
 		realizer.partMaterial = new Material();
 		realizer.plateMaterial = new Material();
 		realizer.partScale = 1f / Const.PRINT_SIZE_RATIO; // plate millimetres to the wheel's units, as the parts' own
+		realizer.makeButtonGrayed = new Texture2D(1, 1);
 		GameObject wheel = Scene.Object("FerrisWheel");
 		wheel.transform.position = new Vector3(3f, 2.3f, 0f);
 		wheel.AddComponent<BoxCollider>();

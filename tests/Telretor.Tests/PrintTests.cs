@@ -10,23 +10,30 @@ public class PrintTests
 {
 	private const string Green = "PrintPaint_Default_AcidGreen";
 
-	// A figure in two colours made earlier: a white torso and arm, a green head and arm; opened in the editor
-	private static void Figure(string body)
+	// A figure in two colours made earlier (a white torso and arm, a green head and arm), then the launches of the bodies
+	private static void Figure(params string[] bodies)
 	{
 		Part torso = Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, 3, -1, -1 }), head = Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 });
-		Part left = Kit.FilePart(Kit.Arm, new Vector3(-0.5f, 0f, 0f), sockets: new[] { 0 }), right = Kit.FilePart(Kit.Arm, new Vector3(0.5f, 0f, 0f), sockets: new[] { 0 });
+		Part left = Kit.FilePart(Kit.Arm, new Vector3(-1f, 0.45f, 0f), sockets: new[] { 0 }), right = Kit.FilePart(Kit.Arm, new Vector3(1f, 0.45f, 0f), sockets: new[] { 0 });
 		head.PaintMaterial = right.PaintMaterial = Green;
-		BuildTests.Made(typeof(PrintTests), body, new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = { torso, head, left, right } });
+		string data = App.NewDataFolder();
+		App.Launch(typeof(BuildTests), nameof(BuildTests.NewModel), data);
+		var model = new Structure { Guid = File.ReadAllText(Path.Combine(data, "new-model")), Category = Structure.StructureCategory.CHARACTER, Parts = { torso, head, left, right } };
+		File.WriteAllBytes(Path.Combine(data, "Models", model.Guid + ".bin"), ProtoLoader.serializeProtoObject(model));
+		foreach (string body in bodies)
+			App.Launch(typeof(PrintTests), body, data);
 	}
 
 	private static StateControl State { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<StateControl>(); } }
 
 	// Starts the app with the kit, opens the model from the selector once it shows (a tap focuses it, the next opens it),
 	// and enters the print view with the realize button; the help shown the first time is closed
-	private static RealizerPane EnterPrint(string data)
+	private static RealizerPane EnterPrint(string data, System.Action kit = null)
 	{
 		App.Start(data);
 		Kit.Register();
+		if (kit != null)
+			kit();
 		App.Frames(40);
 		Vector2 at = BuildTests.Screen(Object.FindObjectOfType<SelectorEntry>().Model.GetComponentInChildren<Renderer>().bounds.center);
 		BuildTests.Tap(at);
@@ -64,6 +71,143 @@ public class PrintTests
 		App.Frames(90);
 		Assert.Equal(Modes.modelEditing, State.mode);
 		Assert.All(clones, c => Assert.True(c == null));
+	}
+
+	[Fact]
+	public void TappedPartsAllOrNoPartsAndSplitByColourLayThePlatesAgain()
+	{
+		Figure(nameof(IncludeExclude));
+	}
+
+	public static void IncludeExclude(string data)
+	{
+		RealizerPane realizer = EnterPrint(data);
+		PartControl[] parts = BuildTests.Bot.Parts.ToArray();
+		System.Func<PartControl, bool> home = p => Vector3.Distance(p.buildPlateClone.transform.position, p.transform.position) < 0.01f;
+		// the green head and arm tapped out of the print: their copies fly back into the model, one plate is left
+		BuildTests.Tap(BuildTests.Screen(parts[1].transform.position));
+		BuildTests.Tap(BuildTests.Screen(parts[3].transform.position));
+		App.Frames(60);
+		Assert.Single(realizer.ferrisWheel.GetCars());
+		Assert.Equal(new[] { false, true, false, true }, parts.Select(home));
+		Assert.Equal(2, realizer.NumPlaced);
+
+		BuildTests.Tap(new Vector2(240f, 50f)); // No parts: an empty plate, Make! greyed
+		App.Frames(60);
+		Assert.Equal(0, realizer.NumPlaced);
+		Assert.Single(realizer.ferrisWheel.GetCars());
+		Assert.All(parts, p => Assert.True(home(p)));
+		Assert.Same(realizer.makeButtonGrayed, GameObject.Find("MakeButton").GetComponent<GUITexture>().texture);
+
+		BuildTests.Tap(new Vector2(150f, 50f)); // All parts
+		App.Frames(60);
+		Assert.Equal(2, realizer.ferrisWheel.GetCars().Length);
+		BuildTests.Tap(new Vector2(60f, 50f)); // Split by colour off: all on one plate
+		App.Frames(60);
+		Assert.False(realizer.splitByColor);
+		Assert.Single(realizer.ferrisWheel.GetCars());
+		Assert.All(parts, p => Assert.False(home(p)));
+	}
+
+	// The print estimates a part prefab carries on its mesh's Displacer: grams and hours.minutes
+	private static void Estimate(string id, float grams, float time)
+	{
+		Displacer displacer = PartSupplier.GetPart(id).GetMeshFilterChild().AddComponent<Displacer>();
+		displacer.weight = grams;
+		displacer.time = time;
+	}
+
+	[Fact]
+	public void EstimatesAddThePlacedPartsTimesAndWeightsAtThePrintSize()
+	{
+		Figure(nameof(Estimates));
+	}
+
+	public static void Estimates(string data)
+	{
+		RealizerPane realizer = EnterPrint(data, () => { Estimate(Kit.Torso, 4f, 0.30f); Estimate(Kit.Head, 2f, 0.15f); Estimate(Kit.Arm, 1f, 0.10f); });
+		GUIText time = GameObject.Find("TimeText").GetComponent<GUIText>(), weight = GameObject.Find("WeightText").GetComponent<GUIText>();
+		// 30 + 15 + 10 + 10 minutes and 8 g at full size; the part size 75 % takes 0.55 of the time, 0.45 of the weight
+		Assert.Equal("0:35", time.text);
+		Assert.Equal("4 g", weight.text);
+		// the printer's time factor: a Replicator Mini takes 1.25 times as long
+		BuildTests.Tap(new Vector2(840f, 50f));
+		BuildTests.Tap(new Vector2(497f, 594f));
+		BuildTests.Tap(new Vector2(497f, 504f));
+		BuildTests.Tap(new Vector2(782f, 604f));
+		App.Frames(30);
+		Assert.Equal("0:44", time.text);
+		Assert.Equal("4 g", weight.text);
+		// the torso left out
+		BuildTests.Tap(BuildTests.Screen(BuildTests.Bot.Parts[0].transform.position));
+		App.Frames(30);
+		Assert.Equal("0:24", time.text);
+		Assert.Equal("2 g", weight.text);
+	}
+
+	// Text typed into the field last tapped
+	private static void Type(string text)
+	{
+		Input.TypeText(text);
+		App.Frames(1);
+	}
+
+	[Fact]
+	public void PrintSettingsAreSavedAndReadBackAndBadValuesRefused()
+	{
+		Figure(nameof(ChangeSettings), nameof(SettingsReadBack));
+	}
+
+	public static void ChangeSettings(string data)
+	{
+		RealizerPane realizer = EnterPrint(data);
+		SettingsPane settings = Object.FindObjectOfType<SettingsPane>();
+		BuildTests.Tap(new Vector2(840f, 50f)); // Settings
+		Assert.True(settings.open);
+		BuildTests.Tap(new Vector2(317f, 594f)); // the printer maker: Ultimaker, its first model
+		BuildTests.Tap(new Vector2(317f, 504f));
+		Assert.Equal("Ultimaker 2", settings.PrinterType);
+		App.Frames(30);
+		Assert.Equal(new Vector2(223f, 223f), realizer.plateDimensions);
+		BuildTests.Tap(new Vector2(317f, 594f)); // Other: a size of its own, in centimetres
+		BuildTests.Tap(new Vector2(317f, 464f));
+		BuildTests.Tap(new Vector2(472f, 524f));
+		BuildTests.Tap(new Vector2(262f, 524f));
+		Type("\b\b\b\b\b50"); // over 35 cm: refused
+		App.Frames(10);
+		Assert.Equal(new Vector2(223f, 223f), realizer.plateDimensions);
+		Type("\b\b4");
+		BuildTests.Tap(new Vector2(332f, 524f));
+		Type("\b\b\b\b\b4");
+		BuildTests.Tap(new Vector2(402f, 524f));
+		Type("\b\b\b\b\b4");
+		BuildTests.Tap(new Vector2(667f, 524f)); // the port: 0 refused, the default kept
+		Type("\b\b\b\b\b0");
+		Assert.Equal(2016, settings.fieldPort);
+		Type("\b2017");
+		BuildTests.Tap(new Vector2(667f, 594f)); // the output: Dropbox
+		BuildTests.Tap(new Vector2(667f, 504f));
+		BuildTests.Tap(new Vector2(782f, 604f)); // closed: saved
+		Assert.False(settings.open);
+		App.Frames(30);
+		Assert.Equal(new Vector2(40f, 40f), realizer.plateDimensions);
+		Assert.Equal("{\"maker\":\"Other\",\"type\":\"\",\"size\":[4,4,4],\"displayUnits\":\"cm\"}", MiniJSON.Json.Serialize(Settings(data)["printer"]));
+		var outputs = (Dictionary<string, object>)Settings(data)["outputs"];
+		Assert.Equal("dropbox", outputs["selected"]);
+		Assert.Equal(2017L, ((Dictionary<string, object>)outputs["localweb"])["port"]);
+	}
+
+	// The next start: the settings as saved; 4 cm plates hold all but the torso, which gets a red plate of its own
+	public static void SettingsReadBack(string data)
+	{
+		RealizerPane realizer = EnterPrint(data);
+		SettingsPane settings = Object.FindObjectOfType<SettingsPane>();
+		Assert.Equal(new object[] { "Other", new Vector3(4f, 4f, 4f), 0, SettingsPane.OUTPUT_DROPBOX, 2017 },
+			new object[] { settings.PrinterMaker, settings.PrinterSize, settings.units, settings.OutputType, settings.fieldPort });
+		GameObject[] plates = realizer.ferrisWheel.GetCars();
+		Assert.Equal(3, plates.Length);
+		Assert.Equal(new[] { realizer.failPlateColor, realizer.plateMaterial.color, realizer.plateMaterial.color }, plates.Select(p => realizer.ferrisWheel.GetCarFader(p).color));
+		Assert.True(Vector3.Distance(plates[0].transform.position, BuildTests.Bot.Parts[0].buildPlateClone.transform.position) < 1f);
 	}
 
 	private static Dictionary<string, object> Settings(string data)

@@ -115,6 +115,8 @@ namespace UnityEngine
                 CallAll("Update");
                 Resume(Coroutine.Wait.NextFrame);
                 CallAll("LateUpdate");
+                GUI.BeginFrame();
+                CallAll("OnGUI");
                 Resume(Coroutine.Wait.EndOfFrame);
                 ProcessDestroys();
                 ProcessSceneLoads();

@@ -100,11 +100,16 @@ namespace UnityEngine
         public GUISettings settings { get { return m_Settings; } }
     }
 
-    // Immediate-mode GUI: OnGUI is never called here; these draw nothing and report no interaction.
+    // Immediate-mode GUI: the engine calls OnGUI once a frame, after LateUpdate; nothing is drawn. A finger or the mouse let
+    // go in the frame is a click (GUI coordinates, y down from the top): the first enabled Button or TextField drawn under it
+    // takes it, as Unity's hot control does. The TextField clicked last has the keyboard: it takes the frame's typed text
+    // (Input.inputString, '\b' deleting a character) until a click lands elsewhere.
     public static class GUI
     {
         private static GUISkin s_Skin;
-        static GUI() { Engine.OnReset += () => { s_Skin = null; color = Color.white; }; }
+        private static Vector2? s_Click;
+        private static Rect? s_Focus;
+        static GUI() { Engine.OnReset += () => { s_Skin = null; color = Color.white; s_Click = null; s_Focus = null; }; }
 
         public static Color color { get; set; } = Color.white;
 
@@ -114,9 +119,37 @@ namespace UnityEngine
             set { s_Skin = value; }
         }
 
+        internal static void BeginFrame()
+        {
+            s_Click = null;
+            Vector2 p = Input.mousePosition;
+            bool up = Input.GetMouseButtonUp(0);
+            foreach (Touch t in Input.touches)
+                if (t.phase == TouchPhase.Ended) { p = t.position; up = true; break; }
+            if (!up) return;
+            s_Click = new Vector2(p.x, Screen.height - p.y);
+            s_Focus = null;
+        }
+
+        // Takes the frame's click if it lands in position
+        private static bool Clicked(Rect position)
+        {
+            if (s_Click == null || !position.Contains(s_Click.Value)) return false;
+            s_Click = null;
+            return true;
+        }
+
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, Texture image, GUIStyle style) { }
-        public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-        public static string TextField(Rect position, string text, GUIStyle style) { return text; }
+        public static bool Button(Rect position, string text, GUIStyle style) { return Clicked(position); }
+
+        public static string TextField(Rect position, string text, GUIStyle style)
+        {
+            if (Clicked(position)) s_Focus = position;
+            if (!s_Focus.Equals(position)) return text;
+            foreach (char c in Input.inputString)
+                text = c == '\b' ? text.Substring(0, Math.Max(0, text.Length - 1)) : text + c;
+            return text;
+        }
     }
 }

@@ -35,6 +35,7 @@ namespace UnityEngine
         private static Vector3 mouse;
         private static bool button0, button0LastFrame;
         private static float scroll;
+        private static string typed = "";
         private static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> keysLastFrame = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
@@ -53,6 +54,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !keysLastFrame.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !keys.Contains(key) && keysLastFrame.Contains(key); }
+
+        // The text typed in the frame; '\b' is a backspace
+        public static string inputString { get { return typed; } }
 
         public static float GetAxis(string axisName)
         {
@@ -82,8 +86,12 @@ namespace UnityEngine
             pressed.Add(key);
         }
 
+        // Stand-in only (host feed): text typed on the keyboard in the next frame ('\b' a backspace).
+        public static void TypeText(string text) { typed += text; }
+
         internal static void EndFrame()
         {
+            typed = "";
             button0LastFrame = button0;
             keysLastFrame.Clear();
             keysLastFrame.UnionWith(keys);
@@ -98,6 +106,7 @@ namespace UnityEngine
             mouse = Vector3.zero;
             button0 = button0LastFrame = false;
             scroll = 0f;
+            typed = "";
             keys.Clear();
             keysLastFrame.Clear();
             pressed.Clear();
