@@ -108,4 +108,43 @@ public class EditorTests
 		Assert.Equal("alert: ThingMaker Design: Internet connection is not available. [OK]", NativeUtil.Shown.Last());
 		Assert.Equal(new[] { "screenshot_taken", "screenshot_saved", "screenshot_share_attempt" }, Upsight.Recorded.Select(e => e.Split(' ')[0]).Where(e => e.StartsWith("screenshot")));
 	}
+
+	// A tap on an item of an open drawer level where it is shown (on the screen's part of it)
+	private static void TapItem(DrawerRoot drawer, int level, int index)
+	{
+		Rect r = drawer.levels[level].GetItems()[index].GetRect();
+		BuildTests.Tap(new Vector2(Mathf.Min(r.center.x, Screen.width - 2), Mathf.Min(r.center.y, Screen.height - 2)));
+		App.Frames(10);
+	}
+
+	[Fact]
+	public void EnvironmentDrawerSetsGroundBackgroundsSkyAndKitAndSavesTheScene()
+	{
+		App.Launch(typeof(EditorTests), nameof(Environment), App.NewDataFolder());
+	}
+
+	public static void Environment(string data)
+	{
+		OpenNew(data);
+		BotControl bot = BuildTests.Bot;
+		DrawerRoot drawer = GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().environDrawer;
+		BuildTests.Tap(new Vector2(620, 42)); // the scene-mode button: the environment drawer opens on the grounds, the first one set
+		App.Frames(30);
+		System.Func<TelretorData.Scene> saved = () => ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + bot.ModelID + ".bin");
+		TapItem(drawer, 2, 1); // ground: ocean
+		TapItem(drawer, 1, 1); // backgrounds: moon, stars, the moon again off
+		TapItem(drawer, 2, 0);
+		TapItem(drawer, 2, 2);
+		TapItem(drawer, 2, 0);
+		TapItem(drawer, 1, 2); // skies (the first one set), then red
+		TapItem(drawer, 2, 3);
+		Assert.Equal(new[] { 1, 1 << 2, 3 }, new[] { bot.ActiveForeground, bot.ActiveBackground, bot.ActiveSky });
+		Assert.Equal(new[] { 1, 1 << 2, 3 }, new[] { saved().ForegroundIndex, saved().BackgroundIndex, saved().SkyIndex });
+		TapItem(drawer, 0, 1); // kits: desert (its ground, its sky, no background)
+		TapItem(drawer, 1, 4);
+		Assert.Equal(new[] { 4, 0, 1 }, new[] { bot.ActiveForeground, bot.ActiveBackground, bot.ActiveSky });
+		Assert.Equal(new[] { 4, 0, 1 }, new[] { saved().ForegroundIndex, saved().BackgroundIndex, saved().SkyIndex });
+		Assert.Equal(new[] { "foregrounds none True", "foregrounds ocean True", "backgrounds moon True", "backgrounds stars True", "backgrounds moon False", "skies green True", "skies red True", "kits desert True" },
+			Upsight.Recorded.Where(e => e.StartsWith("environment_modified")).Select(e => string.Join(" ", ((System.Collections.IDictionary)MiniJSON.Json.Deserialize(e.Substring(e.IndexOf(' ')))).Values.Cast<object>())));
+	}
 }
