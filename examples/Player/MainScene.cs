@@ -80,22 +80,22 @@ public static partial class Scenes
 		gui.backButton = Pane<ButtonPane>("BackButton", null, 10, 678, 80, 80);
 		BottomCenterButtons bottom = BottomButtons(realizer, snapshot);
 
-		gui.partDrawer = Drawer<PartDrawerRoot>("PartDrawer", DrawerRoot.AnchorPosition.TopRight, 180f);
+		gui.partDrawer = Drawer<PartDrawerRoot>("PartDrawer", DrawerRoot.AnchorPosition.TopRight, 270f);
 		Scene.Set(gui.partDrawer, "jewelryIcon", Scene.Object("JewelryIcon", gui.partDrawer.gameObject));
 		Scene.Set(gui.partDrawer, "characterIcon", Scene.Object("CharacterIcon", gui.partDrawer.gameObject));
-		gui.modifyDrawer = Drawer<ModDrawerRoot>("ModifyDrawer", DrawerRoot.AnchorPosition.BotRight, 90f);
-		EnvironDrawerRoot environDrawer = Drawer<EnvironDrawerRoot>("EnvironDrawer", DrawerRoot.AnchorPosition.TopRight, 180f);
+		gui.modifyDrawer = Drawer<ModDrawerRoot>("ModifyDrawer", DrawerRoot.AnchorPosition.BotRight, 0f);
+		EnvironDrawerRoot environDrawer = Drawer<EnvironDrawerRoot>("EnvironDrawer", DrawerRoot.AnchorPosition.TopRight, 270f);
 		environDrawer.gameObject.tag = Tags.ENV_DRAWER;
 		environDrawer.environmentTransition = environment;
 		environDrawer.kitBackgrounds = new int[6]; // the background field of each of the six environment kits: none
 		gui.environDrawer = environDrawer;
-		PoseDrawerRoot poseDrawer = Drawer<PoseDrawerRoot>("PoseDrawer", DrawerRoot.AnchorPosition.BotLeft, 0f);
+		PoseDrawerRoot poseDrawer = Drawer<PoseDrawerRoot>("PoseDrawer", DrawerRoot.AnchorPosition.BotLeft, 90f);
 		// the saved-pose icons are composited at the snapshot's size
 		poseDrawer.selectionMask = new Texture2D(120, 120);
 		poseDrawer.selectedOverlay = new Texture2D(120, 120);
 		poseDrawer.unselectedOverlay = new Texture2D(120, 120);
 		gui.poseDrawer = poseDrawer;
-		PropDrawerRoot propDrawer = Drawer<PropDrawerRoot>("PropDrawer", DrawerRoot.AnchorPosition.TopLeft, 270f);
+		PropDrawerRoot propDrawer = Drawer<PropDrawerRoot>("PropDrawer", DrawerRoot.AnchorPosition.TopLeft, 180f);
 		propDrawer.m_pControl = placement;
 		gui.propDrawer = propDrawer;
 		texPaint.selWheel_ = gui.modifyDrawer;
@@ -463,7 +463,8 @@ public static partial class Scenes
 		return realizer;
 	}
 
-	// A drawer: a wheel of items in a screen corner whose levels (DrawerLevel) open around it
+	// A drawer: a wheel of items in a screen corner whose levels (DrawerLevel) open around it; its items are laid from arcStart
+	// (degrees clockwise from up) a quarter turn counterclockwise (negative arc and spacing), across the screen's corner
 	private static T Drawer<T>(string name, DrawerRoot.AnchorPosition anchor, float arcStart) where T : DrawerRoot
 	{
 		GameObject go = Scene.Object(name);
@@ -472,11 +473,11 @@ public static partial class Scenes
 		T drawer = Scene.Add<T>(go);
 		drawer.anchor = anchor;
 		drawer.arcStart = arcStart;
-		drawer.arc = 90f;
+		drawer.arc = -90f;
 		drawer.rootRadius = 0.08f;
 		drawer.levelWidth = 0.06f;
 		drawer.itemScale = 0.8f; // of a level's width
-		drawer.itemSpacing = 0.05f;
+		drawer.itemSpacing = -0.05f;
 		drawer.arcOffset = new Vector3(0f, 0f, -0.001f);
 		drawer.openTime = 0.3f;
 		drawer.closeTime = 0.3f;
