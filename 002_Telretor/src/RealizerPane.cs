@@ -1571,6 +1571,8 @@ public class RealizerPane : Controller
         Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
         CancelMeshRequests();
+        if (GetComponent<WebServer>() != null)
+            GetComponent<WebServer>().StopServer();
 
         if (uploader != null)
         {
@@ -2109,8 +2111,8 @@ public class RealizerPane : Controller
         // chop off the prefix (what printpaint names all materials with, here)
         string colorName = fullName.Substring("PrintPaint_Default_".Length);
 
-        if (colorName == "_AcidGreen") { 
-            colorName = "_MintGreen";
+        if (colorName == "AcidGreen") { 
+            colorName = "MintGreen";
         }
         return colorName;
     }
@@ -2545,7 +2547,7 @@ public class RealizerPane : Controller
         // make shelf heights
         for (i = 1; i < numPlates; ++i)
         {
-            PiecePlace[] plate = layout[0];
+            PiecePlace[] plate = layout[i];
             float maxHeight = 0f;
             for (int j = 0; j < plate.Length; j++) {
                 maxHeight = Mathf.Max(maxHeight, plate[j].extent.y * Const.PART_SIZES[partSize]);

@@ -84,8 +84,12 @@ public class PrintTests
 		RealizerPane realizer = EnterPrint(data);
 		PartControl[] parts = BuildTests.Bot.Parts.ToArray();
 		System.Func<PartControl, bool> home = p => Vector3.Distance(p.buildPlateClone.transform.position, p.transform.position) < 0.01f;
-		// the green head and arm tapped out of the print: their copies fly back into the model, one plate is left
+		// the green head and arm tapped out of the print: their copies fly back into the model, one plate is left;
+		// without the head the green plate's shelf is lower, down to its arm
+		System.Func<float> shelf = () => realizer.ferrisWheel.GetCarPosition(realizer.ferrisWheel.GetCars()[1], Time.time + 9f).y;
+		float high = shelf();
 		BuildTests.Tap(BuildTests.Screen(parts[1].transform.position));
+		Assert.True(shelf() < high);
 		BuildTests.Tap(BuildTests.Screen(parts[3].transform.position));
 		App.Frames(60);
 		Assert.Single(realizer.ferrisWheel.GetCars());
@@ -208,6 +212,52 @@ public class PrintTests
 		Assert.Equal(3, plates.Length);
 		Assert.Equal(new[] { realizer.failPlateColor, realizer.plateMaterial.color, realizer.plateMaterial.color }, plates.Select(p => realizer.ferrisWheel.GetCarFader(p).color));
 		Assert.True(Vector3.Distance(plates[0].transform.position, BuildTests.Bot.Parts[0].buildPlateClone.transform.position) < 1f);
+	}
+
+	// A request of the app's web server answered while the app runs its frames
+	private static T Fetch<T>(System.Threading.Tasks.Task<T> request)
+	{
+		for (int i = 0; i < 2000 && !request.IsCompleted; i++)
+		{
+			App.Frames(1);
+			System.Threading.Thread.Sleep(2);
+		}
+		return request.Result;
+	}
+
+	[Fact]
+	public void MakeServesThePlatesZipsOfStlAndManifestOnThisMachineUntilCancelled()
+	{
+		Figure(nameof(MakeLocalWeb));
+	}
+
+	public static void MakeLocalWeb(string data)
+	{
+		RealizerPane realizer = EnterPrint(data);
+		PlayerPrefs.SetString(TPNetUtils.LOCAL_IP_KEY, "127.0.0.1");
+		BuildTests.Tap(new Vector2(60f, 50f)); // not split by colour: one plate
+		BuildTests.Tap(new Vector2(940f, 50f)); // Make!
+		Assert.EndsWith(" http://127.0.0.1:2016", GameObject.Find("URLText").GetComponent<GUIText>().text);
+		using (var http = new System.Net.Http.HttpClient { Timeout = System.TimeSpan.FromSeconds(10) })
+		{
+			string page = Fetch(http.GetStringAsync("http://127.0.0.1:2016/"));
+			string plate = System.Text.RegularExpressions.Regex.Match(page, "<a href=\"(ThingMaker_Design_[0-9_]+_S-75.zip)\">").Groups[1].Value;
+			Assert.Contains("(4 part/s)", page);
+			var zip = new System.IO.Compression.ZipArchive(new MemoryStream(Fetch(http.GetByteArrayAsync("http://127.0.0.1:2016/" + plate))));
+			string[] stl = { "Torso_White.stl", "Head_MintGreen.stl", "Arm_1_White.stl", "Arm_2_MintGreen.stl" };
+			Assert.Equal(new[] { "manifest.json" }.Concat(stl), zip.Entries.Select(e => e.FullName));
+			var manifest = (Dictionary<string, object>)MiniJSON.Json.Deserialize(new StreamReader(zip.GetEntry("manifest.json").Open()).ReadToEnd());
+			Assert.Equal(stl, ((Dictionary<string, object>)manifest["objects"]).Keys);
+			// binary STL: 80 bytes of header, the triangle count, 50 bytes a triangle; the torso at 75 % in millimetres
+			var torso = new BinaryReader(new MemoryStream(new BinaryReader(zip.GetEntry(stl[0]).Open()).ReadBytes(1000)));
+			torso.ReadBytes(80);
+			Assert.Equal(12u, torso.ReadUInt32());
+			var corners = Enumerable.Range(0, 12).SelectMany(t => { torso.ReadBytes(12); var v = Enumerable.Range(0, 3).Select(k => new Vector3(torso.ReadSingle(), torso.ReadSingle(), torso.ReadSingle())).ToArray(); torso.ReadInt16(); return v; }).ToArray();
+			Assert.Equal(new Vector3(37.5f, 45f, 22.5f), corners.Aggregate(Vector3.Max) - corners.Aggregate(Vector3.Min));
+
+			BuildTests.Tap(new Vector2(512f, 294f)); // Cancel: the server stops
+			Assert.ThrowsAny<System.Exception>(() => Fetch(http.GetStringAsync("http://127.0.0.1:2016/")));
+		}
 	}
 
 	private static Dictionary<string, object> Settings(string data)
