@@ -3,8 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The posing prefabs the app loads by path: the rotation gizmo, a ring about each of its axes ("x", "y", "z") that a
 /// finger turns, and the context sphere that opens it after a part was posed. Art is absent: the rings are thin
-/// colliders, the sphere a collider and a blank sprite, on the layer part picking ignores; and the context wheel's item that
-/// the gizmo opens with it.
+/// colliders, the sphere a collider and a blank sprite, on the layer part picking ignores; the context wheel's item that
+/// the gizmo opens with it, and the Modify gizmo's place for a variant of the part (a collider a finger taps).
 /// </summary>
 public static partial class Scenes
 {
@@ -30,6 +30,11 @@ public static partial class Scenes
 		}));
 		// the context wheel's item, that its sprite sits on
 		Resources.Register("Context/Sprites/ContextItem", Scene.Prefab("ContextItem", go => go.AddComponent<Animator>()));
+		Resources.Register("Poser/ModifyGizmoStateIndicator", Scene.Prefab("ModifyGizmoStateIndicator", go =>
+		{
+			go.layer = LayerMask.NameToLayer("Ignore");
+			go.AddComponent<SphereCollider>().radius = 0.25f;
+		}));
 	}
 
 	private static void Ring(GameObject gizmo, string axis, Vector3 size)

@@ -323,4 +323,54 @@ public class BuildTests
 		App.Frames(120);
 		Assert.Equal(Color.red, arm.mesh.materials[0].color);
 	}
+
+	[Fact]
+	public void TheContextWheelDuplicatesAPartWithItsChildrenAndSwapsAPartForItsVariantKeepingItsConnections()
+	{
+		Made(typeof(BuildTests), nameof(DuplicateAndModify), PoseTests.Figure());
+	}
+
+	public static void DuplicateAndModify(string data)
+	{
+		BotControl bot = PoseTests.Open(data);
+		PartControl torso = bot.Parts[0], leg = bot.Parts[4], shin = bot.Parts[8], right = bot.Parts[5], rshin = bot.Parts[9];
+		System.Func<string, Vector2> item = sprite => Screen(Object.FindObjectsOfType<SpriteRenderer>().Single(s => s.sprite.name == sprite).transform.position);
+		System.Func<Structure> saved = () => ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin");
+		// the left leg tapped, then the wheel's Duplicate: a copy of it and its shin floats beside the figure
+		Tap(Screen(leg.transform.position));
+		Tap(item("Duplicate"));
+		App.Frames(60);
+		PartControl copy = bot.FloatingParts[0], shinCopy = bot.FloatingParts[1];
+		Assert.Equal(new[] { Kit.Leg, Kit.Leg }, bot.FloatingParts.Select(p => p.PartID));
+		Assert.True(copy != leg && shinCopy != shin && copy.ParentPart == null);
+		Assert.Same(shinCopy, copy.JointConnections[0]);
+		Assert.Same(copy, shinCopy.SocketConnections[0]);
+		Assert.True(Vector3.Distance(copy.JointTransforms[0].position, shinCopy.Sockets[0].position) < 1e-3f);
+		Assert.Same(leg, torso.JointConnections[3]);
+		Assert.Same(shin, leg.JointConnections[0]);
+		Assert.Equal(new[] { false, true, true }, saved().Parts.Skip(9).Select(p => p.Floating));
+		Assert.Equal(new[] { 1, -1 }, saved().Parts.Skip(10).Select(p => p.JointConnectedParts.Single())); // floating parts' indices among the floating
+		// the right leg tapped, then Modify and its variant: the long leg takes its place on the hip and holds its shin
+		Vector3 hip = right.Sockets[0].position;
+		Quaternion turn = right.transform.rotation;
+		Tap(Screen(right.transform.position));
+		Tap(item("Modify"));
+		Tap(Screen(Object.FindObjectsOfType<SphereCollider>().Single(c => c.name.StartsWith("ModifyGizmoStateIndicator")).transform.position));
+		App.Frames(30);
+		PartControl swapped = bot.Parts[5];
+		Assert.True(right == null);
+		Assert.Equal(Kit.LongLeg, swapped.PartID);
+		Assert.True(Vector3.Distance(hip, swapped.Sockets[0].position) < 1e-3f && Quaternion.Angle(turn, swapped.transform.rotation) < 0.1f);
+		Assert.Same(swapped, torso.JointConnections[4]);
+		Assert.Same(torso, swapped.SocketConnections[0]);
+		Assert.Same(rshin, swapped.JointConnections[0]);
+		Assert.Same(swapped, rshin.SocketConnections[0]);
+		Assert.Same(swapped, rshin.ParentPart);
+		Assert.True(Vector3.Distance(swapped.JointTransforms[0].position, rshin.Sockets[0].position) < 1e-3f);
+		Structure file = saved();
+		Assert.Equal(new[] { Kit.Leg, Kit.LongLeg }, file.Parts.Skip(4).Take(2).Select(p => p.PartName));
+		Assert.Equal(new[] { 0, 9 }, file.Parts[5].SocketConnectedParts.Concat(file.Parts[5].JointConnectedParts));
+		Assert.Equal(new[] { 5 }, file.Parts[9].SocketConnectedParts);
+		Assert.Equal(5, file.Parts[0].JointConnectedParts[4]);
+	}
 }

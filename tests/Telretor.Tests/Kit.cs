@@ -10,11 +10,12 @@ using UnityEngine;
 /// (MeshFilter, MeshRenderer) and an empty child per connector (a loose part's DestroyAfterTimer on the root too)
 /// and the paints white and red, registered where PartSupplier loads it
 /// (Kits/0/Prefabs/&lt;id&gt;), with the part drawer's part lists of the starter kits naming them.
-/// Connector directions point out of the part; a joint meets a socket.
+/// Connector directions point out of the part; a joint meets a socket. The leg and a long leg are each other's variant
+/// (replacementParts), their meshes' Displacer carrying their id as the app's prefabs do.
 /// </summary>
 public static class Kit
 {
-	public const string Torso = "00101", Head = "00102", Arm = "00103", Leg = "00104";
+	public const string Torso = "00101", Head = "00102", Arm = "00103", Leg = "00104", LongLeg = "00105";
 	public const string Link = "00201", Clasp = "00202", Charm = "00203";
 	public const string Paint = "PrintPaint_Default_White", Red = "PrintPaint_Default_Red";
 
@@ -41,7 +42,8 @@ public static class Kit
 			J(0f, 0.6f, up, fwd), J(-0.5f, 0.45f, left, up), J(0.5f, 0.45f, right, up), J(-0.3f, -0.6f, down, fwd), J(0.3f, -0.6f, down, fwd));
 		Prefab(Head, PartControl.PartType.HEAD, new Vector3(0.6f, 0.6f, 0.6f), false, null, S(0f, -0.3f, down, fwd));
 		Prefab(Arm, PartControl.PartType.LIMB, new Vector3(0.3f, 1f, 0.3f), true, null, S(0f, 0.5f, up, fwd), J(0f, -0.5f, down, fwd));
-		Prefab(Leg, PartControl.PartType.LIMB, new Vector3(0.35f, 1.2f, 0.35f), true, null, S(0f, 0.6f, up, fwd), J(0f, -0.6f, down, fwd));
+		Prefab(Leg, PartControl.PartType.LIMB, new Vector3(0.35f, 1.2f, 0.35f), true, p => Variant(p, 104, LongLeg), S(0f, 0.6f, up, fwd), J(0f, -0.6f, down, fwd));
+		Prefab(LongLeg, PartControl.PartType.LIMB, new Vector3(0.35f, 1.6f, 0.35f), true, p => Variant(p, 105, Leg), S(0f, 0.8f, up, fwd), J(0f, -0.8f, down, fwd));
 		// link: a socket at one end, a joint at the other, a slot for a charm below
 		Prefab(Link, PartControl.PartType.JEWELRY, new Vector3(0.6f, 0.25f, 0.1f), false, p => p.slotJoints = new[] { 1 },
 			J(0.3f, 0f, right, up), J(0f, -0.125f, down, fwd), S(-0.3f, 0f, left, up));
@@ -105,6 +107,15 @@ public static class Kit
 				more(part);
 			return go;
 		}));
+	}
+
+	// A part the context wheel's Modify swaps for its variant (by the id its Displacer holds; no displacement map)
+	private static void Variant(AtomicPart part, int id, string variant)
+	{
+		typeof(PartControl).GetField("replacementParts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(part, new[] { variant });
+		Displacer displacer = part.gameObject.GetMeshFilterChild().AddComponent<Displacer>();
+		displacer.partID = id;
+		displacer.wTiles = displacer.hTiles = 0;
 	}
 
 	private static Transform Child(GameObject parent, string name, Vector3 at)
