@@ -786,6 +786,12 @@ public class RealizerPane : Controller
 
         showedPrintHelp = settings.showedPrintHelp;
 
+        if (sprueUIPrefab != null)
+        {
+            sprueUI = (GameObject)UnityEngine.Object.Instantiate(sprueUIPrefab);
+            sprueUI.GetComponent<SprueUI>().realizer = this;
+        }
+
         EventMessenger.AddListener<ActiveStructureChangedEvent>(OnActiveStructureChanged);
 
         GameObject audio = GameObject.FindWithTag(Tags.AUDIO);
@@ -1350,6 +1356,8 @@ public class RealizerPane : Controller
     {
         uploadPane.open = true;
         this.plates = geoms;
+        string path = string.IsNullOrEmpty(settings.LocalFilePath) ? Application.persistentDataPath : settings.LocalFilePath;
+        this.uploadThreads.EnqueueTask(() => SavePlatesLocally(path));
     }
 
     private void SavePlatesLocally(string path)
@@ -1364,6 +1372,7 @@ public class RealizerPane : Controller
         {
             var archiveStreamer = new ArchiveStreamer(this.plates[i], null);
             byte[] bytes = archiveStreamer.GetArchive();
+            File.WriteAllBytes(Path.Combine(path, plateFileNames[i] + ".zip"), bytes);
         }
 
         this.plates.Clear();

@@ -440,6 +440,23 @@ public static partial class Scenes
 		Scene.Button("ClosePrintHelp", help, () => help.SetActive(false));
 		help.SetActive(false);
 		Scene.Set(realizer, "printModeHelp", help);
+		// the sprue screen's controls: its toggle, Print sprues, and a label, slider and value field for each setting
+		realizer.sprueUIPrefab = Scene.Prefab("SprueUI", ui =>
+		{
+			SprueUI sprueUI = Scene.Add<SprueUI>(ui);
+			sprueUI.uiToggle = Scene.Object("SprueToggle", ui).AddComponent<Toggle>();
+			sprueUI.printSprueButton = Scene.Object("PrintSprues", ui).AddComponent<Button>();
+			SmartPartUIManager controls = Scene.Add<SmartPartUIManager>(ui);
+			controls.labels = new Text[12];
+			controls.sliders = new Slider[12];
+			controls.valueFields = new InputField[12];
+			for (int i = 0; i < 12; i++)
+			{
+				controls.labels[i] = Scene.Text("SprueLabel" + i, ui);
+				controls.sliders[i] = Scene.Object("SprueSlider" + i, ui).AddComponent<Slider>();
+				controls.valueFields[i] = Scene.Object("SprueValue" + i, ui).AddComponent<InputField>();
+			}
+		});
 
 		SlidePane layout = Pane<SlidePane>("LayoutPane", go, 0, 0, 1024, 100);
 		Gui("MakeButton", layout.gameObject, 900, 10, 80, 80);

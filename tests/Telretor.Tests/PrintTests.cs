@@ -32,6 +32,7 @@ public class PrintTests
 	{
 		App.Start(data);
 		Kit.Register();
+		Resources.Register("Materials/PrintPaint/Default/" + Green, new Material { name = Green, color = new Color(0.5f, 1f, 0.5f) });
 		if (kit != null)
 			kit();
 		App.Frames(40);
@@ -258,6 +259,49 @@ public class PrintTests
 			BuildTests.Tap(new Vector2(512f, 294f)); // Cancel: the server stops
 			Assert.ThrowsAny<System.Exception>(() => Fetch(http.GetStringAsync("http://127.0.0.1:2016/")));
 		}
+	}
+
+	[Fact]
+	public void SpruesForEachPaintFollowTheirSlidersAndPrintToZips()
+	{
+		Figure(nameof(Sprues));
+	}
+
+	public static void Sprues(string data)
+	{
+		RealizerPane realizer = EnterPrint(data);
+		Player.Press("SprueToggle");
+		App.Frames(5);
+		// a sprue for each paint, holding copies of its parts; the model and the wheel hidden; a slider for each setting
+		MeshFilter[] sprues = Object.FindObjectsOfType<Telretor.SpruePart>().Select(p => p.GetComponent<MeshFilter>()).ToArray();
+		Assert.Equal(new[] { Kit.Paint, Green }, sprues.Select(p => p.GetComponent<MeshRenderer>().sharedMaterial.name));
+		Assert.False(realizer.ferrisWheel.gameObject.activeSelf || BuildTests.Bot.Parts[0].gameObject.activeSelf);
+		Assert.Equal("Radius", GameObject.Find("SprueLabel0").GetComponent<UnityEngine.UI.Text>().text);
+		UnityEngine.UI.Slider radius = GameObject.Find("SprueSlider0").GetComponent<UnityEngine.UI.Slider>();
+		Assert.Equal(5f, radius.value);
+		Vector3[] thin = sprues.Select(p => p.sharedMesh.bounds.size).ToArray();
+		radius.value = 8f;
+		App.Frames(2);
+		Assert.All(sprues.Select((p, i) => p.sharedMesh.bounds.size.z > thin[i].z), Assert.True);
+
+		// Print sprues: a zip of binary STL for each sprue, its parts and the sprue itself, in the app's folder
+		Player.Press("PrintSprues");
+		for (int i = 0; i < 500 && Directory.GetFiles(data, "*.zip").Length < 2; i++)
+		{
+			App.Frames(1);
+			System.Threading.Thread.Sleep(2);
+		}
+		App.Frames(5);
+		string[] zips = Directory.GetFiles(data, "*.zip").Select(Path.GetFileName).OrderBy(f => f).ToArray();
+		Assert.Matches("^ThingMaker_Design_[0-9_]+_01_S-75_White.zip$", zips[0]);
+		Assert.EndsWith("_02_S-75_MintGreen.zip", zips[1]);
+		foreach (string zip in zips)
+		{
+			var entries = new System.IO.Compression.ZipArchive(File.OpenRead(Path.Combine(data, zip))).Entries;
+			Assert.Equal(new[] { "0.stl", "1.stl", "sprue.stl" }, entries.Select(e => e.FullName));
+			Assert.All(entries, e => Assert.Equal(84 + 50 * new BinaryReader(e.Open()).ReadBytes(84).Skip(80).Select((b, k) => b << (8 * k)).Sum(), e.Length));
+		}
+		Assert.True(realizer.ferrisWheel.gameObject.activeSelf);
 	}
 
 	private static Dictionary<string, object> Settings(string data)
