@@ -27,11 +27,13 @@ public enum Modes
 	EditPose = modelEditing,
 	EDIT_MODE = modelEditing,
 	Build = modelEditing,
+	MODEL_VIEW = modelEditing,	// GridCube: the grid moves between the model's and the scene's views
 
 	// The scene editor.
 	SCENE_EDITOR = sceneEditing,
 	EDIT_SCENE = sceneEditing,
 	SceneCustomize = sceneEditing,
+	PART_VIEW = sceneEditing,
 
 	// The detail view of one part (the "3D view", painted and textured there).
 	PART_DETAIL = detailView,
@@ -68,9 +70,7 @@ public enum Modes
 	VARIATIONS,
 	PAINT,
 	MODIFY,
-	MODEL_VIEW,
 	POSE_VIEW,
-	PART_VIEW,
 	Play,
 	Stage,
 	Stow,

@@ -13,8 +13,11 @@ public static partial class Scenes
 	private static void BuildMain()
 	{
 		GameObject camera = Scene.Object("Main Camera", null, Tags.MAIN_CAMERA);
-		camera.AddComponent<Camera>();
+		Camera view = camera.AddComponent<Camera>();
 		camera.transform.position = new Vector3(0f, 2.3f, -7f);
+		// the grid's own camera: draws the grid (layers Grid, Extends) in the model editor
+		Camera gridView = Scene.Object("Grid Camera", camera).AddComponent<Camera>();
+		gridView.cullingMask = LayerMask.GetMask("Grid", "Extends");
 		GameObject skyboxCamera = Scene.Object("Skybox Camera");
 		skyboxCamera.AddComponent<Camera>();
 		Skybox skybox = skyboxCamera.AddComponent<Skybox>();
@@ -49,7 +52,9 @@ public static partial class Scenes
 		persistence.floatingHolder = Scene.Object("FloatingHolder");
 
 		GameObject gridCube = Scene.Object("GridCube", null, Tags.GRID_CUBE);
-		Scene.Add<GridCube>(gridCube);
+		GridCube grid = Scene.Add<GridCube>(gridCube);
+		grid.m_gridCamera = gridView;
+		grid.m_defaultCamera = view;
 		gridCube.AddComponent<Animator>();
 		Scene.Object("PlacementGrid", gridCube);
 		Scene.Object("RootReference", gridCube);
@@ -79,6 +84,10 @@ public static partial class Scenes
 		gui.snapshotPane = snapshot;
 		gui.backButton = Pane<ButtonPane>("BackButton", null, 10, 678, 80, 80);
 		BottomCenterButtons bottom = BottomButtons(realizer, snapshot);
+		SceneModelSelector sceneModel = Scene.Add<SceneModelSelector>(Scene.Object("SceneModelSelector"));
+		// the button usable while the model is edited leads to the scene editor, and the other way round
+		sceneModel.modelSelectButton = Scene.Button("SceneEditorButton", sceneModel.gameObject, sceneModel.EnterSceneEditor);
+		sceneModel.sceneSelectButton = Scene.Button("ModelEditorButton", sceneModel.gameObject, sceneModel.EnterModelEditor);
 
 		gui.partDrawer = Drawer<PartDrawerRoot>("PartDrawer", DrawerRoot.AnchorPosition.TopRight, 270f);
 		Scene.Set(gui.partDrawer, "jewelryIcon", Scene.Object("JewelryIcon", gui.partDrawer.gameObject));

@@ -147,4 +147,44 @@ public class EditorTests
 		Assert.Equal(new[] { "foregrounds none True", "foregrounds ocean True", "backgrounds moon True", "backgrounds stars True", "backgrounds moon False", "skies green True", "skies red True", "kits desert True" },
 			Upsight.Recorded.Where(e => e.StartsWith("environment_modified")).Select(e => string.Join(" ", ((System.Collections.IDictionary)MiniJSON.Json.Deserialize(e.Substring(e.IndexOf(' ')))).Values.Cast<object>())));
 	}
+
+	[Fact]
+	public void SceneEditorToggleMovesTheGridBetweenTheModelsAndTheScenesViews()
+	{
+		App.Launch(typeof(EditorTests), nameof(SceneToggle), App.NewDataFolder());
+	}
+
+	public static void SceneToggle(string data)
+	{
+		OpenNew(data);
+		Transform grid = GameObject.FindWithTag(Tags.GRID_CUBE).transform, root = GameObject.FindWithTag(Tags.ROOT).transform;
+		GridCube cube = grid.GetComponent<GridCube>();
+		SceneModelSelector toggle = Object.FindObjectOfType<SceneModelSelector>();
+		int gridLayers = LayerMask.GetMask("Grid", "Extends");
+		Vector3 modelRoot = root.position, modelGrid = grid.position;
+		Player.Press("SceneEditorButton");
+		App.Frames(20);
+		Assert.Equal(Modes.sceneEditing, State.mode);
+		Assert.True(toggle.sceneSelectButton.interactable && !toggle.modelSelectButton.interactable); // only the way back takes a press
+		// at the transition's end the scene camera draws the grid, not the grid's own camera
+		Assert.Equal(gridLayers, cube.m_defaultCamera.cullingMask & gridLayers);
+		Assert.Equal(0, cube.m_gridCamera.cullingMask & gridLayers);
+		// the view zoomed in the scene editor; the model editor's view comes back, and the scene's when it is entered again
+		Input.SetMouse(new Vector3(512, 384, 0), false);
+		Input.SetScroll(0.1f);
+		App.Frames(1);
+		Vector3 sceneRoot = root.position, sceneGrid = grid.position;
+		Assert.True(sceneRoot.z < modelRoot.z - 0.5f);
+		Player.Press("ModelEditorButton");
+		App.Frames(5);
+		Assert.Equal(Modes.modelEditing, State.mode);
+		Assert.True(root.position.z > sceneRoot.z && root.position.z < modelRoot.z);
+		App.Frames(15);
+		Assert.True(Vector3.Distance(modelRoot, root.position) < 1e-4f && Vector3.Distance(modelGrid, grid.position) < 1e-4f);
+		Assert.Equal(0, cube.m_defaultCamera.cullingMask & gridLayers);
+		Assert.Equal(gridLayers, cube.m_gridCamera.cullingMask & gridLayers);
+		Player.Press("SceneEditorButton");
+		App.Frames(20);
+		Assert.True(Vector3.Distance(sceneRoot, root.position) < 1e-4f && Vector3.Distance(sceneGrid, grid.position) < 1e-4f);
+	}
 }

@@ -81,6 +81,7 @@ namespace UnityEngine
             PlayerPrefs.ResetState();
             Application.ResetState();
             Debug.ResetState();
+            Animation.ResetState();
             if (OnReset != null) OnReset();
         }
 
@@ -114,6 +115,7 @@ namespace UnityEngine
                 Resume(Coroutine.Wait.FixedUpdate);
                 CallAll("Update");
                 Resume(Coroutine.Wait.NextFrame);
+                Animation.Advance(Time.deltaTime);
                 CallAll("LateUpdate");
                 GUI.BeginFrame();
                 CallAll("OnGUI");

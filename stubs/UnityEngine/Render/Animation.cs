@@ -44,6 +44,33 @@ namespace UnityEngine
 
         public AnimationEvent[] events { get { return m_Events.ToArray(); } }
 
+        // Writes the curves' values at the time to the bound transforms ("localPosition.x", "localRotation.w", "localScale.y"...)
+        internal void Sample(GameObject root, float time)
+        {
+            var values = new Dictionary<(Transform, string), float[]>();
+            foreach (var b in m_Curves)
+            {
+                Transform t = b.path.Length == 0 ? root.transform : root.transform.Find(b.path);
+                string[] p = b.property.Split('.');
+                if (t == null || b.type != typeof(Transform) || p.Length != 2) continue;
+                float[] v;
+                if (!values.TryGetValue((t, p[0]), out v))
+                {
+                    Vector3 x = p[0] == "localPosition" ? t.localPosition : t.localScale;
+                    Quaternion q = t.localRotation;
+                    values[(t, p[0])] = v = p[0] == "localRotation" ? new[] { q.x, q.y, q.z, q.w } : new[] { x.x, x.y, x.z, 0f };
+                }
+                v["xyzw".IndexOf(p[1])] = b.curve.Evaluate(time);
+            }
+            foreach (var e in values)
+            {
+                float[] v = e.Value;
+                if (e.Key.Item2 == "localPosition") e.Key.Item1.localPosition = new Vector3(v[0], v[1], v[2]);
+                else if (e.Key.Item2 == "localScale") e.Key.Item1.localScale = new Vector3(v[0], v[1], v[2]);
+                else if (e.Key.Item2 == "localRotation") e.Key.Item1.localRotation = new Quaternion(v[0], v[1], v[2], v[3]);
+            }
+        }
+
         public void AddEvent(AnimationEvent evt)
         {
             if (evt == null) throw new ArgumentNullException("evt");
@@ -53,11 +80,14 @@ namespace UnityEngine
         public void EnsureQuaternionContinuity() { }
     }
 
-    // Legacy animation component: clips are kept by name; Play records which one was asked for (IsPlaying), nothing moves and no event fires.
+    // Legacy animation component: clips are kept by name; the one played runs with the frames (Engine.Step, after Update),
+    // its Transform curves written to the object and its events sent as messages, and stops at its end (Unity's WrapMode.Once).
     public sealed class Animation : Behaviour
     {
+        private static readonly List<Animation> playing = new List<Animation>();
         private readonly Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
         private string m_Playing;
+        private float m_Time;
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -69,10 +99,31 @@ namespace UnityEngine
         {
             if (!m_Clips.ContainsKey(animation)) { Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!"); return false; }
             m_Playing = animation;
+            m_Time = 0f;
+            if (!playing.Contains(this)) playing.Add(this);
             return true;
         }
 
         public bool IsPlaying(string name) { return m_Playing == name; }
+
+        internal static void Advance(float deltaTime)
+        {
+            foreach (Animation a in playing.ToArray())
+            {
+                if (a == null || a.m_Playing == null) { playing.Remove(a); continue; }
+                if (!a.enabled || !a.gameObject.activeInHierarchy) continue;
+                AnimationClip clip = a.m_Clips[a.m_Playing];
+                float from = a.m_Time;
+                a.m_Time = Mathf.Min(from + deltaTime, clip.length);
+                clip.Sample(a.gameObject, a.m_Time);
+                if (a.m_Time >= clip.length) { a.m_Playing = null; playing.Remove(a); }
+                foreach (AnimationEvent e in clip.events)
+                    if (e.time > from && e.time <= a.m_Time || from == 0f && e.time == 0f)
+                        a.gameObject.SendMessage(e.functionName, e.stringParameter, e.messageOptions);
+            }
+        }
+
+        internal static void ResetState() { playing.Clear(); }
     }
 
     public struct AnimatorStateInfo
