@@ -112,6 +112,13 @@ public static partial class Scenes
 		// highest priority first; the drawers and panes put themselves after the GUIController
 		touch.startControllers = new Controller[] { gui, bottom, partController, texPaint, cameraController };
 
+		// the print view's height marks: a plate above and below the model, the height between them
+		Resources.Register("Prefabs/DimensionEffect", Scene.Prefab("DimensionEffect", go =>
+		{
+			Scene.Object("Center", go).AddComponent<TextMesh>();
+			foreach (string end in new[] { "Top", "Bottom" })
+				Scene.Object("plate", Scene.Object("plate", Scene.Object(end, go)));
+		}));
 		Resources.Register("Root", Scene.Prefab("Root", go =>
 		{
 			go.tag = Tags.ROOT;
@@ -122,6 +129,8 @@ public static partial class Scenes
 			bot.lightningMaterial = new Material();
 			// the model is no prop to move about: its PropControl takes no touches
 			Scene.Add<PropControl>(go).m_registerTouch = false;
+			// the model's height, shown beside it in the print view
+			Scene.Add<DisplayDimensions>(Scene.Object("Dimensions", go));
 			PoseAnalyzer poseAnalyzer = Scene.Add<PoseAnalyzer>(go);
 			poseAnalyzer.splinePrefab = Scene.Prefab("Spline", spline =>
 			{

@@ -67,11 +67,15 @@ public class PrintTests
 		Assert.NotSame(onPlate[0], onPlate[1]);
 		Assert.All(parts, p => Assert.True(Vector3.Distance(onPlate[System.Array.IndexOf(parts, p)].transform.position, p.buildPlateClone.transform.position) < 1.5f));
 
+		// the model's height beside it: 1.8 units, 9 cm
+		Assert.Equal("9.0 cm\n3.5 in", bot.GetComponentInChildren<TextMesh>().text);
+
 		GameObject[] clones = bot.Parts.Select(p => p.buildPlateClone).ToArray();
 		BuildTests.Tap(new Vector2(50f, 718f));
 		App.Frames(90);
 		Assert.Equal(Modes.modelEditing, State.mode);
 		Assert.All(clones, c => Assert.True(c == null));
+		Assert.Null(bot.GetComponentInChildren<TextMesh>());
 	}
 
 	[Fact]
