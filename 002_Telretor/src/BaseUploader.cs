@@ -45,6 +45,8 @@ public abstract class BaseUploader
         geometer = new SimplePool(1);
     }
 
+    public List<byte[]> Manifests { set { manifests = value; includeManifest = true; } }
+
     public virtual void Cancel()
     {
         cancel.Set();

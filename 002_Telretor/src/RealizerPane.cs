@@ -1260,10 +1260,10 @@ public class RealizerPane : Controller
                 EnterDownloadMode(archives, manifests);
                 break;
             case 1:     // Dropbox
-                EnterDropboxMode(archives);
+                EnterDropboxMode(archives, manifests);
                 break;
             case 2:     // Google Drive
-                EnterGoogleDriveMode(archives);
+                EnterGoogleDriveMode(archives, manifests);
                 break;
 
 
@@ -1399,7 +1399,7 @@ public class RealizerPane : Controller
     // Connect to the Pipeline Kit and upload Dropbox geometry
     //
 
-    private void EnterDropboxMode(List<ArchiveEntry[]> geoms)
+    private void EnterDropboxMode(List<ArchiveEntry[]> geoms, List<byte[]> manifests)
     {
         uploadPane.open = true;
         makeOutputType = 1;
@@ -1411,6 +1411,7 @@ public class RealizerPane : Controller
             ChangeCancelUploadTo(cancelUploadTexture);
 
             uploader = new DropboxUploader(http, GetPlateBaseFilename(), geoms, GetPlateFilenames(), Const.PART_SIZES[partSize], settings.CurrentAuthToken);
+            uploader.Manifests = manifests;
             latestToken = settings.CurrentAuthToken;
 
             var archiveCount = geoms.Count;
@@ -1492,7 +1493,7 @@ public class RealizerPane : Controller
     //  Connect to the Pipeline Kit and upload Google Drive Geometry
     //
 
-    private void EnterGoogleDriveMode(List<ArchiveEntry[]> geoms)
+    private void EnterGoogleDriveMode(List<ArchiveEntry[]> geoms, List<byte[]> manifests)
     {
         uploadPane.open = true;
         makeOutputType = 2;    // GDRIVE
@@ -1503,6 +1504,7 @@ public class RealizerPane : Controller
         {
             ChangeCancelUploadTo(cancelUploadTexture);
             uploader = new GoogleDriveUploader(http, GetPlateBaseFilename(), geoms, GetPlateFilenames(), Const.PART_SIZES[partSize], googleToken, settings.CurrentAuthToken, googleRootFolderID);
+            uploader.Manifests = manifests;
 			Tracking.LogUploadStarted( this.splitByColor, settings.PrinterMaker, settings.PrinterType, settings.OutputTypeDesc, geoms.Count, NumPlaced, weightField.text, timeField.text, "100%");
 
             latestToken = settings.CurrentAuthToken;

@@ -14,6 +14,9 @@ namespace ServiceServers
         /// <summary>The signed-in account's name</summary>
         public string DisplayName = "Dropbox User";
 
+        /// <summary>The files kept, by path ("/folder/name.zip")</summary>
+        public KeyValuePair<string, byte[]>[] Files { get { lock (Gate) return files.ToArray(); } }
+
         /// <summary>The tokens given so far stop working (they expired, or the user took the app's access back)</summary>
         public void RevokeTokens() { lock (Gate) tokens.Clear(); }
 

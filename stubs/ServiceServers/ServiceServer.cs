@@ -32,6 +32,9 @@ namespace ServiceServers
         /// <summary>"http://127.0.0.1:port"</summary>
         public string Address { get; private set; }
 
+        /// <summary>While set, the requests that come wait (a minute at most) before they are handled: a slow connection</summary>
+        public volatile bool Hold;
+
         /// <summary>"METHOD /path" of each request, in the order they came</summary>
         public string[] Requests { get { lock (Gate) return requests.ToArray(); } }
 
@@ -66,13 +69,11 @@ namespace ServiceServers
                     while ((request = Request.Read(stream, MaxBody)) != null)
                     {
                         Response response;
+                        lock (Gate) requests.Add(request.Method + " " + request.Path);
+                        for (DateTime end = DateTime.Now.AddMinutes(1); Hold && DateTime.Now < end; ) Thread.Sleep(10);
                         try
                         {
-                            lock (Gate)
-                            {
-                                requests.Add(request.Method + " " + request.Path);
-                                response = Handle(request);
-                            }
+                            lock (Gate) response = Handle(request);
                         }
                         catch (Exception e) { response = Response.Json(500, new { error = e.Message }); }
                         bool close = request.Headers.GetValueOrDefault("Connection", "").ToLowerInvariant() == "close";

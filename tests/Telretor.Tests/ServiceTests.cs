@@ -139,4 +139,220 @@ public class ServiceTests
 			Assert.Equal(models[guid], spark.FileData(asset.FileIds.Single()));
 		}
 	}
+
+	// A model made earlier, a torso and a head (green: a plate for each colour)
+	private static void Model(string body, string headPaint = "")
+	{
+		Part torso = Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), head = Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 });
+		head.PaintMaterial = headPaint;
+		BuildTests.Made(typeof(ServiceTests), body, new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = { torso, head } });
+	}
+
+	// The model opened from the selector and shown in the print view, with the services at these addresses; the print
+	// settings opened
+	private static SettingsPane OpenPrintSettings(string data, params string[] prefs)
+	{
+		App.Start(data);
+		Kit.Register();
+		PlayerPrefs.SetString(TPNetUtils.LOCAL_IP_KEY, "127.0.0.1");
+		for (int i = 0; i + 1 < prefs.Length; i += 2)
+			PlayerPrefs.SetString(prefs[i], prefs[i + 1]);
+		App.Frames(40);
+		Vector2 at = BuildTests.Screen(UnityEngine.Object.FindObjectOfType<SelectorEntry>().Model.GetComponentInChildren<Renderer>().bounds.center);
+		BuildTests.Tap(at);
+		App.Frames(30);
+		BuildTests.Tap(at);
+		App.Frames(60);
+		BuildTests.Tap(new Vector2(548f, 42f));
+		App.Frames(30);
+		Player.Press("ClosePrintHelp");
+		BuildTests.Tap(new Vector2(840f, 50f));
+		return UnityEngine.Object.FindObjectOfType<SettingsPane>();
+	}
+
+	// The output list opened and the choice made: 1 Dropbox, 2 Google Drive
+	private static void ChooseOutput(int output)
+	{
+		BuildTests.Tap(new Vector2(667f, 594f));
+		BuildTests.Tap(new Vector2(667f, 544f - 40f * output));
+	}
+
+	private static readonly Vector2 Connect = new Vector2(667f, 524f);
+
+	private static Dictionary<string, object> Saved(string data, string output)
+	{
+		var settings = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(data, "settings")));
+		return (Dictionary<string, object>)((Dictionary<string, object>)settings["outputs"])[output];
+	}
+
+	[Fact]
+	public void ConnectingDropboxAndGoogleDriveSavesTheirTokensAndDisconnectClearsThem()
+	{
+		Model(nameof(ConnectAndDisconnect));
+	}
+
+	public static void ConnectAndDisconnect(string data)
+	{
+		using (var dropbox = new DropboxServer())
+		using (var google = new GoogleServer())
+		{
+			SettingsPane settings = OpenPrintSettings(data, "service_address:www.dropbox.com", dropbox.Address,
+				"service_address:accounts.google.com", google.Address, "service_address:www.googleapis.com", google.Address);
+			ChooseOutput(1);
+			Assert.Equal("Connect ThingMaker Design to your Dropbox account to upload your build plates there.", settings.CurrentMessage);
+			BuildTests.Tap(Connect);
+			string reply = Browse(Engine.OpenedURLs.Last());
+			OpenAppURL(reply);
+			App.Frames(5);
+			Assert.Equal("ThingMaker Design is connected to your Dropbox account.", settings.CurrentMessage);
+			Assert.Equal(dropbox.DisplayName, Saved(data, "dropbox")["username"]);
+			Assert.Contains("access_token=" + TPNetUtils.Muddle((string)Saved(data, "dropbox")["token"], false) + "&", reply);
+			BuildTests.Tap(Connect);
+			Assert.Equal("", Saved(data, "dropbox")["token"]);
+
+			ChooseOutput(2);
+			BuildTests.Tap(Connect);
+			UniWebView web = UnityEngine.Object.FindObjectOfType<UniWebView>();
+			Assert.True(web.Shown);
+			using (var client = new HttpClient())
+				client.GetAsync(Browse(web.LoadedUrl)).Result.EnsureSuccessStatusCode();
+			Until(() => settings.CurrentMessage == "ThingMaker Design is connected to your Google Drive account.");
+			Assert.False(web.Shown);
+			Assert.Equal(google.DisplayName, Saved(data, "googledrive")["username"]);
+			Assert.NotEqual("", Saved(data, "googledrive")["refreshToken"]);
+			BuildTests.Tap(Connect);
+			Assert.Equal("", Saved(data, "googledrive")["refreshToken"]);
+		}
+	}
+
+	private const string Green = "PrintPaint_Default_AcidGreen";
+	private static readonly Vector2 Close = new Vector2(772f, 594f), Make = new Vector2(940f, 50f), Cancel = new Vector2(512f, 294f), Settings = new Vector2(840f, 50f);
+
+	// The upload pane's text
+	private static string UploadText { get { return GameObject.Find("UploadPane").GetComponentsInChildren<GUIText>().First(t => t.name == "Text").text; } }
+
+	// A browser's download, the frames running meanwhile (the plates' files are made as they are asked for)
+	private static byte[] Download(string url)
+	{
+		using (var client = new HttpClient())
+		{
+			var get = client.GetByteArrayAsync(url);
+			Until(() => get.IsCompleted);
+			return get.Result;
+		}
+	}
+
+	// Each zip's entries, name and bytes, in name order
+	private static string[] Entries(IEnumerable<byte[]> zips)
+	{
+		return zips.SelectMany(z => new System.IO.Compression.ZipArchive(new MemoryStream(z)).Entries.Select(e =>
+		{
+			var bytes = new MemoryStream();
+			e.Open().CopyTo(bytes);
+			return e.Name + ":" + Convert.ToBase64String(bytes.ToArray());
+		})).OrderBy(e => e).ToArray();
+	}
+
+	// Make!, and the frames run until the upload pane says it is done
+	private static List<string> MakeAndUpload()
+	{
+		var shown = new List<string>();
+		BuildTests.Tap(Make);
+		Until(() => { shown.Add(UploadText); return UploadText.StartsWith("Uploaded"); });
+		return shown;
+	}
+
+	[Fact]
+	public void MakeUploadsEachPlatesZipToDropboxAndGoogleDriveAsTheWebOutputServesIt()
+	{
+		Model(nameof(MakeUploads), Green);
+	}
+
+	public static void MakeUploads(string data)
+	{
+		var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		File.WriteAllText(Path.Combine(data, "settings"), "{\"outputs\": {\"localweb\": {\"port\": " + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "}}}");
+		probe.Stop();
+		using (var dropbox = new DropboxServer())
+		using (var google = new GoogleServer())
+		{
+			SettingsPane settings = OpenPrintSettings(data, "service_address:www.dropbox.com", dropbox.Address, "service_address:api-content.dropbox.com", dropbox.Address,
+				"service_address:accounts.google.com", google.Address, "service_address:www.googleapis.com", google.Address);
+			string web = "http://127.0.0.1:" + settings.fieldPort + "/";
+			BuildTests.Tap(Close);
+			BuildTests.Tap(Make);
+			string index = System.Text.Encoding.UTF8.GetString(Download(web));
+			string[] served = Entries(System.Text.RegularExpressions.Regex.Matches(index, "href=\"([^\"]+\\.zip)\"").Select(m => Download(web + m.Groups[1].Value)));
+			Assert.Equal(4, served.Length);
+			BuildTests.Tap(Cancel);
+
+			BuildTests.Tap(Settings);
+			ChooseOutput(1);
+			BuildTests.Tap(Connect);
+			OpenAppURL(Browse(Engine.OpenedURLs.Last()));
+			BuildTests.Tap(Close);
+			List<string> shown = MakeAndUpload();
+			Assert.Contains(shown, t => t.Contains(" build plate ") && t.Contains(" of 2"));
+			Assert.Equal(2, dropbox.Files.Length);
+			Assert.Single(dropbox.Files.Select(f => Path.GetDirectoryName(f.Key)).Distinct());
+			Assert.Equal(served, Entries(dropbox.Files.Select(f => f.Value)));
+			BuildTests.Tap(Cancel);
+
+			BuildTests.Tap(Settings);
+			ChooseOutput(2);
+			BuildTests.Tap(Connect);
+			using (var client = new HttpClient())
+				client.GetAsync(Browse(UnityEngine.Object.FindObjectOfType<UniWebView>().LoadedUrl)).Result.EnsureSuccessStatusCode();
+			Until(() => settings.CurrentMessage.Contains("connected"));
+			BuildTests.Tap(Close);
+			MakeAndUpload();
+			GoogleServer.DriveFile root = google.Files.Single(f => f.Parent == "root");
+			GoogleServer.DriveFile folder = google.Files.Single(f => f.Parent == root.Id);
+			Assert.Equal(GoogleServer.FolderType, folder.MimeType);
+			Assert.Equal(served, Entries(google.Files.Where(f => f.Parent == folder.Id).Select(f => f.Data)));
+			Assert.Equal(new[] { "GET /drive/v2/files", "POST /drive/v2/files", "POST /drive/v2/files", "POST /upload/drive/v2/files", "POST /upload/drive/v2/files" },
+				google.Requests.Where(r => r.Contains("/drive/")).Skip(1));
+		}
+	}
+
+	[Fact]
+	public void AnExpiredTokenDisconnectsAndAsksToConnectAgainAndCancelStopsTheUpload()
+	{
+		Model(nameof(ExpiredAndCancel), Green);
+	}
+
+	public static void ExpiredAndCancel(string data)
+	{
+		using (var dropbox = new DropboxServer())
+		{
+			SettingsPane settings = OpenPrintSettings(data, "service_address:www.dropbox.com", dropbox.Address, "service_address:api-content.dropbox.com", dropbox.Address);
+			ChooseOutput(1);
+			BuildTests.Tap(Connect);
+			OpenAppURL(Browse(Engine.OpenedURLs.Last()));
+			BuildTests.Tap(Close);
+			dropbox.RevokeTokens();
+			BuildTests.Tap(Make);
+			Until(() => settings.open);
+			Assert.StartsWith("ThingMaker Design can no longer reach your Dropbox account (401", settings.CurrentMessage);
+			Assert.Equal("", Saved(data, "dropbox")["token"]);
+			Assert.Empty(dropbox.Files);
+
+			BuildTests.Tap(Connect);
+			OpenAppURL(Browse(Engine.OpenedURLs.Last()));
+			BuildTests.Tap(Close);
+			BuildTests.Tap(Cancel);
+			int puts = dropbox.Requests.Count(r => r.StartsWith("PUT"));
+			dropbox.Hold = true;
+			BuildTests.Tap(Make);
+			Until(() => dropbox.Requests.Count(r => r.StartsWith("PUT")) > puts);
+			BuildTests.Tap(Cancel);
+			dropbox.Hold = false;
+			Until(() => dropbox.Files.Length == 1);
+			App.Frames(60);
+			Assert.False(UnityEngine.Object.FindObjectOfType<RealizerPane>().GetComponentsInChildren<SlidePane>(true).First(p => p.name == "UploadPane").open);
+			Assert.Single(dropbox.Files);
+			Assert.Equal(puts + 1, dropbox.Requests.Count(r => r.StartsWith("PUT")));
+		}
+	}
 }
