@@ -689,7 +689,7 @@ public class DrawerRoot : Controller {
                 Debug.Log("Bad levelObject, DrawerLevel component missing.");
                 return;
             }
-            levels[level].transform.position = transform.position + new Vector3(arcOffset.x * level, arcOffset.y * level, level * arcOffset.z);
+            levels[levels.Count - 1].transform.position = transform.position + new Vector3(arcOffset.x * level, arcOffset.y * level, level * arcOffset.z);
             levels[levels.Count - 1].Init(level + 1);
             levels[levels.Count - 1].transform.rotation = Quaternion.identity;
             levels[levels.Count - 1].root = this;
@@ -743,7 +743,7 @@ public class DrawerRoot : Controller {
                 foreach (DrawerItem it in items) {
                     it.Unselect();
                 }
-                items[indicies[i]].Select();
+                items[index].Select();
 
                 items = items[index].GetSubItems();
             }

@@ -9,10 +9,15 @@ public class EditorTests
 {
 	private static StateControl State { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<StateControl>(); } }
 
-	// Start, accept the terms and open a new model of the category ("NewCharacter" or "NewJewelry") in the editor
-	private static void OpenNew(string data, string category = "NewCharacter")
+	// Start (with the test kit), accept the terms and open a new model of the category ("NewCharacter" or "NewJewelry") in the editor
+	private static void OpenNew(string data, string category = "NewCharacter", bool kit = false)
 	{
-		App.StartMain(data);
+		App.Start(data);
+		if (kit)
+			Kit.Register();
+		App.Frames(2);
+		Player.Press("Accept");
+		App.Frames(5);
 		Player.Press("AddNewTab");
 		Player.Press(category);
 		App.Frames(40);
@@ -186,5 +191,44 @@ public class EditorTests
 		Player.Press("SceneEditorButton");
 		App.Frames(20);
 		Assert.True(Vector3.Distance(sceneRoot, root.position) < 1e-4f && Vector3.Distance(sceneGrid, grid.position) < 1e-4f);
+	}
+
+	[Fact]
+	public void PartDrawerOpensLevelByLevelShowsUnownedKitsAndGivesAFreePart()
+	{
+		BuildTests.Made(typeof(EditorTests), nameof(PartDrawer), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = { Kit.FilePart(Kit.Torso, Vector3.zero) } });
+	}
+
+	public static void PartDrawer(string data)
+	{
+		BotControl bot = BuildTests.Open(data);
+		Resources.Register("PartFilters/character_kit/samurai/partlist", new TextAsset("{\"Parts\":[\"" + Kit.LongLeg + "\"]}"));
+		DrawerRoot drawer = GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().partDrawer;
+		System.Func<int, string[]> shown = level => drawer.levels[level].GetItems().Select(i => i.GetIdentifier() + (i.selected ? "*" : "")).ToArray();
+		System.Func<string[]> parts = () => drawer.levels[2].GetItems().Select(i => i.GetIdentifier()).ToArray();
+		// the figure's types, the torso's parts
+		Assert.Equal(new[] { "head", "torso*", "waist", "limb", "terminal", "gadget", "weapon", "connector" }, shown(1));
+		Assert.Equal(new[] { Kit.Torso }, parts());
+		TapItem(drawer, 1, 0);
+		Assert.Equal(new[] { Kit.Head }, parts());
+		// the figure kits: all but the starter kit are kits to buy, whose parts show once bought
+		TapItem(drawer, 0, 2);
+		Assert.Equal(new[] { "universal" }, drawer.levels[1].GetItems().Where(i => !(i is KitItem)).Select(i => i.GetIdentifier()));
+		TapItem(drawer, 1, 0);
+		Assert.Empty(parts());
+		InventoryPermissions.PurchaseCompleted("samurai");
+		TapItem(drawer, 1, 0);
+		Assert.Equal(new[] { Kit.LongLeg }, parts());
+		// back to the types: the head pulled out of the drawer and let go aside is a free part of the model
+		TapItem(drawer, 0, 0);
+		Assert.Equal(new[] { Kit.Head }, parts());
+		BuildTests.Drag(drawer.levels[2].GetItems()[0].GetRect().center, new Vector2(250, 300), 20);
+		PartControl head = Assert.Single(bot.FloatingParts);
+		Assert.Equal(new[] { Kit.Head, Kit.Head }, new[] { head.PartID, parts()[0] });
+		Assert.Equal(DrawerSource.Character_Parts, head.DrawerSource);
+		Assert.True(head.Floating && !head.InDrawer && head.gameObject.layer == 0 && head.transform.localScale == Vector3.one);
+		Structure saved = ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin");
+		Assert.Equal(new[] { Kit.Torso, Kit.Head }, saved.Parts.Select(p => p.PartName));
+		Assert.Equal(new[] { false, true }, saved.Parts.Select(p => p.Floating));
 	}
 }
