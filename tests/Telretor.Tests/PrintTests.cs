@@ -238,7 +238,7 @@ public class PrintTests
 
 	public static void MakeLocalWeb(string data)
 	{
-		RealizerPane realizer = EnterPrint(data);
+		EnterPrint(data);
 		PlayerPrefs.SetString(TPNetUtils.LOCAL_IP_KEY, "127.0.0.1");
 		BuildTests.Tap(new Vector2(60f, 50f)); // not split by colour: one plate
 		BuildTests.Tap(new Vector2(940f, 50f)); // Make!
