@@ -231,4 +231,88 @@ public class EditorTests
 		Assert.Equal(new[] { Kit.Torso, Kit.Head }, saved.Parts.Select(p => p.PartName));
 		Assert.Equal(new[] { false, true }, saved.Parts.Select(p => p.Floating));
 	}
+
+	// A torso with a head and an arm on it; the kit's arm takes textures and details (a Displacer of 4x4 tiles on its mesh)
+	private static Structure Displaced()
+	{
+		return new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
+			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, -1, -1, -1 }), Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
+			Kit.FilePart(Kit.Arm, new Vector3(-0.9f, 0.45f, 0f), sockets: new[] { 0 }) } };
+	}
+
+	// Opens the model made before (BuildTests.Made) from the selector, with the test kit and its arm able to take textures
+	private static BotControl OpenDisplaced(string data)
+	{
+		App.Start(data);
+		Kit.Register();
+		Displacer displacer = PartSupplier.GetPart(Kit.Arm).GetMeshFilterChild().AddComponent<Displacer>();
+		displacer.partID = int.Parse(Kit.Arm);
+		displacer.wTiles = displacer.hTiles = 4;
+		displacer.subdivLevel = 1;
+		App.Frames(2);
+		Player.Press("Accept");
+		App.Frames(5);
+		string guid = File.ReadAllText(Path.Combine(data, "new-model"));
+		SelectorEntry entry = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid);
+		for (int i = 0; i < 100 && (entry.Model == null || entry.Model.GetComponentInChildren<Renderer>() == null); i++)
+			App.Frames(1);
+		Vector2 at = BuildTests.Screen(entry.Model.GetComponentInChildren<Renderer>().bounds.center);
+		BuildTests.Tap(at);
+		App.Frames(30);
+		BuildTests.Tap(at);
+		App.Frames(60);
+		return BuildTests.Bot;
+	}
+
+	// The context wheel's items shown, and a tap on one of them
+	private static string[] Wheel() { return Object.FindObjectsOfType<SpriteRenderer>().Select(s => s.sprite.name).ToArray(); }
+
+	private static void TapWheel(string item)
+	{
+		BuildTests.Tap(BuildTests.Screen(Object.FindObjectsOfType<SpriteRenderer>().Single(s => s.sprite.name == item).transform.position));
+	}
+
+	[Fact]
+	public void ContextWheelDeletesAPartAndOpensTheDetailViewAndBack()
+	{
+		BuildTests.Made(typeof(EditorTests), nameof(ContextWheel), Displaced());
+	}
+
+	public static void ContextWheel(string data)
+	{
+		BotControl bot = OpenDisplaced(data);
+		PartControl torso = bot.Parts[0], head = bot.Parts[1], arm = bot.Parts[2];
+		// the head: Duplicate and Delete (Modify for parts with variants: BuildTests); deleted, the model is saved without it
+		BuildTests.Tap(BuildTests.Screen(head.transform.position));
+		Assert.Equal(new[] { "Duplicate", "Delete" }, Wheel());
+		TapWheel("Delete");
+		App.Frames(30);
+		Assert.True(head == null);
+		Assert.Equal(new[] { torso, arm }, bot.Parts);
+		Assert.Null(torso.JointConnections[0]);
+		Assert.Equal(new[] { Kit.Torso, Kit.Arm }, ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin").Parts.Select(p => p.PartName));
+		// the arm takes details: its Detail flies it before the camera, the rest see-through, the modify drawer on the textures
+		Vector3 botAt = bot.transform.position;
+		Quaternion botTurn = bot.transform.rotation;
+		BuildTests.Tap(BuildTests.Screen(arm.transform.position));
+		Assert.Equal(new[] { "Duplicate", "Delete", "Detail" }, Wheel());
+		TapWheel("Detail");
+		App.Frames(30);
+		Assert.Equal(Modes.detailView, State.mode);
+		Assert.True(Vector2.Distance(new Vector2(512, 384), BuildTests.Screen(arm.Center)) < 10f); // the fly-in ends a little short
+		Assert.True(arm.transform.position.z < botAt.z - 5f);
+		Assert.True(torso.IsTransparent() && !arm.IsTransparent());
+		Assert.Equal(LayerMask.NameToLayer("Displacer"), arm.Displacer.gameObject.layer);
+		Assert.NotNull(arm.Displacer.GetComponent<MeshCollider>());
+		ModDrawerRoot modify = (ModDrawerRoot)GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().modifyDrawer;
+		Assert.Equal(1, modify.GetSelectedLayer());
+		// back: the model returns where it was
+		BuildTests.Tap(new Vector2(50, 718));
+		App.Frames(60);
+		Assert.Equal(Modes.modelEditing, State.mode);
+		Assert.True(Vector3.Distance(botAt, bot.transform.position) < 0.05f && Quaternion.Angle(botTurn, bot.transform.rotation) < 0.1f);
+		Assert.False(torso.IsTransparent());
+		Assert.Null(arm.Displacer.GetComponent<MeshCollider>());
+		Assert.Equal(0, arm.Displacer.gameObject.layer);
+	}
 }
