@@ -257,6 +257,7 @@ public class GUIController : Controller {
 
   public void EnterModelEditor (Structure.StructureCategory category, bool fromSelector) {
     ActivateDrawersAndElements();
+    propDrawer.gameObject.SetActive(false);
     
     CancelCallbacksOnDrawers();
     
@@ -327,6 +328,7 @@ public class GUIController : Controller {
   
   public void EnterSceneEditor () {
     ActivateDrawersAndElements();
+    propDrawer.gameObject.SetActive(true);
 
     CancelCallbacksOnDrawers();
     

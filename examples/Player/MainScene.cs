@@ -56,7 +56,10 @@ public static partial class Scenes
 		grid.m_gridCamera = gridView;
 		grid.m_defaultCamera = view;
 		gridCube.AddComponent<Animator>();
-		Scene.Object("PlacementGrid", gridCube);
+		// the floor the model and the props stand on, its forward pointing down into it
+		GameObject floor = Scene.Object("PlacementGrid", gridCube);
+		floor.transform.localPosition = new Vector3(0f, -1.5f, 0f);
+		floor.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
 		Scene.Object("RootReference", gridCube);
 		Scene.Add<BorderCylinder>(Scene.Object("BorderCylinder", gridCube));
 		EnvironmentTransition environment = Environment(gridCube, skybox);
@@ -104,8 +107,27 @@ public static partial class Scenes
 		poseDrawer.selectedOverlay = new Texture2D(120, 120);
 		poseDrawer.unselectedOverlay = new Texture2D(120, 120);
 		gui.poseDrawer = poseDrawer;
-		PropDrawerRoot propDrawer = Drawer<PropDrawerRoot>("PropDrawer", DrawerRoot.AnchorPosition.TopLeft, 180f);
+		// the scene editor's: in the corner the pose drawer leaves then (the back button holds the top left one)
+		PropDrawerRoot propDrawer = Drawer<PropDrawerRoot>("PropDrawer", DrawerRoot.AnchorPosition.BotLeft, 90f);
 		propDrawer.m_pControl = placement;
+		propDrawer.propResources = new[] { "Props/Block" };
+		// a prop: a block whose sockets, one a side, snap to another block's
+		Resources.Register("Props/Block", Scene.Prefab("Block", go =>
+		{
+			GameObject block = Scene.Object("Prop", go);
+			Shape(block);
+			block.AddComponent<BoxCollider>();
+			Scene.Add<PropControl>(block);
+			foreach (float side in new[] { -0.5f, 0.5f })
+			{
+				GameObject socket = Scene.Object(side < 0f ? "SocketLeft" : "SocketRight", go, Tags.PROP_SOCKET);
+				socket.transform.localPosition = new Vector3(side, 0f, 0f);
+				SphereCollider trigger = socket.AddComponent<SphereCollider>();
+				trigger.isTrigger = true;
+				trigger.radius = 0.2f;
+				Scene.Add<PropSocket>(socket).m_lightningMat = new Material();
+			}
+		}));
 		gui.propDrawer = propDrawer;
 		texPaint.selWheel_ = gui.modifyDrawer;
 
@@ -178,18 +200,20 @@ public static partial class Scenes
 		PlacementControl placement = Scene.Add<PlacementControl>(go);
 		GameObject planarObject = Scene.Object("PlanarPlacement", go);
 		Shown<MeshRenderer>(planarObject);
-		planarObject.AddComponent<BoxCollider>();
+		planarObject.AddComponent<BoxCollider>().size = new Vector3(2f, 0.1f, 2f); // a pad on the floor under the prop
 		PlanarPlacement planar = Scene.Add<PlanarPlacement>(planarObject);
 		planar.m_pControl = placement;
 		planar.m_gridCube = gridCube;
 		GameObject verticalObject = Scene.Object("VerticalPlacement", go);
 		Shown<LineRenderer>(verticalObject).SetVertexCount(2);
-		verticalObject.AddComponent<SphereCollider>();
-		Shown<MeshRenderer>(Scene.Object("Button", verticalObject));
+		verticalObject.AddComponent<SphereCollider>().radius = 0.3f; // a knob to lift it
+		GameObject knob = Scene.Object("Button", verticalObject);
+		Shown<MeshRenderer>(knob);
+		Scene.Add<YawTowardsCamera>(knob);
 		Scene.Add<VerticalPlacement>(verticalObject).m_pControl = placement;
 		GameObject rotationObject = Scene.Object("RotationPlacement", go);
 		Shown<MeshRenderer>(rotationObject);
-		rotationObject.AddComponent<BoxCollider>();
+		rotationObject.AddComponent<BoxCollider>().size = new Vector3(4f, 0.1f, 4f); // a ring around the pad
 		Scene.Object("DegreeDisp", rotationObject);
 		Shown<MeshRenderer>(Scene.Object("InnerCircle", rotationObject));
 		RotationPlacement rotation = Scene.Add<RotationPlacement>(rotationObject);

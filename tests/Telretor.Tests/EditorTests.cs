@@ -166,15 +166,16 @@ public class EditorTests
 		GridCube cube = grid.GetComponent<GridCube>();
 		SceneModelSelector toggle = Object.FindObjectOfType<SceneModelSelector>();
 		int gridLayers = LayerMask.GetMask("Grid", "Extends");
-		Vector3 modelRoot = root.position, modelGrid = grid.position;
+		Vector3 modelRoot = root.position;
 		Player.Press("SceneEditorButton");
-		App.Frames(20);
+		App.Frames(40);
 		Assert.Equal(Modes.sceneEditing, State.mode);
 		Assert.True(toggle.sceneSelectButton.interactable && !toggle.modelSelectButton.interactable); // only the way back takes a press
 		// at the transition's end the scene camera draws the grid, not the grid's own camera
 		Assert.Equal(gridLayers, cube.m_defaultCamera.cullingMask & gridLayers);
 		Assert.Equal(0, cube.m_gridCamera.cullingMask & gridLayers);
-		// the view zoomed in the scene editor; the model editor's view comes back, and the scene's when it is entered again
+		// the view zoomed in the scene editor (the model stood on the floor there); the model editor's view comes back with
+		// the model where it stands on the grid, and the scene's view when it is entered again
 		Input.SetMouse(new Vector3(512, 384, 0), false);
 		Input.SetScroll(0.1f);
 		App.Frames(1);
@@ -185,7 +186,7 @@ public class EditorTests
 		Assert.Equal(Modes.modelEditing, State.mode);
 		Assert.True(root.position.z > sceneRoot.z && root.position.z < modelRoot.z);
 		App.Frames(15);
-		Assert.True(Vector3.Distance(modelRoot, root.position) < 1e-4f && Vector3.Distance(modelGrid, grid.position) < 1e-4f);
+		Assert.True(Vector3.Distance(modelRoot, root.position) < 1e-4f && Vector3.Distance(sceneRoot - sceneGrid, root.position - grid.position) < 1e-4f);
 		Assert.Equal(0, cube.m_defaultCamera.cullingMask & gridLayers);
 		Assert.Equal(gridLayers, cube.m_gridCamera.cullingMask & gridLayers);
 		Player.Press("SceneEditorButton");
@@ -314,5 +315,69 @@ public class EditorTests
 		Assert.False(torso.IsTransparent());
 		Assert.Null(arm.Displacer.GetComponent<MeshCollider>());
 		Assert.Equal(0, arm.Displacer.gameObject.layer);
+	}
+
+	// The mouse pressed at a screen point, moved to another in steps and let go
+	private static void MouseDrag(Vector2 from, Vector2 to, int steps = 10)
+	{
+		for (int i = 0; i <= steps; i++)
+		{
+			Input.SetMouse(from + (to - from) * (i / (float)steps), true);
+			App.Frames(1);
+		}
+		Input.SetMouse(to, false);
+		App.Frames(10);
+	}
+
+	[Fact]
+	public void PropsArePlacedMovedTurnedRaisedDuplicatedSnappedAndDeletedAndTheSceneSaved()
+	{
+		App.Launch(typeof(EditorTests), nameof(Props), App.NewDataFolder());
+	}
+
+	public static void Props(string data)
+	{
+		OpenNew(data);
+		BotControl bot = BuildTests.Bot;
+		System.Func<Vector3, Vector2> at = BuildTests.Screen;
+		System.Func<TelretorData.Scene> saved = () => ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + bot.ModelID + ".bin");
+		float floor = GameObject.Find("PlacementGrid").transform.position.y;
+		Player.Press("SceneEditorButton");
+		App.Frames(30);
+		// the prop drawer opened from its corner, its block pulled out onto the floor: focused, its wheel open
+		DrawerRoot drawer = GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().propDrawer;
+		BuildTests.Tap(new Vector2(5, 5));
+		App.Frames(10);
+		MouseDrag(drawer.levels[1].GetItems()[0].GetRect().center, new Vector2(500, 250), 20);
+		Transform a = Assert.Single(bot.props).transform.parent;
+		Assert.Same(a.gameObject, Object.FindObjectOfType<PlacementControl>().GetFocus());
+		Assert.Equal(0.5f, a.position.y - floor, 3);
+		Assert.Equal(new[] { "Delete", "Duplicate" }, Wheel());
+		Assert.Equal("Props/Block", Assert.Single(saved().Props).ResourceLocation);
+		// moved by its pad on the floor, turned by the ring around it a quarter turn (in 5 degree steps), raised by its knob
+		Vector3 from = a.position;
+		MouseDrag(at(from + new Vector3(0f, -0.5f, -0.8f)), at(from + new Vector3(1f, -0.5f, -0.8f)));
+		Assert.True(Vector3.Distance(from + Vector3.right, a.position) < 0.01f);
+		MouseDrag(at(a.position + new Vector3(1.5f, -0.5f, 0f)), at(a.position + new Vector3(-0.05f, -0.5f, -1.5f)));
+		Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), a.rotation) < 0.1f);
+		Vector2 seen = at(a.position);
+		MouseDrag(seen, seen + new Vector2(0f, 60f));
+		Assert.True(Vector2.Distance(seen + new Vector2(0f, 60f), at(a.position)) < 1f);
+		// duplicated beside it; the copy pushed a little off and let go snaps socket to socket again
+		TapWheel("Duplicate");
+		Transform b = bot.props[1].transform.parent;
+		Assert.True(Vector3.Distance(a.position + a.right * -1f, b.position) < 1e-3f);
+		Vector3 pad = new Vector3(b.position.x, floor, b.position.z - 0.8f);
+		MouseDrag(at(pad), at(pad + new Vector3(0.3f, 0f, 0f)));
+		Assert.True(Vector3.Distance(a.Find("SocketLeft").position, b.Find("SocketRight").position) < 1e-4f);
+		Assert.Equal(2, saved().Props.Count);
+		// the copy deleted by its wheel: the scene keeps the first where it was put
+		TapWheel("Delete");
+		App.Frames(2);
+		Assert.True(b == null);
+		Assert.Equal(new[] { a }, bot.props.Select(p => p.transform.parent));
+		TelretorData.Prop kept = Assert.Single(saved().Props);
+		Assert.True(Vector3.Distance(a.localPosition, new Vector3(kept.Position.X, kept.Position.Y, kept.Position.Z)) < 1e-4f);
+		Assert.Equal(90f, new Quaternion(kept.Rotation.X, kept.Rotation.Y, kept.Rotation.Z, kept.Rotation.W).eulerAngles.y, 2);
 	}
 }

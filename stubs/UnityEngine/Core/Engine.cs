@@ -82,6 +82,7 @@ namespace UnityEngine
             Application.ResetState();
             Debug.ResetState();
             Animation.ResetState();
+            Physics.ResetState();
             if (OnReset != null) OnReset();
         }
 
@@ -112,6 +113,7 @@ namespace UnityEngine
             {
                 RunPendingStarts();
                 CallAll("FixedUpdate");
+                Physics.SimulateTriggers();
                 Resume(Coroutine.Wait.FixedUpdate);
                 CallAll("Update");
                 Resume(Coroutine.Wait.NextFrame);

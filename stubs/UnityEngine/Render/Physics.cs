@@ -25,7 +25,8 @@ namespace UnityEngine
         }
     }
 
-    // No simulation runs; a collider only answers ray casts and bounds, computed from its transform and shape.
+    // No simulation runs; a collider answers ray casts and bounds, computed from its transform and shape, and a trigger
+    // collider's overlaps with others send the trigger messages (Physics.SimulateTriggers).
     public class Collider : Component
     {
         [SerializeField] private bool m_Enabled = true;
@@ -232,6 +233,37 @@ namespace UnityEngine
         {
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
         }
+
+        private static List<(Collider, Collider)> touching = new List<(Collider, Collider)>();
+
+        // A physics step's trigger messages (Engine.Step, after FixedUpdate): a trigger collider and another collider whose
+        // bounds overlap each get OnTriggerEnter with the other, then OnTriggerStay each step, and OnTriggerExit when they part.
+        // Unity asks a Rigidbody of one of them too; the app has none, so none is asked here.
+        internal static void SimulateTriggers()
+        {
+            var live = new List<Collider>();
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+                if (c.Live) live.Add(c);
+            var now = new List<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+                for (int j = 0; j < live.Count; j++)
+                    if (live[i].isTrigger && i != j && !(live[j].isTrigger && j < i) && live[i].WorldBounds().Intersects(live[j].WorldBounds()))
+                        now.Add((live[i], live[j]));
+            foreach (var pair in now)
+                Send(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var pair in touching)
+                if (!now.Contains(pair)) Send(pair, "OnTriggerExit");
+            touching = now;
+        }
+
+        private static void Send((Collider, Collider) pair, string message)
+        {
+            if (pair.Item1 == null || pair.Item2 == null) return;
+            pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
+            pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
+        }
+
+        internal static void ResetState() { touching.Clear(); }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
