@@ -1,9 +1,5 @@
 // Stand-in for the Upsight analytics SDK (native plug-in, absent here): events are logged through Debug.Log and kept in Upsight.Recorded.
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Text;
 using UnityEngine;
 
 public static class Upsight
@@ -37,48 +33,8 @@ public static class Upsight
         Debug.Log("Upsight: " + line);
     }
 
-    static string Describe(object value)
+    static string Describe(Dictionary<string, object> properties)
     {
-        if (value == null) return "{}";
-        StringBuilder sb = new StringBuilder();
-        Append(sb, value);
-        return sb.ToString();
-    }
-
-    static void Append(StringBuilder sb, object value)
-    {
-        if (value == null) { sb.Append("null"); return; }
-        if (value is string s) { sb.Append('"').Append(s.Replace("\\", "\\\\").Replace("\"", "\\\"")).Append('"'); return; }
-        if (value is bool b) { sb.Append(b ? "true" : "false"); return; }
-        if (value is IDictionary dict)
-        {
-            sb.Append('{');
-            bool first = true;
-            foreach (DictionaryEntry e in dict)
-            {
-                if (!first) sb.Append(", ");
-                first = false;
-                Append(sb, e.Key.ToString());
-                sb.Append(": ");
-                Append(sb, e.Value);
-            }
-            sb.Append('}');
-            return;
-        }
-        if (value is IEnumerable list)
-        {
-            sb.Append('[');
-            bool first = true;
-            foreach (object item in list)
-            {
-                if (!first) sb.Append(", ");
-                first = false;
-                Append(sb, item);
-            }
-            sb.Append(']');
-            return;
-        }
-        if (value is IFormattable f) { sb.Append(f.ToString(null, CultureInfo.InvariantCulture)); return; }
-        sb.Append(value);
+        return properties == null ? "{}" : MiniJSON.Json.Serialize(properties);
     }
 }
