@@ -67,8 +67,8 @@ public class ImageLayer : DispMapLayer {
 			}
 		}
 
-		this._blendWeights = j_this ["blendImages"] != null;
-		this._blendImages = j_this ["blendImages"] != null;
+		this._blendWeights = Convert.ToBoolean (j_this ["blendWeights"]);
+		this._blendImages = Convert.ToBoolean (j_this ["blendImages"]);
 		int j_blendFunc = UnityEngine.Mathf.Max (0, UnityEngine.Mathf.Min (3, Convert.ToInt32 (j_this ["blendFunc"])));
 		blendFunc = (BlendFunction) j_blendFunc;
 		this._param1 = Convert.ToSingle(j_this["blendParam1"]);

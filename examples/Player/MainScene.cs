@@ -95,7 +95,13 @@ public static partial class Scenes
 		gui.partDrawer = Drawer<PartDrawerRoot>("PartDrawer", DrawerRoot.AnchorPosition.TopRight, 270f);
 		Scene.Set(gui.partDrawer, "jewelryIcon", Scene.Object("JewelryIcon", gui.partDrawer.gameObject));
 		Scene.Set(gui.partDrawer, "characterIcon", Scene.Object("CharacterIcon", gui.partDrawer.gameObject));
-		gui.modifyDrawer = Drawer<ModDrawerRoot>("ModifyDrawer", DrawerRoot.AnchorPosition.BotRight, 0f);
+		ModDrawerRoot modifyDrawer = Drawer<ModDrawerRoot>("ModifyDrawer", DrawerRoot.AnchorPosition.BotRight, 0f);
+		// the paints, and the kit's displacement images (Kits/0/DispMaps/<id>) of the textures and details; the first is the eraser
+		modifyDrawer.paintMaterials = System.Array.ConvertAll(new[] { "White", "Red", "AcidGreen" },
+			paint => Resources.Load<Material>(Const.COLOR_MATERIALS_PATH + "/" + Const.COLOR_MATERIALS_PREFIX + paint));
+		modifyDrawer.textureIDs = new[] { 0, 1, 2 };
+		modifyDrawer.detailIDs = new[] { 0, 3, 4 };
+		gui.modifyDrawer = modifyDrawer;
 		EnvironDrawerRoot environDrawer = Drawer<EnvironDrawerRoot>("EnvironDrawer", DrawerRoot.AnchorPosition.TopRight, 270f);
 		environDrawer.gameObject.tag = Tags.ENV_DRAWER;
 		environDrawer.environmentTransition = environment;

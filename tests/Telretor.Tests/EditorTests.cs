@@ -233,7 +233,7 @@ public class EditorTests
 		Assert.Equal(new[] { false, true }, saved.Parts.Select(p => p.Floating));
 	}
 
-	// A torso with a head and an arm on it; the kit's arm takes textures and details (a Displacer of 4x4 tiles on its mesh)
+	// A torso with a head and an arm on it
 	private static Structure Displaced()
 	{
 		return new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
@@ -241,7 +241,8 @@ public class EditorTests
 			Kit.FilePart(Kit.Arm, new Vector3(-0.9f, 0.45f, 0f), sockets: new[] { 0 }) } };
 	}
 
-	// Opens the model made before (BuildTests.Made) from the selector, with the test kit and its arm able to take textures
+	// Opens the model made before (BuildTests.Made) from the selector, with the test kit, whose arm takes textures and
+	// details here (a Displacer of 4x4 tiles on its mesh, subdivided twice), and the first texture's and detail's images
 	private static BotControl OpenDisplaced(string data)
 	{
 		App.Start(data);
@@ -249,7 +250,13 @@ public class EditorTests
 		Displacer displacer = PartSupplier.GetPart(Kit.Arm).GetMeshFilterChild().AddComponent<Displacer>();
 		displacer.partID = int.Parse(Kit.Arm);
 		displacer.wTiles = displacer.hTiles = 4;
-		displacer.subdivLevel = 1;
+		displacer.subdivLevel = 2;
+		foreach (int image in new[] { 1, 3 }) // the textures' and details' displacement images: mid grey
+		{
+			var grey = new Texture2D(32, 32);
+			grey.SetPixels(Enumerable.Repeat(new Color(0.5f, 0.5f, 0.5f), 32 * 32).ToArray());
+			Resources.Register("Kits/0/DispMaps/" + image, grey);
+		}
 		App.Frames(2);
 		Player.Press("Accept");
 		App.Frames(5);
@@ -379,5 +386,102 @@ public class EditorTests
 		TelretorData.Prop kept = Assert.Single(saved().Props);
 		Assert.True(Vector3.Distance(a.localPosition, new Vector3(kept.Position.X, kept.Position.Y, kept.Position.Z)) < 1e-4f);
 		Assert.Equal(90f, new Quaternion(kept.Rotation.X, kept.Rotation.Y, kept.Rotation.Z, kept.Rotation.W).eulerAngles.y, 2);
+	}
+
+	[Fact]
+	public void ModifyDrawerPaintsAPartAndItsStrokesOfTextureAndDetailAreSavedLoadedAndErased()
+	{
+		string data = App.NewDataFolder();
+		App.Launch(typeof(BuildTests), nameof(BuildTests.NewModel), data);
+		Structure model = Displaced();
+		model.Guid = File.ReadAllText(Path.Combine(data, "new-model"));
+		File.WriteAllBytes(Path.Combine(data, "Models", model.Guid + ".bin"), ProtoLoader.serializeProtoObject(model));
+		App.Launch(typeof(EditorTests), nameof(Paint), data);
+		App.Launch(typeof(EditorTests), nameof(Erase), data);
+	}
+
+	// The modify drawer's level 0 (paints, textures, details) and 1 (their choices), open in the detail view of the arm
+	private static ModDrawerRoot Detail(BotControl bot)
+	{
+		BuildTests.Tap(BuildTests.Screen(bot.Parts[2].transform.position));
+		TapWheel("Detail");
+		App.Frames(30);
+		return (ModDrawerRoot)GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().modifyDrawer;
+	}
+
+	// A finger stroke across the middle of the part shown in the detail view, over the frames
+	private static void Stroke(PartControl part, int frames)
+	{
+		Vector2 middle = BuildTests.Screen(part.Center);
+		Drag(frames, middle - new Vector2(40f, 0f), new Vector2(80f / frames, 0f));
+	}
+
+	// The weights and images of the tiles of the part's displacement map layers
+	private static string DispMapState(PartControl part)
+	{
+		return string.Join(" / ", part.Displacer.DispMap.layers.Select(l => string.Join(",", l.weights.Select(w => w.ToString("0.000"))) + " ids " + string.Join(",", l.tiles.Select(t => t.itemID))));
+	}
+
+	// The arm's displaced mesh, and the heights the displacement map gives it
+	private static Vector3[] Shown(PartControl arm) { return arm.Displacer.GetComponent<MeshFilter>().sharedMesh.vertices; }
+
+	private static float Highest(PartControl arm) { return arm.Displacer.DispMap.pixes.Max(); }
+
+	public static void Paint(string data)
+	{
+		BotControl bot = OpenDisplaced(data);
+		PartControl arm = bot.Parts[2];
+		ModDrawerRoot modify = Detail(bot);
+		// the paints, red, and a tap on the arm
+		TapItem(modify, 0, 0);
+		TapItem(modify, 1, 1);
+		BuildTests.Tap(BuildTests.Screen(arm.Center));
+		Assert.Equal(Kit.Red, arm.OrigMaterial.name);
+		// the textures (the first after the eraser chosen): a stroke lays it on the tiles it crosses, which the mesh shows
+		TapItem(modify, 0, 1);
+		Stroke(arm, 10);
+		ImageLayer texture = arm.Displacer.DispMap.layers[0], detail = arm.Displacer.DispMap.layers[1];
+		int[] crossed = Enumerable.Range(0, 16).Where(t => texture.tiles[t].itemID != 0).ToArray();
+		Assert.NotEmpty(crossed);
+		Assert.All(crossed, t => Assert.True(texture.tiles[t].itemID == 1 && texture.weights[t] >= 0.1f));
+		Vector3[] textured = Shown(arm);
+		Assert.True(Highest(arm) > 0f);
+		// the details: the same stroke lays the first detail on its own layer
+		TapItem(modify, 0, 2);
+		Stroke(arm, 10);
+		Assert.All(crossed, t => Assert.True(detail.tiles[t].itemID == 3 && detail.weights[t] >= 0.3f));
+		Vector3[] detailed = Shown(arm);
+		Assert.NotEqual(textured, detailed);
+		// back: the model is saved with the paint and the map
+		BuildTests.Tap(new Vector2(50, 718));
+		App.Frames(60);
+		Part saved = ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin").Parts[2];
+		Assert.Equal(Kit.Red, saved.PaintMaterial);
+		Assert.NotEmpty(saved.LegacyDisplacerData);
+		File.WriteAllText(Path.Combine(data, "dispmap"), DispMapState(arm) + " " + arm.Displacer.DispMap.HashString());
+	}
+
+	public static void Erase(string data)
+	{
+		BotControl bot = OpenDisplaced(data);
+		PartControl arm = bot.Parts[2];
+		// the next start: the arm as it was saved, paint and map (its layers' blending too)
+		Assert.Equal(Kit.Red, arm.OrigMaterial.name);
+		Assert.Equal(File.ReadAllText(Path.Combine(data, "dispmap")), DispMapState(arm) + " " + arm.Displacer.DispMap.HashString());
+		// the modify drawer opened from its corner on the second texture and closed: the detail view keeps that choice
+		ModDrawerRoot modify = (ModDrawerRoot)GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().modifyDrawer;
+		BuildTests.Tap(new Vector2(1019, 5));
+		TapItem(modify, 0, 1);
+		TapItem(modify, 1, 2);
+		BuildTests.Tap(new Vector2(1019, 5));
+		Detail(bot);
+		Assert.Equal(new[] { 1, 2 }, new[] { modify.GetSelectedLayer(), modify.GetSelectedPosition() });
+		// the eraser: a slow stroke over the same tiles takes both layers off them
+		Vector3[] detailed = Shown(arm);
+		TapItem(modify, 1, 0);
+		Stroke(arm, 120);
+		Assert.All(arm.Displacer.DispMap.layers, l => Assert.True(l.weights.All(w => w == 0f) && l.tiles.All(t => t.itemID == 0)));
+		Assert.Equal(0f, Highest(arm));
+		Assert.NotEqual(detailed, Shown(arm));
 	}
 }
