@@ -208,13 +208,23 @@ public class PersistenceTests
 		TapModel(Focus());
 		Tap(new Vector2(620f, 42f)); // the scene-mode button
 		App.Frames(40);
-		// in the environment drawer: the ocean ground, then the backgrounds and the planet among them
-		foreach (string icon in new[] { "ocean", "bg", "planet" })
+		// in the environment drawer: the ocean ground, then the backgrounds and the planet among them, the skies and the red one
+		foreach (string icon in new[] { "ocean", "bg", "planet", "sky", "red" })
 			TapIcon(icon);
+		// the prop drawer opened from its corner, its block pulled out onto the floor
+		Tap(new Vector2(5f, 5f));
+		App.Frames(10);
+		Vector2 from = Managers<GUIController>().propDrawer.levels[1].GetItems()[0].GetRect().center;
+		for (int i = 0; i <= 20; i++)
+		{
+			Input.SetMouse(from + (new Vector2(500f, 250f) - from) * (i / 20f), i < 20);
+			App.Frames(1);
+		}
+		App.Frames(10);
 		TelretorData.Scene scene = ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + Managers<ModelPersistence>().activeBotControl.ModelID + ".bin");
-		Assert.Equal(1, scene.ForegroundIndex);
-		Assert.Equal(1 << 1, scene.BackgroundIndex);
+		Assert.Equal(new[] { 1, 1 << 1, 3 }, new[] { scene.ForegroundIndex, scene.BackgroundIndex, scene.SkyIndex });
 		Assert.Equal(32, scene.EnvironmentPositions.Count);
+		Assert.Equal("Props/Block", Assert.Single(scene.Props).ResourceLocation);
 	}
 
 	public static void SceneRestored(string data)
@@ -227,8 +237,13 @@ public class PersistenceTests
 		EnvironmentTransition environment = grid.GetComponent<EnvironmentTransition>();
 		Assert.True(bot.ActiveForeground == 1 && environment.activeForeground == 1);
 		Assert.True(bot.ActiveBackground == 1 << 1 && environment.backgroundSwapper.objectActive == 1 << 1);
+		Assert.True(bot.ActiveSky == 3 && environment.activeSky == 3);
 		Assert.Equal(32, bot.ActiveBackgroundPositions.Length);
 		Assert.Equal(scene.rootPosition.Y, grid.transform.Find("RootReference").localPosition.y);
+		PropControl prop = Assert.Single(bot.props);
+		Assert.Equal("Props/Block", prop.m_resourcePath);
+		Assert.Same(grid.transform, prop.transform.parent.parent);
+		Assert.Equal(new Vector3(scene.Props[0].Position.X, scene.Props[0].Position.Y, scene.Props[0].Position.Z), prop.transform.parent.localPosition);
 	}
 
 	[Fact]
