@@ -48,11 +48,13 @@ public class BuildTests
 		return Reopen(File.ReadAllText(Path.Combine(data, "new-model")));
 	}
 
-	// Opens a model shown in the selector: a tap focuses it, the next opens it
+	// Opens a model shown in the selector, once it shows there: a tap focuses it, the next opens it
 	internal static BotControl Reopen(string guid)
 	{
-		GameObject model = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid).Model;
-		Vector2 at = Camera.main.WorldToScreenPoint(model.GetComponentInChildren<Renderer>().bounds.center);
+		SelectorEntry entry = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid);
+		for (int i = 0; i < 100 && (entry.Model == null || entry.Model.GetComponentInChildren<Renderer>() == null); i++)
+			App.Frames(1);
+		Vector2 at = Camera.main.WorldToScreenPoint(entry.Model.GetComponentInChildren<Renderer>().bounds.center);
 		Tap(at);
 		App.Frames(30);
 		Tap(at);
@@ -332,7 +334,7 @@ public class BuildTests
 
 	public static void DuplicateAndModify(string data)
 	{
-		BotControl bot = PoseTests.Open(data);
+		BotControl bot = Open(data);
 		PartControl torso = bot.Parts[0], leg = bot.Parts[4], shin = bot.Parts[8], right = bot.Parts[5], rshin = bot.Parts[9];
 		System.Func<string, Vector2> item = sprite => Screen(Object.FindObjectsOfType<SpriteRenderer>().Single(s => s.sprite.name == sprite).transform.position);
 		System.Func<Structure> saved = () => ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin");

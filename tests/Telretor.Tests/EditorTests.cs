@@ -260,16 +260,7 @@ public class EditorTests
 		App.Frames(2);
 		Player.Press("Accept");
 		App.Frames(5);
-		string guid = File.ReadAllText(Path.Combine(data, "new-model"));
-		SelectorEntry entry = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid);
-		for (int i = 0; i < 100 && (entry.Model == null || entry.Model.GetComponentInChildren<Renderer>() == null); i++)
-			App.Frames(1);
-		Vector2 at = BuildTests.Screen(entry.Model.GetComponentInChildren<Renderer>().bounds.center);
-		BuildTests.Tap(at);
-		App.Frames(30);
-		BuildTests.Tap(at);
-		App.Frames(60);
-		return BuildTests.Bot;
+		return BuildTests.Reopen(File.ReadAllText(Path.Combine(data, "new-model")));
 	}
 
 	// The context wheel's items shown, and a tap on one of them

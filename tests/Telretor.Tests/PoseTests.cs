@@ -30,7 +30,7 @@ public class PoseTests
 
 	public static void DragPose(string data)
 	{
-		BotControl bot = Open(data);
+		BotControl bot = BuildTests.Open(data);
 		PartControl torso = bot.Parts[0], upper = bot.Parts[3], fore = bot.Parts[7]; // the right arm
 		Vector2 hand = BuildTests.Screen(fore.transform.position);
 		// the hand dragged up over the head: the arm swings toward the finger as far as the shoulder turns
@@ -69,7 +69,7 @@ public class PoseTests
 
 	public static void Gizmo(string data)
 	{
-		BotControl bot = Open(data);
+		BotControl bot = BuildTests.Open(data);
 		PartControl torso = bot.Parts[0], upper = bot.Parts[3], fore = bot.Parts[7];
 		Vector3 shoulder = torso.JointTransforms[2].position, elbow = upper.JointTransforms[0].position;
 		BuildTests.Tap(BuildTests.Screen(upper.transform.position));
@@ -108,7 +108,7 @@ public class PoseTests
 
 	public static void PresetOnFigure(string data)
 	{
-		BotControl bot = Open(data);
+		BotControl bot = BuildTests.Open(data);
 		Quaternion[] before = bot.Parts.Select(p => p.transform.rotation).ToArray();
 		Choose(1, 1, 0); // the figure's poses, the presets, "running"
 		Quaternion[] during = bot.Parts.Select(p => p.transform.rotation).ToArray();
@@ -123,7 +123,7 @@ public class PoseTests
 
 	public static void PresetOnChain(string data)
 	{
-		BotControl bot = Open(data);
+		BotControl bot = BuildTests.Open(data);
 		Choose(0, 1, 2); // the jewellery poses, the presets, "loop"
 		App.Frames(40);
 		Pose pose = ProtoLoader.loadObjectFromResources<Pose>("Poses/Jewelry/loop");
@@ -141,7 +141,7 @@ public class PoseTests
 
 	public static void SaveToSlot(string data)
 	{
-		BotControl bot = Open(data);
+		BotControl bot = BuildTests.Open(data);
 		Choose(1, 1, 0); // "running"
 		App.Frames(40);
 		Quaternion[] posed = bot.Parts.Select(p => p.transform.rotation).ToArray();
@@ -167,7 +167,7 @@ public class PoseTests
 
 	public static void DeleteSaved(string data)
 	{
-		Open(data);
+		BuildTests.Open(data);
 		Choose(1, 0, 1); // the current pose into the first slot
 		Assert.True(File.Exists(Path.Combine(data, "SavedPoses", "Character", "0.bytes")));
 		Choose(1, 0, 0); // delete mode
@@ -208,25 +208,6 @@ public class PoseTests
 		return new Vector3(p.X, p.Y, p.Z);
 	}
 
-	// Starts the app and opens the model made earlier (BuildTests.Made) from the selector once it shows there
-	internal static BotControl Open(string data)
-	{
-		App.Start(data);
-		Kit.Register();
-		App.Frames(2);
-		Player.Press("Accept");
-		App.Frames(5);
-		string guid = File.ReadAllText(Path.Combine(data, "new-model"));
-		SelectorEntry entry = Object.FindObjectsOfType<SelectorEntry>().First(e => e.Structure.Guid == guid);
-		for (int i = 0; i < 100 && (entry.Model == null || entry.Model.GetComponentInChildren<Renderer>() == null); i++)
-			App.Frames(1);
-		Vector2 at = BuildTests.Screen(entry.Model.GetComponentInChildren<Renderer>().bounds.center);
-		BuildTests.Tap(at);
-		App.Frames(30);
-		BuildTests.Tap(at);
-		App.Frames(60);
-		return BuildTests.Bot;
-	}
 
 	// A figure of the kit: a torso, a head, and arms and legs of two parts each (upper arm and forearm, thigh and shin),
 	// the arms held out to the sides
