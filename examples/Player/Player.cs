@@ -8,13 +8,14 @@ using UnityEngine.EventSystems;
 /// </summary>
 public static class Player
 {
-	/// <summary>Sets up the engine and loads the intro scene, as the player does at launch.</summary>
+	/// <summary>Sets up the engine, the build's scenes and kit, and loads the intro scene, as the player does at launch.</summary>
 	public static void Start(string dataPath, int width = 1024, int height = 768)
 	{
 		Engine.Reset();
 		Engine.PersistentDataPath = dataPath;
 		Screen.SetResolution(width, height, true);
 		Scenes.Register();
+		Kit.Register();
 		Engine.LoadScene(Scenes.Intro);
 	}
 
@@ -74,6 +75,12 @@ public static class Player
 					At(input, int.Parse(tap[1]), () => Input.SetMouse(point, true));
 					At(input, int.Parse(tap[1]) + 1, () => Input.SetMouse(point, false));
 					break;
+				case "--drag":
+					// X1,Y1:X2,Y2@FRAME: a finger down at the first point in that frame, moved to the second, held, and lifted
+					string[] drag = args[++i].Split('@');
+					string[] ends = drag[0].Split(':');
+					Drag(input, Point(ends[0]), Point(ends[1]), int.Parse(drag[1]));
+					break;
 				case "--key":
 					// KEY@FRAME: a key press (Escape: the phone's back key)
 					string[] key = args[++i].Split('@');
@@ -81,7 +88,8 @@ public static class Player
 					At(input, int.Parse(key[1]), () => Input.PressKey(code));
 					break;
 				default:
-					Console.Error.WriteLine("usage: Player [--frames N] [--data DIR] [--screen WxH] [--press NAME[@FRAME]]... [--tap X,Y@FRAME]... [--key KEY@FRAME]...");
+					Console.Error.WriteLine("usage: Player [--frames N] [--data DIR] [--screen WxH] [--press NAME[@FRAME]]... [--tap X,Y@FRAME]... [--drag X1,Y1:X2,Y2@FRAME]..."
+						+ " [--key KEY@FRAME]...");
 					return 2;
 			}
 		}
@@ -98,6 +106,27 @@ public static class Player
 		});
 		Console.WriteLine("Player: ran " + ran + " frames, scene " + Application.loadedLevelName + (Engine.QuitRequested ? ", quit by the app" : ""));
 		return 0;
+	}
+
+	private static Vector2 Point(string xy)
+	{
+		string[] p = xy.Split(',');
+		return new Vector2(float.Parse(p[0]), float.Parse(p[1]));
+	}
+
+	// A finger's drag as a person gives it: down, moved over ten frames, held five (no swipe), lifted
+	private static void Drag(Dictionary<int, List<System.Action>> input, Vector2 from, Vector2 to, int frame)
+	{
+		At(input, frame, () => Input.SetTouches(new Touch { fingerId = 1, position = from, phase = TouchPhase.Began }));
+		for (int step = 1; step <= 10; step++)
+		{
+			Vector2 at = from + (to - from) * (step / 10f);
+			At(input, frame + step, () => Input.SetTouches(new Touch { fingerId = 1, position = at, phase = TouchPhase.Moved }));
+		}
+		for (int hold = 11; hold <= 15; hold++)
+			At(input, frame + hold, () => Input.SetTouches(new Touch { fingerId = 1, position = to, phase = TouchPhase.Stationary }));
+		At(input, frame + 16, () => Input.SetTouches(new Touch { fingerId = 1, position = to, phase = TouchPhase.Ended }));
+		At(input, frame + 17, () => Input.SetTouches());
 	}
 
 	private static void At(Dictionary<int, List<System.Action>> input, int frame, System.Action give)

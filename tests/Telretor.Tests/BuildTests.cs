@@ -35,7 +35,6 @@ public class BuildTests
 	internal static void Start(string data)
 	{
 		App.Start(data);
-		Kit.Register();
 		App.Frames(2);
 		Player.Press("Accept");
 		App.Frames(5);
@@ -97,7 +96,7 @@ public class BuildTests
 	public void APartDroppedNearAnOpenConnectorSnapsOnAndTheModelIsSaved()
 	{
 		Made(typeof(BuildTests), nameof(Snap), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero), Kit.FilePart(Kit.Head, new Vector3(-2f, 1f, 0f), floating: true) } });
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero), ModelFiles.FilePart(Kit.Head, new Vector3(-2f, 1f, 0f), floating: true) } });
 	}
 
 	public static void Snap(string data)
@@ -125,7 +124,7 @@ public class BuildTests
 	public void TheFirstPartOntoAnEmptyModelFillsTheRoot()
 	{
 		Made(typeof(BuildTests), nameof(FillRoot), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero), Kit.FilePart(Kit.Head, new Vector3(-2f, 1f, 0f), floating: true) } });
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero), ModelFiles.FilePart(Kit.Head, new Vector3(-2f, 1f, 0f), floating: true) } });
 	}
 
 	public static void FillRoot(string data)
@@ -154,8 +153,8 @@ public class BuildTests
 	public void PartsDroppedInEmptySpaceFloatAndSwipedOrTrashedOnesGo()
 	{
 		Made(typeof(BuildTests), nameof(FloatAndTrash), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
-			Kit.FilePart(Kit.Arm, new Vector3(-2f, 1f, 0f), floating: true), Kit.FilePart(Kit.Leg, new Vector3(2f, 1f, 0f), floating: true) } });
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
+			ModelFiles.FilePart(Kit.Arm, new Vector3(-2f, 1f, 0f), floating: true), ModelFiles.FilePart(Kit.Leg, new Vector3(2f, 1f, 0f), floating: true) } });
 	}
 
 	public static void FloatAndTrash(string data)
@@ -189,10 +188,10 @@ public class BuildTests
 	{
 		Made(typeof(BuildTests), nameof(Construct), new Structure { Category = Structure.StructureCategory.CHARACTER,
 			Type = Structure.StructureType.ConstructedBlueprint, blueprintID = 14, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, 2, -1 }),
-			Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }, ghost: true, order: 1),
-			Kit.FilePart(Kit.Leg, new Vector3(-0.3f, -1.2f, 0f), sockets: new[] { 0 }, ghost: true, order: 2),
-			Kit.FilePart(Kit.Head, new Vector3(-2.5f, 0.5f, 0f), floating: true) } });
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, 2, -1 }),
+			ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }, ghost: true, order: 1),
+			ModelFiles.FilePart(Kit.Leg, new Vector3(-0.3f, -1.2f, 0f), sockets: new[] { 0 }, ghost: true, order: 2),
+			ModelFiles.FilePart(Kit.Head, new Vector3(-2.5f, 0.5f, 0f), floating: true) } });
 	}
 
 	public static void Construct(string data)
@@ -254,9 +253,9 @@ public class BuildTests
 	public void TheModelSavedAsAStructureIsBuiltBackTheSame()
 	{
 		Made(typeof(BuildTests), nameof(BuiltBack), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }),
-			Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }, paint: Kit.Red),
-			Kit.FilePart(Kit.Arm, new Vector3(-2.5f, 0.5f, 0f), floating: true) } });
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }),
+			ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }, paint: Kit.Red),
+			ModelFiles.FilePart(Kit.Arm, new Vector3(-2.5f, 0.5f, 0f), floating: true) } });
 	}
 
 	public static void BuiltBack(string data)
@@ -289,7 +288,7 @@ public class BuildTests
 	public void ASecondFingerTurnsTheGrabbedPartAndASnappedPartLightsUpAWhile()
 	{
 		Made(typeof(BuildTests), nameof(TurnAndLight), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero), Kit.FilePart(Kit.Arm, new Vector3(-2.5f, 0.5f, 0f), floating: true, paint: Kit.Red) } });
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero), ModelFiles.FilePart(Kit.Arm, new Vector3(-2.5f, 0.5f, 0f), floating: true, paint: Kit.Red) } });
 	}
 
 	public static void TurnAndLight(string data)

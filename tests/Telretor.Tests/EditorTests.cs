@@ -9,12 +9,10 @@ public class EditorTests
 {
 	private static StateControl State { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<StateControl>(); } }
 
-	// Start (with the test kit), accept the terms and open a new model of the category ("NewCharacter" or "NewJewelry") in the editor
-	private static void OpenNew(string data, string category = "NewCharacter", bool kit = false)
+	// Start, accept the terms and open a new model of the category ("NewCharacter" or "NewJewelry") in the editor
+	private static void OpenNew(string data, string category = "NewCharacter")
 	{
 		App.Start(data);
-		if (kit)
-			Kit.Register();
 		App.Frames(2);
 		Player.Press("Accept");
 		App.Frames(5);
@@ -48,7 +46,7 @@ public class EditorTests
 	public void CameraOrbitsTiltsZoomsAndPans()
 	{
 		BuildTests.Made(typeof(EditorTests), nameof(Camera), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }) } });
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }) } });
 	}
 
 	public static void Camera(string data)
@@ -197,13 +195,12 @@ public class EditorTests
 	[Fact]
 	public void PartDrawerOpensLevelByLevelShowsUnownedKitsAndGivesAFreePart()
 	{
-		BuildTests.Made(typeof(EditorTests), nameof(PartDrawer), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = { Kit.FilePart(Kit.Torso, Vector3.zero) } });
+		BuildTests.Made(typeof(EditorTests), nameof(PartDrawer), new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = { ModelFiles.FilePart(Kit.Torso, Vector3.zero) } });
 	}
 
 	public static void PartDrawer(string data)
 	{
 		BotControl bot = BuildTests.Open(data);
-		Resources.Register("PartFilters/character_kit/samurai/partlist", new TextAsset("{\"Parts\":[\"" + Kit.LongLeg + "\"]}"));
 		DrawerRoot drawer = GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().partDrawer;
 		System.Func<int, string[]> shown = level => drawer.levels[level].GetItems().Select(i => i.GetIdentifier() + (i.selected ? "*" : "")).ToArray();
 		System.Func<string[]> parts = () => drawer.levels[2].GetItems().Select(i => i.GetIdentifier()).ToArray();
@@ -237,8 +234,8 @@ public class EditorTests
 	private static Structure Displaced()
 	{
 		return new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, -1, -1, -1 }), Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
-			Kit.FilePart(Kit.Arm, new Vector3(-0.9f, 0.45f, 0f), sockets: new[] { 0 }) } };
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, -1, -1, -1 }), ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
+			ModelFiles.FilePart(Kit.Arm, new Vector3(-0.9f, 0.45f, 0f), sockets: new[] { 0 }) } };
 	}
 
 	// Opens the model made before (BuildTests.Made) from the selector, with the test kit, whose arm takes textures and
@@ -246,11 +243,6 @@ public class EditorTests
 	private static BotControl OpenDisplaced(string data)
 	{
 		App.Start(data);
-		Kit.Register();
-		Displacer displacer = PartSupplier.GetPart(Kit.Arm).GetMeshFilterChild().AddComponent<Displacer>();
-		displacer.partID = int.Parse(Kit.Arm);
-		displacer.wTiles = displacer.hTiles = 4;
-		displacer.subdivLevel = 2;
 		foreach (int image in new[] { 1, 3 }) // the textures' and details' displacement images: mid grey
 		{
 			var grey = new Texture2D(32, 32);

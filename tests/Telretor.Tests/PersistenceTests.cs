@@ -60,6 +60,8 @@ public class PersistenceTests
 		Start(data);
 		var order = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(data, "SelectorPositions")));
 		Assert.Equal(order.OrderBy(e => (long)e.Value).Select(e => e.Key), Entries().Select(e => e.Structure.Guid));
+		// each default model shows its parts, the kit's prefabs
+		Assert.All(Entries(), e => Assert.Equal(Model(e.Structure.Guid).Parts.Select(p => p.PartName), e.Model.GetComponentsInChildren<PartControl>().Select(p => p.PartID)));
 		Assert.Same(Entries()[0], Focus());
 
 		Drag(new Vector2(700, 300), new Vector2(640, 300), 10);
@@ -137,6 +139,16 @@ public class PersistenceTests
 		Assert.Contains(bot.ModelID, Index());
 		Assert.Equal(14, Model(bot.ModelID).blueprintID);
 		Assert.All(bot.Parts, p => Assert.True(p.blueprint));
+
+		// the kit's torso pulled from the part drawer onto the first step's ghost is built, and the next step shows
+		PartControl torso = bot.Parts[0];
+		Assert.Equal(0, bot.currentStep);
+		Drag(Managers<GUIController>().partDrawer.levels[2].GetItems()[0].GetRect().center, OnScreen(torso), 5);
+		App.Frames(10);
+		Assert.Equal(1, bot.currentStep);
+		Assert.False(torso.blueprint);
+		Assert.True(bot.Parts[1].gameObject.activeSelf && bot.Parts[1].blueprint);
+		Assert.Equal(new[] { false, true }, Model(bot.ModelID).Parts.Take(2).Select(p => p.IsBlueprint));
 	}
 
 	[Fact]
@@ -318,7 +330,6 @@ public class PersistenceTests
 	private static void Start(string data)
 	{
 		App.Start(data);
-		Kit.Register();
 		App.Frames(2);
 		Player.Press("Accept");
 		App.Frames(30);

@@ -215,16 +215,16 @@ public class PoseTests
 	{
 		Quaternion left = new Quaternion(-0.5f, -0.5f, -0.5f, 0.5f), right = new Quaternion(-0.5f, 0.5f, 0.5f, 0.5f);
 		return new Structure { Category = Structure.StructureCategory.Character, Parts = {
-			Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, 3, 4, 5 }),
-			Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
-			Turned(Kit.FilePart(Kit.Arm, new Vector3(-1f, 0.45f, 0f), joints: new[] { 6 }, sockets: new[] { 0 }), left),
-			Turned(Kit.FilePart(Kit.Arm, new Vector3(1f, 0.45f, 0f), joints: new[] { 7 }, sockets: new[] { 0 }), right),
-			Kit.FilePart(Kit.Leg, new Vector3(-0.3f, -1.2f, 0f), joints: new[] { 8 }, sockets: new[] { 0 }),
-			Kit.FilePart(Kit.Leg, new Vector3(0.3f, -1.2f, 0f), joints: new[] { 9 }, sockets: new[] { 0 }),
-			Turned(Kit.FilePart(Kit.Arm, new Vector3(-2f, 0.45f, 0f), joints: new[] { -1 }, sockets: new[] { 2 }), left),
-			Turned(Kit.FilePart(Kit.Arm, new Vector3(2f, 0.45f, 0f), joints: new[] { -1 }, sockets: new[] { 3 }), right),
-			Kit.FilePart(Kit.Leg, new Vector3(-0.3f, -2.4f, 0f), joints: new[] { -1 }, sockets: new[] { 4 }),
-			Kit.FilePart(Kit.Leg, new Vector3(0.3f, -2.4f, 0f), joints: new[] { -1 }, sockets: new[] { 5 }) } };
+			ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, 3, 4, 5 }),
+			ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 }),
+			Turned(ModelFiles.FilePart(Kit.Arm, new Vector3(-1f, 0.45f, 0f), joints: new[] { 6 }, sockets: new[] { 0 }), left),
+			Turned(ModelFiles.FilePart(Kit.Arm, new Vector3(1f, 0.45f, 0f), joints: new[] { 7 }, sockets: new[] { 0 }), right),
+			ModelFiles.FilePart(Kit.Leg, new Vector3(-0.3f, -1.2f, 0f), joints: new[] { 8 }, sockets: new[] { 0 }),
+			ModelFiles.FilePart(Kit.Leg, new Vector3(0.3f, -1.2f, 0f), joints: new[] { 9 }, sockets: new[] { 0 }),
+			Turned(ModelFiles.FilePart(Kit.Arm, new Vector3(-2f, 0.45f, 0f), joints: new[] { -1 }, sockets: new[] { 2 }), left),
+			Turned(ModelFiles.FilePart(Kit.Arm, new Vector3(2f, 0.45f, 0f), joints: new[] { -1 }, sockets: new[] { 3 }), right),
+			ModelFiles.FilePart(Kit.Leg, new Vector3(-0.3f, -2.4f, 0f), joints: new[] { -1 }, sockets: new[] { 4 }),
+			ModelFiles.FilePart(Kit.Leg, new Vector3(0.3f, -2.4f, 0f), joints: new[] { -1 }, sockets: new[] { 5 }) } };
 	}
 
 	// A jewellery chain of the kit: four links in a row, a charm hung on each, and a clasp at the end
@@ -232,10 +232,10 @@ public class PoseTests
 	{
 		var chain = new Structure { Category = Structure.StructureCategory.Jewelry };
 		for (int i = 0; i < 4; i++)
-			chain.Parts.Add(Kit.FilePart(Kit.Link, new Vector3(0.6f * i, 0f, 0f), joints: new[] { i + 1, i + 5 }, sockets: new[] { i - 1 }));
-		chain.Parts.Add(Kit.FilePart(Kit.Clasp, new Vector3(2.25f, 0f, 0f), sockets: new[] { 3 }));
+			chain.Parts.Add(ModelFiles.FilePart(Kit.Link, new Vector3(0.6f * i, 0f, 0f), joints: new[] { i + 1, i + 5 }, sockets: new[] { i - 1 }));
+		chain.Parts.Add(ModelFiles.FilePart(Kit.Clasp, new Vector3(2.25f, 0f, 0f), sockets: new[] { 3 }));
 		for (int i = 0; i < 4; i++)
-			chain.Parts.Add(Kit.FilePart(Kit.Charm, new Vector3(0.6f * i, -0.275f, 0f), sockets: new[] { i }));
+			chain.Parts.Add(ModelFiles.FilePart(Kit.Charm, new Vector3(0.6f * i, -0.275f, 0f), sockets: new[] { i }));
 		return chain;
 	}
 

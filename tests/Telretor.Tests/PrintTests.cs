@@ -13,8 +13,8 @@ public class PrintTests
 	// A figure in two colours made earlier (a white torso and arm, a green head and arm), then the launches of the bodies
 	private static void Figure(params string[] bodies)
 	{
-		Part torso = Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, 3, -1, -1 }), head = Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 });
-		Part left = Kit.FilePart(Kit.Arm, new Vector3(-1f, 0.45f, 0f), sockets: new[] { 0 }), right = Kit.FilePart(Kit.Arm, new Vector3(1f, 0.45f, 0f), sockets: new[] { 0 });
+		Part torso = ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, 2, 3, -1, -1 }), head = ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 });
+		Part left = ModelFiles.FilePart(Kit.Arm, new Vector3(-1f, 0.45f, 0f), sockets: new[] { 0 }), right = ModelFiles.FilePart(Kit.Arm, new Vector3(1f, 0.45f, 0f), sockets: new[] { 0 });
 		head.PaintMaterial = right.PaintMaterial = Green;
 		string data = App.NewDataFolder();
 		App.Launch(typeof(BuildTests), nameof(BuildTests.NewModel), data);
@@ -28,13 +28,10 @@ public class PrintTests
 
 	// Starts the app with the kit, opens the model from the selector once it shows (a tap focuses it, the next opens it),
 	// and enters the print view with the realize button; the help shown the first time is closed
-	private static RealizerPane EnterPrint(string data, System.Action kit = null)
+	private static RealizerPane EnterPrint(string data)
 	{
 		App.Start(data);
-		Kit.Register();
 		Resources.Register("Materials/PrintPaint/Default/" + Green, new Material { name = Green, color = new Color(0.5f, 1f, 0.5f) });
-		if (kit != null)
-			kit();
 		App.Frames(40);
 		Vector2 at = BuildTests.Screen(Object.FindObjectOfType<SelectorEntry>().Model.GetComponentInChildren<Renderer>().bounds.center);
 		BuildTests.Tap(at);
@@ -118,14 +115,6 @@ public class PrintTests
 		Assert.All(parts, p => Assert.False(home(p)));
 	}
 
-	// The print estimates a part prefab carries on its mesh's Displacer: grams and hours.minutes
-	private static void Estimate(string id, float grams, float time)
-	{
-		Displacer displacer = PartSupplier.GetPart(id).GetMeshFilterChild().AddComponent<Displacer>();
-		displacer.weight = grams;
-		displacer.time = time;
-	}
-
 	[Fact]
 	public void EstimatesAddThePlacedPartsTimesAndWeightsAtThePrintSize()
 	{
@@ -134,7 +123,8 @@ public class PrintTests
 
 	public static void Estimates(string data)
 	{
-		RealizerPane realizer = EnterPrint(data, () => { Estimate(Kit.Torso, 4f, 0.30f); Estimate(Kit.Head, 2f, 0.15f); Estimate(Kit.Arm, 1f, 0.10f); });
+		// the kit's estimates (grams and hours.minutes on each part's Displacer): torso 4 g 0.30, head 2 g 0.15, arm 1 g 0.10
+		RealizerPane realizer = EnterPrint(data);
 		GUIText time = GameObject.Find("TimeText").GetComponent<GUIText>(), weight = GameObject.Find("WeightText").GetComponent<GUIText>();
 		// 30 + 15 + 10 + 10 minutes and 8 g at full size; the part size 75 % takes 0.55 of the time, 0.45 of the weight
 		Assert.Equal("0:35", time.text);

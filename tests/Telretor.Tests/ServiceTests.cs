@@ -143,7 +143,7 @@ public class ServiceTests
 	// A model made earlier, a torso and a head (green: a plate for each colour)
 	private static void Model(string body, string headPaint = "")
 	{
-		Part torso = Kit.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), head = Kit.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 });
+		Part torso = ModelFiles.FilePart(Kit.Torso, Vector3.zero, joints: new[] { 1, -1, -1, -1, -1 }), head = ModelFiles.FilePart(Kit.Head, new Vector3(0f, 0.9f, 0f), sockets: new[] { 0 });
 		head.PaintMaterial = headPaint;
 		BuildTests.Made(typeof(ServiceTests), body, new Structure { Category = Structure.StructureCategory.CHARACTER, Parts = { torso, head } });
 	}
@@ -153,7 +153,6 @@ public class ServiceTests
 	private static SettingsPane OpenPrintSettings(string data, params string[] prefs)
 	{
 		App.Start(data);
-		Kit.Register();
 		PlayerPrefs.SetString(TPNetUtils.LOCAL_IP_KEY, "127.0.0.1");
 		for (int i = 0; i + 1 < prefs.Length; i += 2)
 			PlayerPrefs.SetString(prefs[i], prefs[i + 1]);

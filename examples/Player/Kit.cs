@@ -1,17 +1,16 @@
 using System.Linq;
 using Telretor;
 using Telretor.Extensions;
-using TelretorData;
 using UnityEngine;
 
 /// <summary>
-/// A test kit, held as the app's part prefabs hold it (the art is absent): a figure (torso, head, arm, leg) and
-/// jewellery (link, clasp, charm). Each prefab is a root with AtomicPart and BoxCollider, a box mesh child
-/// (MeshFilter, MeshRenderer) and an empty child per connector (a loose part's DestroyAfterTimer on the root too)
-/// and the paints white and red, registered where PartSupplier loads it
-/// (Kits/0/Prefabs/&lt;id&gt;), with the part drawer's part lists of the starter kits naming them.
-/// Connector directions point out of the part; a joint meets a socket. The leg and a long leg are each other's variant
-/// (replacementParts), their meshes' Displacer carrying their id as the app's prefabs do.
+/// The app's kit, Kits/0, as the Unity build holds its part prefabs under Resources/Kits/0/Prefabs (the art is absent:
+/// the meshes are boxes): a figure (torso, head, arm, leg, long leg) and jewellery (link, clasp, charm). Each prefab is a
+/// root with AtomicPart and BoxCollider, a box mesh child (MeshFilter, MeshRenderer, and the Displacer that carries the
+/// part's id, its print weight and time, and its tiles where the detail view paints it: the arm) and an empty child per
+/// connector (a loose part's DestroyAfterTimer on the root too), made with the paints white and red.
+/// Connector directions point out of the part; a joint meets a socket. The leg and the long leg are each other's variant
+/// (replacementParts). The part drawer's lists naming them are data (Resources/PartFilters).
 /// </summary>
 public static class Kit
 {
@@ -30,7 +29,7 @@ public static class Kit
 	private static C J(float x, float y, Vector3 dir, Vector3 up) { return new C(true, new Vector3(x, y, 0f), dir, up); }
 	private static C S(float x, float y, Vector3 dir, Vector3 up) { return new C(false, new Vector3(x, y, 0f), dir, up); }
 
-	/// <summary>Registers the prefabs and the part drawer's lists. Call after the app started (Engine.Reset clears them).</summary>
+	/// <summary>Registers the paints and the prefabs, as the build holds them (after Engine.Reset, which clears them).</summary>
 	public static void Register()
 	{
 		// the paints, where StructureLoader loads a part's paint by its name
@@ -38,45 +37,22 @@ public static class Kit
 			Resources.Register("Materials/PrintPaint/Default/" + paint.Item1, new Material { name = paint.Item1, color = paint.Item2 });
 		Vector3 up = Vector3.up, down = -up, right = Vector3.right, left = -right, fwd = Vector3.forward;
 		// torso: neck, shoulders, hips; parts on the right joints are mirrored
-		Prefab(Torso, PartControl.PartType.TORSO, new Vector3(1f, 1.2f, 0.6f), false, p => p.symmetricJointIndex = new[] { 2, 4 },
+		// print weight (g) and time (hours.minutes) at full size
+		Prefab(Torso, PartControl.PartType.TORSO, new Vector3(1f, 1.2f, 0.6f), false, 4f, 0.30f, p => p.symmetricJointIndex = new[] { 2, 4 },
 			J(0f, 0.6f, up, fwd), J(-0.5f, 0.45f, left, up), J(0.5f, 0.45f, right, up), J(-0.3f, -0.6f, down, fwd), J(0.3f, -0.6f, down, fwd));
-		Prefab(Head, PartControl.PartType.HEAD, new Vector3(0.6f, 0.6f, 0.6f), false, null, S(0f, -0.3f, down, fwd));
-		Prefab(Arm, PartControl.PartType.LIMB, new Vector3(0.3f, 1f, 0.3f), true, null, S(0f, 0.5f, up, fwd), J(0f, -0.5f, down, fwd));
-		Prefab(Leg, PartControl.PartType.LIMB, new Vector3(0.35f, 1.2f, 0.35f), true, p => Variant(p, 104, LongLeg), S(0f, 0.6f, up, fwd), J(0f, -0.6f, down, fwd));
-		Prefab(LongLeg, PartControl.PartType.LIMB, new Vector3(0.35f, 1.6f, 0.35f), true, p => Variant(p, 105, Leg), S(0f, 0.8f, up, fwd), J(0f, -0.8f, down, fwd));
+		Prefab(Head, PartControl.PartType.HEAD, new Vector3(0.6f, 0.6f, 0.6f), false, 2f, 0.15f, null, S(0f, -0.3f, down, fwd));
+		Prefab(Arm, PartControl.PartType.LIMB, new Vector3(0.3f, 1f, 0.3f), true, 1f, 0.10f, Tiles, S(0f, 0.5f, up, fwd), J(0f, -0.5f, down, fwd));
+		Prefab(Leg, PartControl.PartType.LIMB, new Vector3(0.35f, 1.2f, 0.35f), true, 1.5f, 0.12f, p => Variant(p, LongLeg), S(0f, 0.6f, up, fwd), J(0f, -0.6f, down, fwd));
+		Prefab(LongLeg, PartControl.PartType.LIMB, new Vector3(0.35f, 1.6f, 0.35f), true, 2f, 0.16f, p => Variant(p, Leg), S(0f, 0.8f, up, fwd), J(0f, -0.8f, down, fwd));
 		// link: a socket at one end, a joint at the other, a slot for a charm below
-		Prefab(Link, PartControl.PartType.JEWELRY, new Vector3(0.6f, 0.25f, 0.1f), false, p => p.slotJoints = new[] { 1 },
+		Prefab(Link, PartControl.PartType.JEWELRY, new Vector3(0.6f, 0.25f, 0.1f), false, 0.5f, 0.05f, p => p.slotJoints = new[] { 1 },
 			J(0.3f, 0f, right, up), J(0f, -0.125f, down, fwd), S(-0.3f, 0f, left, up));
-		Prefab(Clasp, PartControl.PartType.JEWELRY, new Vector3(0.3f, 0.3f, 0.1f), false, null, S(-0.15f, 0f, left, up));
-		Prefab(Charm, PartControl.PartType.JEWELRY, new Vector3(0.3f, 0.3f, 0.1f), false, p => p.pinSockets = new[] { 0 }, S(0f, 0.15f, up, fwd));
-
-		PartList("character_kit/universal", Torso, Head, Arm, Leg);
-		PartList("character_type/torso", Torso);
-		PartList("character_type/head", Head);
-		PartList("character_type/limb", Arm, Leg);
-		PartList("jewelry_kit/heartnecklace", Link, Clasp, Charm);
-		PartList("jewelry_type/links", Link, Clasp);
-		PartList("jewelry_type/accessories", Charm);
+		Prefab(Clasp, PartControl.PartType.JEWELRY, new Vector3(0.3f, 0.3f, 0.1f), false, 0.4f, 0.04f, null, S(-0.15f, 0f, left, up));
+		Prefab(Charm, PartControl.PartType.JEWELRY, new Vector3(0.3f, 0.3f, 0.1f), false, 0.6f, 0.06f, p => p.pinSockets = new[] { 0 }, S(0f, 0.15f, up, fwd));
 	}
 
-	/// <summary>A part of a model file: its id, where it lies (local to the model), what is on its joints and sockets
-	/// (part indices in the file, -1 open), floating or a blueprint ghost of a construction step, its paint.</summary>
-	public static Part FilePart(string id, Vector3 at, int[] joints = null, int[] sockets = null, bool floating = false, bool ghost = false,
-		int order = 0, string paint = Paint)
-	{
-		var part = new Part { PartName = id, Floating = floating, IsBlueprint = ghost, Order = order, PaintMaterial = paint,
-			Position = at.GetAsPosition(), Rotation = Quaternion.identity.GetAsRotation() };
-		part.JointConnectedParts.AddRange(joints ?? new int[0]);
-		part.SocketConnectedParts.AddRange(sockets ?? new int[0]);
-		return part;
-	}
-
-	private static void PartList(string filter, params string[] ids)
-	{
-		Resources.Register("PartFilters/" + filter + "/partlist", new TextAsset("{\"Parts\":[" + string.Join(",", ids.Select(id => "\"" + id + "\"")) + "]}"));
-	}
-
-	private static void Prefab(string id, PartControl.PartType type, Vector3 size, bool symmetric, System.Action<AtomicPart> more, params C[] connectors)
+	private static void Prefab(string id, PartControl.PartType type, Vector3 size, bool symmetric, float grams, float hours, System.Action<AtomicPart> more,
+		params C[] connectors)
 	{
 		Resources.Register("Kits/0/Prefabs/" + id, Engine.Asset(() =>
 		{
@@ -87,6 +63,11 @@ public static class Kit
 			mesh.transform.SetParent(go.transform, false);
 			mesh.AddComponent<MeshFilter>().sharedMesh = Box(size);
 			mesh.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("Materials/PrintPaint/Default/" + Paint);
+			Displacer displacer = mesh.AddComponent<Displacer>();
+			displacer.partID = int.Parse(id);
+			displacer.wTiles = displacer.hTiles = 0;
+			displacer.weight = grams;
+			displacer.time = hours;
 			AtomicPart part = go.AddComponent<AtomicPart>();
 			part.partType = type;
 			part.symmetric = symmetric;
@@ -109,13 +90,18 @@ public static class Kit
 		}));
 	}
 
-	// A part the context wheel's Modify swaps for its variant (by the id its Displacer holds; no displacement map)
-	private static void Variant(AtomicPart part, int id, string variant)
+	// A part the context wheel's Modify swaps for its variant
+	private static void Variant(AtomicPart part, string variant)
 	{
 		typeof(PartControl).GetField("replacementParts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(part, new[] { variant });
-		Displacer displacer = part.gameObject.GetMeshFilterChild().AddComponent<Displacer>();
-		displacer.partID = id;
-		displacer.wTiles = displacer.hTiles = 0;
+	}
+
+	// A part the detail view paints: 4 x 4 tiles of texture and detail on its mesh, subdivided twice
+	private static void Tiles(AtomicPart part)
+	{
+		Displacer displacer = part.gameObject.GetMeshFilterChild().GetComponent<Displacer>();
+		displacer.wTiles = displacer.hTiles = 4;
+		displacer.subdivLevel = 2;
 	}
 
 	private static Transform Child(GameObject parent, string name, Vector3 at)
