@@ -238,17 +238,11 @@ public class EditorTests
 			ModelFiles.FilePart(Kit.Arm, new Vector3(-0.9f, 0.45f, 0f), sockets: new[] { 0 }) } };
 	}
 
-	// Opens the model made before (BuildTests.Made) from the selector, with the test kit, whose arm takes textures and
-	// details here (a Displacer of 4x4 tiles on its mesh, subdivided twice), and the first texture's and detail's images
+	// Opens the model made before (BuildTests.Made) from the selector; the kit's arm takes textures and details (a
+	// Displacer of 4x4 tiles on its mesh, subdivided twice), their displacement images the blank placeholders of absent art
 	private static BotControl OpenDisplaced(string data)
 	{
 		App.Start(data);
-		foreach (int image in new[] { 1, 3 }) // the textures' and details' displacement images: mid grey
-		{
-			var grey = new Texture2D(32, 32);
-			grey.SetPixels(Enumerable.Repeat(new Color(0.5f, 0.5f, 0.5f), 32 * 32).ToArray());
-			Resources.Register("Kits/0/DispMaps/" + image, grey);
-		}
 		App.Frames(2);
 		Player.Press("Accept");
 		App.Frames(5);
