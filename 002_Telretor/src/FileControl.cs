@@ -409,13 +409,13 @@ public static class FileControl
                     List<object> tileXs = layerDict["tileXs"] as List<object>;
                     for (var t = 0; t < tileXs.Count; ++t)
                     {
-                        layer.TileIDs.Add(System.Convert.ToInt32(tileXs[t]));
+                        layer.TileXs.Add(System.Convert.ToInt32(tileXs[t]));
                     }
 
                     List<object> tileYs = layerDict["tileYs"] as List<object>;
                     for (var t = 0; t < tileYs.Count; ++t)
                     {
-                        layer.TileIDs.Add(System.Convert.ToInt32(tileYs[t]));
+                        layer.TileYs.Add(System.Convert.ToInt32(tileYs[t]));
                     }
 
                     part.DisplacerData.Add(layer);

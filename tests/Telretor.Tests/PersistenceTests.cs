@@ -16,10 +16,12 @@ public class PersistenceTests
 		Directory.CreateDirectory(data);
 		File.WriteAllText(Path.Combine(data, "localstate"), "{\"Structures\":[\"universal\",\"cr1\"],\"LastStructure\":1}");
 		string part = "{\"isBlueprint\":false,\"order\":0,\"partName\":\"%N\",\"positionX\":0,\"positionY\":%Y,\"positionZ\":0,\"rotationX\":0,\"rotationY\":0,"
-			+ "\"rotationZ\":0,\"rotationW\":1,\"paintMaterial\":\"" + Kit.Paint + "\",\"jointConnectedParts\":[%J],\"socketConnectedParts\":[%S],\"displacerData\":{}}";
+			+ "\"rotationZ\":0,\"rotationW\":1,\"paintMaterial\":\"" + Kit.Paint + "\",\"jointConnectedParts\":[%J],\"socketConnectedParts\":[%S],\"displacerData\":{%D}}";
+		string layer = "\"layers\":[{\"blendFunc\":0,\"blendParam1\":0,\"blendParam2\":0,\"blendParam3\":0,\"blendImages\":false,\"blendWeights\":false,"
+			+ "\"tileRows\":1,\"tileColumns\":2,\"weights\":[],\"tileKits\":[0,0],\"tileIDs\":[7,8],\"tileXs\":[1,2],\"tileYs\":[3,4]}]";
 		File.WriteAllText(Path.Combine(data, "cr1"), "{\"Other\":{\"skyIndex\":2},\"Structure\":["
-			+ part.Replace("%N", Kit.Torso).Replace("%Y", "0").Replace("%J", "1,-1,-1,-1,-1").Replace("%S", "") + ","
-			+ part.Replace("%N", Kit.Head).Replace("%Y", "0.9").Replace("%J", "").Replace("%S", "0") + "]}");
+			+ part.Replace("%N", Kit.Torso).Replace("%Y", "0").Replace("%J", "1,-1,-1,-1,-1").Replace("%S", "").Replace("%D", layer) + ","
+			+ part.Replace("%N", Kit.Head).Replace("%Y", "0.9").Replace("%J", "").Replace("%S", "0").Replace("%D", "") + "]}");
 		App.Launch(typeof(PersistenceTests), nameof(Legacy), data);
 	}
 
@@ -46,6 +48,10 @@ public class PersistenceTests
 		Assert.Equal(new[] { Kit.Torso, Kit.Head }, model.Parts.Select(p => p.PartName));
 		Assert.Equal(new[] { 1, -1, -1, -1, -1 }, model.Parts[0].JointConnectedParts);
 		Assert.Equal(0.9f, model.Parts[1].Position.Y);
+		DisplacerLayer textured = Assert.Single(model.Parts[0].DisplacerData);
+		Assert.Equal(new[] { 7, 8 }, textured.TileIDs);
+		Assert.Equal(new[] { 1, 2 }, textured.TileXs);
+		Assert.Equal(new[] { 3, 4 }, textured.TileYs);
 		Assert.Equal(2, model.SkyIndex);
 	}
 
