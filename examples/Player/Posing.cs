@@ -4,7 +4,8 @@ using UnityEngine;
 /// The posing prefabs the app loads by path: the rotation gizmo, a ring about each of its axes ("x", "y", "z") that a
 /// finger turns, and the context sphere that opens it after a part was posed. Art is absent: the rings are thin
 /// colliders, the sphere a collider and a blank sprite, on the layer part picking ignores; the context wheel's item that
-/// the gizmo opens with it, and the Modify gizmo's place for a variant of the part (a collider a finger taps).
+/// the gizmo opens with it, and the Modify gizmo's place for a variant of the part (a collider a finger taps, and its
+/// script that the gizmo closes it with).
 /// </summary>
 public static partial class Scenes
 {
@@ -34,6 +35,7 @@ public static partial class Scenes
 		{
 			go.layer = LayerMask.NameToLayer("Ignore");
 			go.AddComponent<SphereCollider>().radius = 0.25f;
+			Scene.Add<ModifyGizmoStateIndicator>(go);
 		}));
 	}
 

@@ -374,5 +374,10 @@ public class BuildTests
 		Assert.Equal(new[] { 0, 9 }, file.Parts[5].SocketConnectedParts.Concat(file.Parts[5].JointConnectedParts));
 		Assert.Equal(new[] { 5 }, file.Parts[9].SocketConnectedParts);
 		Assert.Equal(5, file.Parts[0].JointConnectedParts[4]);
+		// a tap beside the figure closes the gizmo, and its places for variants with it, with no error logged
+		Tap(Screen(torso.transform.position + Vector3.right * 3f));
+		Assert.Empty(Object.FindObjectsOfType<ModifyGizmo>());
+		Assert.DoesNotContain(Object.FindObjectsOfType<SphereCollider>(), c => c.name.StartsWith("ModifyGizmoStateIndicator"));
+		Assert.DoesNotContain(Debug.Lines, line => line.StartsWith("[Error]"));
 	}
 }

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ModifyGizmoStateIndicator : MonoBehaviour {
+
+	public void Close()
+	{
+		Destroy (gameObject);
+	}
+
+}
