@@ -40,7 +40,17 @@ public static class Player
 		return true;
 	}
 
+	/// <summary>The player's process: it ends with the player, as a player's does, whatever threads the app still runs (its
+	/// worker pools').</summary>
 	public static int Main(string[] args)
+	{
+		int code = Run(args);
+		Environment.Exit(code);
+		return code;
+	}
+
+	/// <summary>The player run with these options (the usage in the message below), to its end.</summary>
+	public static int Run(string[] args)
 	{
 		int frames = 300;
 		string data = System.IO.Path.GetFullPath("PlayerData");

@@ -11,7 +11,7 @@ public class PlayerTests
 			System.IO.Directory.Delete(data, true);
 		Debug.Echo = false;
 
-		int result = Player.Main(new[] { "--frames", "20", "--data", data, "--press", "Accept@5" });
+		int result = Player.Run(new[] { "--frames", "20", "--data", data, "--press", "Accept@5" });
 
 		Assert.Equal(0, result);
 		Assert.Equal(20, Engine.FrameCount);
