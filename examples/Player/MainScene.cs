@@ -138,7 +138,7 @@ public static partial class Scenes
 		texPaint.selWheel_ = gui.modifyDrawer;
 
 		// highest priority first; the drawers and panes put themselves after the GUIController
-		touch.startControllers = new Controller[] { gui, bottom, partController, texPaint, cameraController };
+		touch.startControllers = new Controller[] { gui, bottom, texPaint, partController, cameraController };
 
 		// the print view's height marks: a plate above and below the model, the height between them
 		Resources.Register("Prefabs/DimensionEffect", Scene.Prefab("DimensionEffect", go =>

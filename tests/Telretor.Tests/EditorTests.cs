@@ -268,7 +268,7 @@ public class EditorTests
 
 	private static void TapWheel(string item)
 	{
-		BuildTests.Tap(BuildTests.Screen(Object.FindObjectsOfType<SpriteRenderer>().Single(s => s.sprite.name == item).transform.position));
+		BuildTests.Tap(BuildTests.Screen(Object.FindObjectsOfType<SpriteRenderer>().Single(s => s.sprite != null && s.sprite.name == item).transform.position));
 	}
 
 	[Fact]
@@ -462,6 +462,12 @@ public class EditorTests
 		// the modify drawer opened from its corner on the second texture and closed: the detail view keeps that choice
 		ModDrawerRoot modify = (ModDrawerRoot)GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().modifyDrawer;
 		BuildTests.Tap(new Vector2(1019, 5));
+		// red tapped on the head in the model editor: it takes the paint, and the model is saved with it
+		TapItem(modify, 0, 0);
+		TapItem(modify, 1, 1);
+		BuildTests.Tap(BuildTests.Screen(bot.Parts[1].transform.position));
+		Assert.Equal(Kit.Red, bot.Parts[1].OrigMaterial.name);
+		Assert.Equal(Kit.Red, ProtoLoader.loadObjectFromPath<Structure>("Models/" + bot.ModelID + ".bin").Parts[1].PaintMaterial);
 		TapItem(modify, 0, 1);
 		TapItem(modify, 1, 2);
 		BuildTests.Tap(new Vector2(1019, 5));
