@@ -12,14 +12,16 @@ public static partial class Scenes
 	{
 		GameObject canvas = GameObject.Find("SelectorCanvas");
 		GameObject go = Scene.Object("Spark", canvas);
-		Scene.Add<Spark.Auth>(go).urlInvoker = urlInvoker;
+		Spark.Auth auth = Scene.Add<Spark.Auth>(go);
+		auth.urlInvoker = urlInvoker;
 		Scene.Add<Spark.Drive>(go);
 		SparkUI ui = Scene.Add<SparkUI>(go);
 		GameObject status = Scene.Object("SparkStatus", go);
 		GameObject popup = Scene.Object("SparkPopup", go);
 		status.SetActive(false);
 		popup.SetActive(false);
-		Button login = Scene.Object("SparkLogin", go).AddComponent<Button>();
+		// the sign-in button; its persistent call: Spark.Auth.Login
+		Button login = Scene.Button("SparkLogin", go, auth.Login);
 		Scene.Text("Label", login.gameObject);
 		Scene.Set(ui, "statusPanel", status);
 		Scene.Set(ui, "popupPanel", popup);

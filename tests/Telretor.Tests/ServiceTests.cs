@@ -119,12 +119,8 @@ public class ServiceTests
 			byte[] others = { 8, 1, 18, 3, 65, 66, 67 };
 			spark.Publish(2002, "others.bin", others);
 			EventMessenger.AddListener<SparkGalleryItemReceivedEvent>(GalleryItem);
-			Player.Press("BlueprintGalleryTab");
-			Until(() => galleryItems.Count > 0 && galleryItems.Last().Completed);
-			Assert.Equal(others, galleryItems.Last().StructureBytes);
 
-			Player.Press("UserGalleryTab");
-			App.Frames(30);
+			// Publish from the start, in the user's gallery: the popup's Log in signs in, then the model is published
 			Dictionary<string, byte[]> models = FileControl.SelectorState.ModelGuids.ToDictionary(g => g, g => File.ReadAllBytes(Path.Combine(data, "Models", g + ".bin")));
 			Player.Press("Publish");
 			Assert.True(GameObject.Find("SparkPopup").activeSelf);
@@ -137,6 +133,10 @@ public class ServiceTests
 			Assert.True(asset.Published && published(guid).IsPublic);
 			Assert.Equal(asset.Id, published(guid).SparkAssetID);
 			Assert.Equal(models[guid], spark.FileData(asset.FileIds.Single()));
+
+			Player.Press("BlueprintGalleryTab");
+			Until(() => galleryItems.Count > 0 && galleryItems.Last().Completed);
+			Assert.Contains(galleryItems, i => others.SequenceEqual(i.StructureBytes));
 		}
 	}
 
