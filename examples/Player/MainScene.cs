@@ -246,7 +246,7 @@ public static partial class Scenes
 		selector.inertia = 3f;
 		selector.stopVelocity = 0.01f;
 		selector.forceFocusThreshold = 0.05f;
-		selector.forceFocusDelay = 0.2f;
+		selector.forceFocusDelay = 0f; // a tap on a model beside the focused one adds a single frame to the timer: it forces the focus at once
 		Scene.Set(selector, "gridObject", Scene.Object("SelectorGrid"));
 		Scene.Set(selector, "selectorModelBoxSize", new Vector3(1.5f, 1.5f, 1.5f));
 		Scene.Set(selector, "selectorModelMaxScale", 1f);

@@ -69,6 +69,10 @@ public class PersistenceTests
 		Drag(new Vector2(700, 300), new Vector2(550, 300), 0);
 		App.Frames(40);
 		Assert.Same(Entries()[1], Focus());
+		// a tap on the model beside brings it forward, not yet open
+		TapModel(Entries()[0]);
+		Assert.Same(Entries()[0], Focus());
+		Assert.Equal(Modes.selectorView, Mode);
 
 		Player.Press("BlueprintGalleryTab");
 		App.Frames(5);
