@@ -315,18 +315,6 @@ public class EditorTests
 		Assert.Equal(0, arm.Displacer.gameObject.layer);
 	}
 
-	// The mouse pressed at a screen point, moved to another in steps and let go
-	private static void MouseDrag(Vector2 from, Vector2 to, int steps = 10)
-	{
-		for (int i = 0; i <= steps; i++)
-		{
-			Input.SetMouse(from + (to - from) * (i / (float)steps), true);
-			App.Frames(1);
-		}
-		Input.SetMouse(to, false);
-		App.Frames(10);
-	}
-
 	[Fact]
 	public void PropsArePlacedMovedTurnedRaisedDuplicatedSnappedAndDeletedAndTheSceneSaved()
 	{
@@ -346,7 +334,7 @@ public class EditorTests
 		DrawerRoot drawer = GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().propDrawer;
 		BuildTests.Tap(new Vector2(5, 5));
 		App.Frames(10);
-		MouseDrag(drawer.levels[1].GetItems()[0].GetRect().center, new Vector2(500, 250), 20);
+		BuildTests.Drag(drawer.levels[1].GetItems()[0].GetRect().center, new Vector2(500, 250), 20);
 		Transform a = Assert.Single(bot.props).transform.parent;
 		Assert.Same(a.gameObject, Object.FindObjectOfType<PlacementControl>().GetFocus());
 		Assert.Equal(0.5f, a.position.y - floor, 3);
@@ -354,19 +342,19 @@ public class EditorTests
 		Assert.Equal("Props/Block", Assert.Single(saved().Props).ResourceLocation);
 		// moved by its pad on the floor, turned by the ring around it a quarter turn (in 5 degree steps), raised by its knob
 		Vector3 from = a.position;
-		MouseDrag(at(from + new Vector3(0f, -0.5f, -0.8f)), at(from + new Vector3(1f, -0.5f, -0.8f)));
+		BuildTests.Drag(at(from + new Vector3(0f, -0.5f, -0.8f)), at(from + new Vector3(1f, -0.5f, -0.8f)));
 		Assert.True(Vector3.Distance(from + Vector3.right, a.position) < 0.01f);
-		MouseDrag(at(a.position + new Vector3(1.5f, -0.5f, 0f)), at(a.position + new Vector3(-0.05f, -0.5f, -1.5f)));
+		BuildTests.Drag(at(a.position + new Vector3(1.5f, -0.5f, 0f)), at(a.position + new Vector3(-0.05f, -0.5f, -1.5f)));
 		Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), a.rotation) < 0.1f);
 		Vector2 seen = at(a.position);
-		MouseDrag(seen, seen + new Vector2(0f, 60f));
+		BuildTests.Drag(seen, seen + new Vector2(0f, 60f));
 		Assert.True(Vector2.Distance(seen + new Vector2(0f, 60f), at(a.position)) < 1f);
 		// duplicated beside it; the copy pushed a little off and let go snaps socket to socket again
 		TapWheel("Duplicate");
 		Transform b = bot.props[1].transform.parent;
 		Assert.True(Vector3.Distance(a.position + a.right * -1f, b.position) < 1e-3f);
 		Vector3 pad = new Vector3(b.position.x, floor, b.position.z - 0.8f);
-		MouseDrag(at(pad), at(pad + new Vector3(0.3f, 0f, 0f)));
+		BuildTests.Drag(at(pad), at(pad + new Vector3(0.3f, 0f, 0f)));
 		Assert.True(Vector3.Distance(a.Find("SocketLeft").position, b.Find("SocketRight").position) < 1e-4f);
 		Assert.Equal(2, saved().Props.Count);
 		// the copy deleted by its wheel: the scene keeps the first where it was put

@@ -218,12 +218,7 @@ public class PersistenceTests
 		// the prop drawer opened from its corner, its block pulled out onto the floor
 		Tap(new Vector2(5f, 5f));
 		App.Frames(10);
-		Vector2 from = Managers<GUIController>().propDrawer.levels[1].GetItems()[0].GetRect().center;
-		for (int i = 0; i <= 20; i++)
-		{
-			Input.SetMouse(from + (new Vector2(500f, 250f) - from) * (i / 20f), i < 20);
-			App.Frames(1);
-		}
+		Drag(Managers<GUIController>().propDrawer.levels[1].GetItems()[0].GetRect().center, new Vector2(500f, 250f), 0);
 		App.Frames(10);
 		TelretorData.Scene scene = ProtoLoader.loadObjectFromPath<TelretorData.Scene>("Scenes/scene_" + Managers<ModelPersistence>().activeBotControl.ModelID + ".bin");
 		Assert.Equal(new[] { 1, 1 << 1, 3 }, new[] { scene.ForegroundIndex, scene.BackgroundIndex, scene.SkyIndex });

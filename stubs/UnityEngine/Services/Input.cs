@@ -63,10 +63,13 @@ namespace UnityEngine
             return axisName == "Mouse ScrollWheel" ? scroll : 0f;
         }
 
-        // Stand-in only (host feed): the touches seen from the next frame on, until changed.
+        // Stand-in only (host feed): the touches seen from the next frame on, until changed. The mouse position follows
+        // the first touch, as Unity's by default (simulateMouseWithTouches).
         public static void SetTouches(params Touch[] touches)
         {
             currentTouches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
+            if (currentTouches.Length > 0)
+                mouse = currentTouches[0].position;
         }
 
         // Stand-in only (host feed): mouse position and left button; Down/Up hold for the one frame after a change.
