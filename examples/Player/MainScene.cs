@@ -138,7 +138,7 @@ public static partial class Scenes
 		texPaint.selWheel_ = gui.modifyDrawer;
 
 		// highest priority first; the drawers and panes put themselves after the GUIController
-		touch.startControllers = new Controller[] { gui, bottom, partController, texPaint, cameraController };
+		touch.startControllers = new Controller[] { gui, bottom, texPaint, partController, cameraController };
 
 		// the print view's height marks: a plate above and below the model, the height between them
 		Resources.Register("Prefabs/DimensionEffect", Scene.Prefab("DimensionEffect", go =>
@@ -246,7 +246,7 @@ public static partial class Scenes
 		selector.inertia = 3f;
 		selector.stopVelocity = 0.01f;
 		selector.forceFocusThreshold = 0.05f;
-		selector.forceFocusDelay = 0.2f;
+		selector.forceFocusDelay = 0f; // a tap on a model beside the focused one adds a single frame to the timer: it forces the focus at once
 		Scene.Set(selector, "gridObject", Scene.Object("SelectorGrid"));
 		Scene.Set(selector, "selectorModelBoxSize", new Vector3(1.5f, 1.5f, 1.5f));
 		Scene.Set(selector, "selectorModelMaxScale", 1f);
