@@ -80,11 +80,11 @@ public class MainSceneTests
 		Player.Press("AddNewTab");
 		Player.Press("NewCharacter");
 		App.Frames(40);
-		Tap(620, 42); // the scene-mode button
+		BuildTests.Tap(new Vector2(620, 42)); // the scene-mode button
 		Assert.Equal(Modes.sceneEditing, state.mode);
-		Tap(50, 718); // back
+		BuildTests.Tap(new Vector2(50, 718)); // back
 		Assert.Equal(Modes.modelEditing, state.mode);
-		Tap(50, 718);
+		BuildTests.Tap(new Vector2(50, 718));
 		App.Frames(60);
 		Assert.Equal(Modes.selectorView, state.mode);
 		Assert.False(GameObject.FindWithTag(Tags.MANAGERS).GetComponent<GUIController>().backButton.open);
@@ -98,18 +98,5 @@ public class MainSceneTests
 		Input.PressKey(KeyCode.Escape);
 		App.Frames(1);
 		Assert.True(Engine.QuitRequested);
-	}
-
-	// A finger down at a screen point and lifted in the next frame
-	private static void Tap(float x, float y)
-	{
-		var touch = new Touch { fingerId = 1, position = new Vector2(x, y), phase = TouchPhase.Began };
-		Input.SetTouches(touch);
-		App.Frames(1);
-		touch.phase = TouchPhase.Ended;
-		Input.SetTouches(touch);
-		App.Frames(1);
-		Input.SetTouches();
-		App.Frames(10);
 	}
 }

@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>The print view, its settings and the music switch saved with them.</summary>
 public class PrintTests
 {
-	private const string Green = "PrintPaint_Default_AcidGreen";
+	internal const string Green = "PrintPaint_Default_AcidGreen";
 
 	// A figure in two colours made earlier (a white torso and arm, a green head and arm), then the launches of the bodies
 	private static void Figure(params string[] bodies)
@@ -26,18 +26,16 @@ public class PrintTests
 
 	private static StateControl State { get { return GameObject.FindWithTag(Tags.MANAGERS).GetComponent<StateControl>(); } }
 
-	// Starts the app with the kit, opens the model from the selector once it shows (a tap focuses it, the next opens it),
-	// and enters the print view with the realize button; the help shown the first time is closed
-	private static RealizerPane EnterPrint(string data)
+	// Starts the app with these settings (PlayerPrefs, key and value), opens the model from the selector and enters the
+	// print view with the realize button; the help shown the first time is closed
+	internal static RealizerPane EnterPrint(string data, params string[] prefs)
 	{
 		App.Start(data);
 		Resources.Register("Materials/PrintPaint/Default/" + Green, new Material { name = Green, color = new Color(0.5f, 1f, 0.5f) });
+		for (int i = 0; i + 1 < prefs.Length; i += 2)
+			PlayerPrefs.SetString(prefs[i], prefs[i + 1]);
 		App.Frames(40);
-		Vector2 at = BuildTests.Screen(Object.FindObjectOfType<SelectorEntry>().Model.GetComponentInChildren<Renderer>().bounds.center);
-		BuildTests.Tap(at);
-		App.Frames(30);
-		BuildTests.Tap(at);
-		App.Frames(60);
+		BuildTests.Reopen(Object.FindObjectOfType<SelectorEntry>().Structure.Guid);
 		BuildTests.Tap(new Vector2(548f, 42f));
 		App.Frames(30);
 		Player.Press("ClosePrintHelp");

@@ -152,19 +152,7 @@ public class ServiceTests
 	// settings opened
 	private static SettingsPane OpenPrintSettings(string data, params string[] prefs)
 	{
-		App.Start(data);
-		PlayerPrefs.SetString(TPNetUtils.LOCAL_IP_KEY, "127.0.0.1");
-		for (int i = 0; i + 1 < prefs.Length; i += 2)
-			PlayerPrefs.SetString(prefs[i], prefs[i + 1]);
-		App.Frames(40);
-		Vector2 at = BuildTests.Screen(UnityEngine.Object.FindObjectOfType<SelectorEntry>().Model.GetComponentInChildren<Renderer>().bounds.center);
-		BuildTests.Tap(at);
-		App.Frames(30);
-		BuildTests.Tap(at);
-		App.Frames(60);
-		BuildTests.Tap(new Vector2(548f, 42f));
-		App.Frames(30);
-		Player.Press("ClosePrintHelp");
+		PrintTests.EnterPrint(data, new[] { TPNetUtils.LOCAL_IP_KEY, "127.0.0.1" }.Concat(prefs).ToArray());
 		BuildTests.Tap(new Vector2(840f, 50f));
 		return UnityEngine.Object.FindObjectOfType<SettingsPane>();
 	}
@@ -224,7 +212,6 @@ public class ServiceTests
 		}
 	}
 
-	private const string Green = "PrintPaint_Default_AcidGreen";
 	private static readonly Vector2 Close = new Vector2(772f, 594f), Make = new Vector2(940f, 50f), Cancel = new Vector2(512f, 294f), Settings = new Vector2(840f, 50f);
 
 	// The upload pane's text
@@ -264,7 +251,7 @@ public class ServiceTests
 	[Fact]
 	public void MakeUploadsEachPlatesZipToDropboxAndGoogleDriveAsTheWebOutputServesIt()
 	{
-		Model(nameof(MakeUploads), Green);
+		Model(nameof(MakeUploads), PrintTests.Green);
 	}
 
 	public static void MakeUploads(string data)
@@ -318,7 +305,7 @@ public class ServiceTests
 	[Fact]
 	public void AnExpiredTokenDisconnectsAndAsksToConnectAgainAndCancelStopsTheUpload()
 	{
-		Model(nameof(ExpiredAndCancel), Green);
+		Model(nameof(ExpiredAndCancel), PrintTests.Green);
 	}
 
 	public static void ExpiredAndCancel(string data)
