@@ -686,6 +686,7 @@ public class CameraController : Controller
             initialZoom = currentBotControl.GetTransform().position.z;
         }
 
+        float previousPinchDist = currentPinchDist;
         if (pinchDist > currentPinchDist + pinchBuffer)
         {
             currentPinchDist += pinchDist - (currentPinchDist + pinchBuffer);
@@ -701,11 +702,11 @@ public class CameraController : Controller
         float zDeltaNormalized = newZ - currentBotControl.GetTransform().position.z;
         Vector3 delta = Vector3.zero;
 
-        if (pinchDist > currentPinchDist + pinchBuffer)
+        if (pinchDist > previousPinchDist + pinchBuffer)
         {
             delta = (editorCamera.transform.position + Vector3.forward) - (directionToMouseInWorldSpace);
         }
-        else if (pinchDist < currentPinchDist - pinchBuffer)
+        else if (pinchDist < previousPinchDist - pinchBuffer)
         {
             //We need to special case this, since by limiting at a given zoom by zooming in, 
             //if the directionToMouseInWorldSpace outside it will cause the camera to move back a ways before moving in
