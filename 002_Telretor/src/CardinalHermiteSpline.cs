@@ -184,10 +184,16 @@ public class CardinalHermiteSpline: ICardinalHermiteSpline {
 		var distFromOrigin = 0f;
 		var ret = Vector3.zero;
 		var tangents = BuildTangents();
+		var lastDiff = 0f;
 		while(Mathf.Abs(distFromOrigin - distance) > 0.05f && (t < controlPoints.Count - 1)) {
 			ret = CalculateSplinePositionAt(t, tangents);
 			distFromOrigin = Vector3.Distance(ret, origin);
 			t += 0.01f;
+			var diff = distFromOrigin - distance;
+			if(diff * lastDiff < 0f) {
+				break;
+			}
+			lastDiff = diff;
 		}
 
 		return ret;
