@@ -144,7 +144,7 @@ public class CharacterAnimation {
 			}
 			else {
 				playing = false;
-				currentTime = 1f;
+				currentTime = targetTime;
 			}
 		}
 		
