@@ -273,6 +273,7 @@ public class CharacterPosing : PosingInterface
 		if(spine.IsMalformed())
 		{
 			Debug.LogError("Spine was malformed abandoning analysis to prevent crash.");
+			RestoreBotWorldOrientation();
 			return false;
 		}
 
