@@ -260,7 +260,7 @@ public class Displacer : MonoBehaviour {
 			return;
 		}
 
-		if (stateChange || dispChange) { // something changed our mesh
+		if ((stateChange || dispChange) && part != null) { // something changed our mesh
 			timeLastChanged = now;
 			if (stateChange) {
 				CreateMeshFromPart();
