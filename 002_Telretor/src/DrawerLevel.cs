@@ -125,7 +125,7 @@ public class DrawerLevel : MonoBehaviour {
 					transitioning = false;
 				}
 				
-				if(openValue <= 0) {
+				if(newOpenValue <= 0) {
 					ClearItems();
 					shrinkValue = 0;
 				}
