@@ -315,7 +315,7 @@ public class DrawerRoot : Controller {
         int x = Mathf.FloorToInt((Vector3.Distance(transform.position, p) - rootRadius * Mathf.Max(value, 1.0f)) / (levelWidth * Mathf.Max(value, 0.01f)));
         if (x < openLevels.Count) {
             if ((appState.mode != Modes.GUIDED_EDIT && x < 0) ||
-                ((appState.mode != Modes.GUIDED_EDIT || x == levels.Count - 1) && levels[x].Touch(finger))) {
+                ((appState.mode != Modes.GUIDED_EDIT || x == levels.Count - 1) && x >= 0 && levels[x].Touch(finger))) {
                 if (!fingers.ContainsKey(finger.fingerId)) {
                     fingers.Add(finger.fingerId, x);
                 } else {
