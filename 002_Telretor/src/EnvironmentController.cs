@@ -134,7 +134,7 @@ public class EnvironmentController : Controller {
     Vector3 tca = ray.origin + Vector3.Project(l, ray.direction);
     
     float d2 = (tca - center).sqrMagnitude;
-    float thc = Mathf.Sqrt(radiusSquared - d2);
+    float thc = Mathf.Sqrt(Mathf.Max(0f, radiusSquared - d2));
     float distanceToTarget = 0;
     
     if (Vector3.Dot(l, ray.direction) >= 0)
