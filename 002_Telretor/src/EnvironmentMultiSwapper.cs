@@ -50,10 +50,10 @@ public class EnvironmentMultiSwapper : MonoBehaviour {
 						controller = sourceObjects[i].GetComponent<EnvironmentController>();
 						if(controller != null){controller.index = i;}
 					}
-					if(!instant && focus){
+					if(!instant){
 						sourceObjects[i].GetComponent<Animator>().SetBool("activate", true);
 						controller = sourceObjects[i].GetComponent<EnvironmentController>();
-						if(controller != null && controller.IsMovable()){
+						if(focus && controller != null && controller.IsMovable()){
 							Vector3 worldPos = controller.GetPosition();
 							Vector2 viewPos = editorCamera.WorldToViewportPoint(worldPos);
 							if(!editorCamera.rect.Contains(viewPos)){
