@@ -128,6 +128,11 @@ public static class EventMessenger
     /// </summary>
     private readonly static List<WeakListener> listenersToAdd = new List<WeakListener>();
 
+    /// <summary>
+    /// Event types of the listeners in listenersToAdd, at the same indices.
+    /// </summary>
+    private readonly static List<Type> listenerTypesToAdd = new List<Type>();
+
     #endregion
 
     #region Public methods
@@ -148,7 +153,10 @@ public static class EventMessenger
         //SendEvent. Instead, we save the listener to be added after
         //SendEvent has returned
         if (isSendingEvents == true && currentEventType == eventType)
+        {
             listenersToAdd.Add(new WeakListener(listener));
+            listenerTypesToAdd.Add(eventType);
+        }
         else
             AddListener(eventType, new WeakListener(listener));
     }
@@ -255,10 +263,11 @@ public static class EventMessenger
         for (int i = 0; i < listenersToAdd.Count; i++)
         {
             WeakListener listenerToAdd = listenersToAdd[i];
-            AddListener(eventType, listenerToAdd);
+            AddListener(listenerTypesToAdd[i], listenerToAdd);
         }
 
         listenersToAdd.Clear();
+        listenerTypesToAdd.Clear();
     }
     #endregion
 }
