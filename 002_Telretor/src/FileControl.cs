@@ -193,6 +193,10 @@ public static class FileControl
             }
 
             Dictionary<string, object> data = GetLegacyModelData(name);
+            if (data == null)
+            {
+                continue;
+            }
             Structure structure = ConvertStructureLegacyDictToStructure(data);
             structure.Guid = nameToGuidDict[name];
 
@@ -270,10 +274,10 @@ public static class FileControl
                         string[] rotDataStrings = rotSting.Split(',');
 
 
-                        float x =  float.Parse(rotDataStrings[0]); 
-                        float y =  float.Parse(rotDataStrings[1]);
-                        float z =  float.Parse(rotDataStrings[2]);
-                        float w =  float.Parse(rotDataStrings[3]);
+                        float x =  float.Parse(rotDataStrings[0], System.Globalization.CultureInfo.InvariantCulture); 
+                        float y =  float.Parse(rotDataStrings[1], System.Globalization.CultureInfo.InvariantCulture);
+                        float z =  float.Parse(rotDataStrings[2], System.Globalization.CultureInfo.InvariantCulture);
+                        float w =  float.Parse(rotDataStrings[3], System.Globalization.CultureInfo.InvariantCulture);
 
                         structure.EnvironmentRotations.Add(new Rotation
                         {
@@ -435,7 +439,7 @@ public static class FileControl
         string json = null;
         if ( model == null )
         {
-            json = File.ReadText(name);
+            json = File.Exists(name) ? File.ReadText(name) : null;
         }
         else
         {
