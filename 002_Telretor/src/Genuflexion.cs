@@ -17,7 +17,7 @@ public class Curve
 	public float end;
 	public Func<float,float> timeWarp = Interpol.IdentityTimewarp;
 
-	public void SetTimewarp (Func<float,float> tw)
+	public virtual void SetTimewarp (Func<float,float> tw)
 	{
 		timeWarp = tw;
 	}
@@ -215,7 +215,7 @@ public class Curve
 	// === end Convenient shorthands for Set
 
 	// Start time set to now
-	public Curve Replay ()
+	public virtual Curve Replay ()
 	{
 		float len = end - start;
 		start = Time.time;
@@ -223,7 +223,7 @@ public class Curve
 		return this;
 	}
 
-	public Curve Delay (float delay)
+	public virtual Curve Delay (float delay)
 	{
 		start += delay;
 		end += delay;
@@ -485,6 +485,27 @@ public class RectInterpol : Curve
 	public Rect VRect ()
 	{
 		return VRect (Time.time);
+	}
+
+	public override void SetTimewarp (Func<float,float> tw)
+	{
+		timeWarp = tw;
+	}
+
+	public override Curve Replay ()
+	{
+		base.Replay ();
+		pos.Replay ();
+		size.Replay ();
+		return this;
+	}
+
+	public override Curve Delay (float delay)
+	{
+		base.Delay (delay);
+		pos.Delay (delay);
+		size.Delay (delay);
+		return this;
 	}
 	// Properties
 	// Accessor means that scope of both interpolations must be identical
