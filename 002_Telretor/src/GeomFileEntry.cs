@@ -35,6 +35,10 @@ public class GeomFileEntry : ArchiveEntry {
 		pendingGeomsLock.ReleaseMutex();
 		
 		while(!events[0].WaitOne(50)){ 
+			if ( events[1].WaitOne(0) ) {
+				done = true;
+				yield break;
+			}
 			yield return new WaitForSeconds(0.1f);
 		}
 		
