@@ -297,7 +297,8 @@ public class GoogleDriveUploader : BaseUploader
         {
           Debug.Log( response.DataAsText );
 
-          ok = true;
+          http.statusCode = response.StatusCode;
+          ok = response.StatusCode >= 200 && response.StatusCode < 300;
         }
 
         done = true;
@@ -339,7 +340,7 @@ public class GoogleDriveUploader : BaseUploader
       string contents = req.Response.DataAsText;
       Dictionary<string, object> dict =
         MiniJSON.Json.Deserialize( contents ) as Dictionary<string, object>;
-      if( ! dict.ContainsKey( "id" ) )
+      if( dict == null || ! dict.ContainsKey( "id" ) )
       { throw new Exception( "Google Drive's response has no 'id' attribute" ); }
 
       return "" + dict[ "id" ];
