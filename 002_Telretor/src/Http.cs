@@ -207,6 +207,8 @@ public class Http
       Debug.Log( "Connecting to " + host + ":" + port );
 
       connection = new TcpClient();
+      connection.ReceiveTimeout = timeout;
+      connection.SendTimeout = timeout;
 
       connection.Connect(
           host,
@@ -236,6 +238,8 @@ public class Http
       Debug.Log( "SSLConnecting to " + host + ":" + port );
     
       connection = new TcpClient();
+      connection.ReceiveTimeout = timeout;
+      connection.SendTimeout = timeout;
       connection.Connect(
           host,
           port
@@ -387,7 +391,7 @@ public class Http
     }
     else
     {
-      if ( declaredLen > 0 )
+      if ( headers.ContainsKey( "content-length" ) )
       {
         if ( declaredLen > maxLen )
         { throw new Exception ( "content-length too large (max " + maxLen + ")" ); }
@@ -398,6 +402,7 @@ public class Http
       {
         responseData = new byte[ maxLen ];
         ReceiveData( maxLen, chunkSize );
+        Array.Resize( ref responseData, responseBytes );
       }
       // else responseData == null
     }
@@ -434,7 +439,9 @@ public class Http
       }
       if (length == 0)
       {
+        Dictionary<string, string> responseHeaders = headers;
         ReadHeaders ();
+        headers = responseHeaders;
         break;
       }
       if ( length + responseBytes > maxLen )
