@@ -354,6 +354,7 @@ public class SpriteCurve : InterpolatorCurve
 
 	public SpriteCurve(SpriteRenderer spriteRenderer, LinearInterpol alphaCurve)
 	{
+		target = spriteRenderer;
 		this.spriteRenderer = spriteRenderer;
 		this.alphaCurve = alphaCurve;
 	}
