@@ -96,7 +96,7 @@ public class MeshUtils : MonoBehaviour {
 	}
 
 	public static Rect UVExtents(Vector2[] UVs, int[] tris) {
-		float minX 						= 0.0f, maxX = 0.0f, minZ = 0.0f, maxZ = 0.0f;
+		float minX 						= Mathf.Infinity, maxX = Mathf.NegativeInfinity, minZ = Mathf.Infinity, maxZ = Mathf.NegativeInfinity;
 		foreach(int i in tris) {
 			Vector2 uv 					= UVs[i];
 			minX 						= Mathf.Min(uv.x, minX);
@@ -153,12 +153,24 @@ public class MeshUtils : MonoBehaviour {
 		// build up mapping data
 		for(int submesh = 0; submesh < numSubMeshes; ++submesh) { // for each sub-mesh
 			int[] tris 									= mesh.GetTriangles(submesh);
+			Dictionary<int, int> remapped				= new Dictionary<int, int>();
 			for(int elt = 0, numElts = tris.Length; elt < numElts; ++elt) { // for each triangle edge
 				int vertexIdx 							= tris[elt];
 				int subMeshMembership					= vertexMembership[vertexIdx];
 				if(subMeshMembership == -1) { // claim for this submesh
 					vertexMembership[vertexIdx]			= submesh;
 				} else if(subMeshMembership != submesh) { // conflict, reallocate vertex
+					int remappedIdx;
+					if(remapped.TryGetValue(vertexIdx, out remappedIdx)) {
+						tris[elt]						= remappedIdx;
+						continue;
+					}
+					if(numVerts == newV.Length) {
+						System.Array.Resize(ref newV, numVerts * 2);
+						System.Array.Resize(ref newUV, numVerts * 2);
+						System.Array.Resize(ref newN, numVerts * 2);
+					}
+					remapped[vertexIdx]					= numVerts;
 					newV[numVerts]						= existingV[vertexIdx];
 					newUV[numVerts]						= existingUV[vertexIdx];
 					newN[numVerts]						= existingN[vertexIdx];
