@@ -171,7 +171,7 @@ public class MunkresMatcher
             colCount += coveredCols[col];
         }
 
-        if (colCount >= numRows)
+        if (colCount >= Math.Min(numRows, numCols))
         {
             nextStep = CreateResult;
         }
