@@ -684,7 +684,7 @@ public abstract class PartControl : MonoBehaviour
 		float[] areaAndVolume = MeshUtils.MeshAreaAndVolume(mf.mesh, 1);
 		float volume = areaAndVolume[1];
 		if (volume > maxVolume) {
-			float scale = maxVolume / volume;
+			float scale = Mathf.Pow(maxVolume / volume, 1.0f / 3.0f);
 			transform.localScale = Vector3.one * scale;
 		}
 	}
