@@ -34,8 +34,8 @@ public class PartMesh
 	{
 		int newVerts = allocVerts > srcMesh.verts.Length ? allocVerts : srcMesh.verts.Length;
 		int newTids = allocTids > srcMesh.tids.Length ? allocTids : srcMesh.tids.Length;
-		this.numVerts = srcMesh.verts.Length;
-		this.numTids = srcMesh.tids.Length;
+		this.numVerts = srcMesh.numVerts;
+		this.numTids = srcMesh.numTids;
 		this.verts = new Vector3[newVerts];
 		this.uvs = new Vector2[newVerts];
 		this.dnorms = new Vector3[newVerts];
