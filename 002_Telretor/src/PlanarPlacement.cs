@@ -171,14 +171,15 @@ public class PlanarPlacement : Controller
 				var pc = m_pControl.GetFocus();
 
 				if (!m_isLegalPos) {
-						pc.transform.position = m_oldPos;
+						if (pc != null)
+								pc.transform.position = m_oldPos;
 						m_rootReference.transform.localPosition = m_oldReferencePos;
 				}
 
 				m_isLegalPos = true;
 				this.m_borderCylinder.ShowBorder (false);
 
-				var propControl = pc.GetComponentInChildren<PropControl>();
+				var propControl = pc != null ? pc.GetComponentInChildren<PropControl>() : null;
 				PlacementControl.SetVerticalControlsActive (true);
 				PlacementControl.SetRotationControlsActive (true);
 				
