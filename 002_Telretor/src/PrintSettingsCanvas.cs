@@ -178,7 +178,7 @@ public class PrintSettingsCanvas : MonoBehaviour
 				PrintOutputCellList.Add(printerOutputCell);
 			}
 
-			if (OutputNames.Count > 0)
+			if (OutputNames.Count > 0 && PrinterMakersList.Contains(CurrentPrinterMaker))
 			{
 				OpenPrinterMakerMenu(CurrentPrinterMaker);
 			}
