@@ -176,7 +176,7 @@ public static class ProceduralGeoGen
         vertices[bVertices] = origin;
         uvs[bVertices] = new Vector2(0, 0);
 
-        float iterationAngle = degrees / (iterations - 1);
+        float iterationAngle = degrees / iterations;
         float currentAngle = 0;
 
         for (int i = 0; i < bVertices; ++i)
@@ -202,6 +202,9 @@ public static class ProceduralGeoGen
 
             currentAngle += iterationAngle;
         }
+
+        vertices[bVertices + iterations + 1] = new Vector3(Mathf.Sin(currentAngle), Mathf.Cos(currentAngle), 0) * radius + origin;
+        uvs[bVertices + iterations + 1] = new Vector2(1, 1);
 
         mesh.vertices = vertices;
         mesh.uv = uvs;
@@ -303,8 +306,8 @@ public static class ProceduralGeoGen
             float x = Mathf.Sin(currentAngle);
             float y = Mathf.Cos(currentAngle);
 
-            Vector3 pointA = new Vector3(x, y, -width / 2) * radius + origin;
-            Vector3 pointB = new Vector3(x, y, width / 2) * radius + origin;
+            Vector3 pointA = new Vector3(x * radius, y * radius, -width / 2) + origin;
+            Vector3 pointB = new Vector3(x * radius, y * radius, width / 2) + origin;
 
             vertices[bVertices + pair * 2] = pointA;
             vertices[bVertices + pair * 2 + 1] = pointB;
