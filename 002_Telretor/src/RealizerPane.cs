@@ -1418,11 +1418,14 @@ public class RealizerPane : Controller
             Tracking.LogUploadStarted( this.splitByColor, settings.PrinterMaker, settings.PrinterType, settings.OutputTypeDesc, archiveCount, NumPlaced, weightField.text, timeField.text, "100%");
         }
         layoutChanged = false;
+        BaseUploader up = uploader;
+        Http h = http;
 
  		this.uploadThreads.EnqueueTask(() =>
         {
-            uploader.SendBuildPlates();
-            http.Close();
+            up.SendBuildPlates();
+            h.Close();
+            if (up != uploader) { up.Close(); return; } // a cancelled upload that a later Make! replaced
             uploadDone = true;
             
             Action sendTrackingEvent = () =>
@@ -1510,12 +1513,15 @@ public class RealizerPane : Controller
             latestToken = settings.CurrentAuthToken;
         }
         layoutChanged = false;
+        BaseUploader up = uploader;
+        Http h = http;
 
         // start upload on the upload thread
         this.uploadThreads.EnqueueTask(() =>
         {
-            uploader.SendBuildPlates();
-            http.Close();
+            up.SendBuildPlates();
+            h.Close();
+            if (up != uploader) { up.Close(); return; } // a cancelled upload that a later Make! replaced
             uploadDone = true;
             Dispatcher.EnqueueOnMainThread(() =>
             {
@@ -1588,6 +1594,7 @@ public class RealizerPane : Controller
         if (uploader != null)
         {
             uploader.Cancel();
+            layoutChanged = true;   // a cancelled uploader must be rebuilt with the next Http
             this.uploadThreads.CancelTasks();
             if (http != null)
             {
