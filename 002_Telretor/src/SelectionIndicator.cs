@@ -73,9 +73,9 @@ public class SelectionIndicator : MonoBehaviour
 	{
 		if(sprite != null)
 		{
-			Color spriteColor = sprite.material.color;
+			Color spriteColor = sprite.color;
 			spriteColor.a = opacity;
-			sprite.material.color = spriteColor;
+			sprite.color = spriteColor;
 		}
 	}
 
