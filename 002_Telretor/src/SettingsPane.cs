@@ -668,7 +668,8 @@ public class SettingsPane : SlidePane {
           fieldSizeFloats[i] *= f;
           fieldSizeStr[i] = fieldSizeFloats[i].ToString("F1");
         } else {
-          fieldSizeStr[i] = (Convert.ToSingle(fieldSizeStr[i])*f).ToString("F1");
+          float parsed;
+          if (float.TryParse(fieldSizeStr[i], out parsed)) fieldSizeStr[i] = (parsed*f).ToString("F1");
         }
       }
     }
