@@ -15,6 +15,7 @@ namespace BestHTTP
 
         public int StatusCode { get; private set; }
         public byte[] Data { get; private set; }
+        public bool IsSuccess { get { return StatusCode >= 200 && StatusCode < 300; } }
 
         // The body decoded as UTF-8.
         public string DataAsText

@@ -48,7 +48,7 @@ namespace Spark
 
             AssetQueryResponse response = Auth.FromJson<AssetQueryResponse> (assetRequest.Response.DataAsText);
 
-            int total = response.count;
+            int total = response.assets.Count;
 
             int completed = 0;
 
@@ -57,6 +57,10 @@ namespace Spark
                 HTTPRequest sourceRequest = GetSourcesForAsset (response.assets [x].asset_id.ToString(), sparkAuth.GuestToken);
 
                 sourceRequest.Callback = (request, sourceResponse) => {
+                    if (sourceResponse == null || !sourceResponse.IsSuccess) {
+                        completed++;
+                        return;
+                    }
                     string sourceString = sourceResponse.DataAsText;
                     Sources parsedSources = Auth.FromJson<Sources> (sourceString);
 
@@ -72,7 +76,7 @@ namespace Spark
 
                         // Send event indicating we've received a gallery item
                         sparkGalleryItemReceivedEvent.Total = response.count;
-                        sparkGalleryItemReceivedEvent.Completed = (completed == response.count);
+                        sparkGalleryItemReceivedEvent.Completed = (completed == total);
 
                         EventMessenger.SendEvent<SparkGalleryItemReceivedEvent> (sparkGalleryItemReceivedEvent);
 
