@@ -191,7 +191,7 @@ public static class SplineLimit
 			keyframes[1].time = 45 - 0.1f;
 			keyframes[1].value = slotAngle;
 			keyframes[2].time = 45+0.1f;
-			keyframes[2].value = closedAngle;
+			keyframes[2].value = slotAngle;
 			keyframes[3].time = 90;
 			keyframes[3].value = slotAngle;
 			keyframes[4].time = 135-0.1f;
