@@ -29,8 +29,11 @@ public static class StructureLoader {
 	static StructureLoader() {
 		if (_coroutineDummy == null) {
 			_coroutineDummyGO = new GameObject("_dummy");
-			_coroutineDummy = _coroutineDummyGO.AddComponent<MonoBehaviour>();
+			_coroutineDummy = _coroutineDummyGO.AddComponent<CoroutineHost>();
 		}
+	}
+
+	private class CoroutineHost : MonoBehaviour {
 	}
 		
 	public static Structure GetBlueprintStructure(int blueprintID)
