@@ -141,7 +141,7 @@ public class TableSelectorController : Controller
 				string selectorJSONData = UnifiedIO.File.ReadText ("SelectorPositions");
 
 				if (!string.IsNullOrEmpty (selectorJSONData)) {
-					PositionData = MiniJSON.Json.Deserialize(selectorJSONData) as Dictionary<string, object>;
+					PositionData = MiniJSON.Json.Deserialize(selectorJSONData) as Dictionary<string, object> ?? new Dictionary <string, object> ();
 				}
 			}
 			catch (IOException ex) {
