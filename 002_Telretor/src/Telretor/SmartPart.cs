@@ -104,6 +104,9 @@ public abstract class SmartPart : MonoBehaviour {
     foreach (Slider s in uiManager.sliders) {
       s.onValueChanged.RemoveAllListeners();
     }
+    foreach (InputField f in uiManager.valueFields) {
+      f.onEndEdit.RemoveAllListeners();
+    }
 
     foreach (SmartPartVar var in smartVars) {
 
@@ -151,7 +154,10 @@ public abstract class SmartPart : MonoBehaviour {
         valueField.contentType = var.WholeNumbers ? InputField.ContentType.IntegerNumber : InputField.ContentType.DecimalNumber;
         valueField.text = var.Value.ToString();
         valueField.onEndEdit.AddListener(delegate(string text) {
-          float val = Mathf.Min(Mathf.Max(float.Parse(text), thisVar.Min), thisVar.Max);
+          float parsed;
+          if (!float.TryParse(text, out parsed))
+            parsed = thisVar.Value;
+          float val = Mathf.Min(Mathf.Max(parsed, thisVar.Min), thisVar.Max);
           thisVar.Value = val;
           valueField.text = val.ToString();
           if (slider)
