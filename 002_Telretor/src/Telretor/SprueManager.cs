@@ -136,7 +136,7 @@ namespace Telretor
                 }
                 else
                 {
-                    result = new Bounds(p, p);
+                    result = new Bounds(p, Vector3.zero);
                     initialized = true;
                 }
             }
