@@ -23,7 +23,7 @@ public class TextWrapper : MonoBehaviour {
 		for (int k = 0; k < words.Length; k ++) {
 			string toTrim = words [k].Trim ();
 			if (words [k].Length >= width + 2) {
-				string[] moreStrings = new string[5];
+				string[] moreStrings = new string[words [k].Length / width + 1];
 				int i = 0;
 
 				while (words [k].Length > width) {
