@@ -140,12 +140,14 @@ public static partial class Scenes
 		// highest priority first; the drawers and panes put themselves after the GUIController
 		touch.startControllers = new Controller[] { gui, bottom, texPaint, partController, cameraController };
 
-		// the print view's height marks: a plate above and below the model, the height between them
+		// the print view's height marks: a plate above and below the model, the height between them;
+		// the bottom mark is the top one turned over, so the same height above its centre lies below the model
 		Resources.Register("Prefabs/DimensionEffect", Scene.Prefab("DimensionEffect", go =>
 		{
 			Scene.Object("Center", go).AddComponent<TextMesh>();
 			foreach (string end in new[] { "Top", "Bottom" })
 				Scene.Object("plate", Scene.Object("plate", Scene.Object(end, go)));
+			go.transform.Find("Bottom").localRotation = Quaternion.Euler(180f, 0f, 0f);
 		}));
 		Resources.Register("Root", Scene.Prefab("Root", go =>
 		{
