@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TelretorData;
@@ -56,6 +57,38 @@ public class PersistenceTests
 	}
 
 	[Fact]
+	public void LegacyMigrationSkipsMissingAndEmptyModelsAndReadsRotationsWhateverTheCulture()
+	{
+		string data = App.NewDataFolder();
+		Directory.CreateDirectory(data);
+		File.WriteAllText(Path.Combine(data, "localstate"), "{\"Structures\":[\"universal\",\"cr1\",\"cr2\",\"cr3\"],\"LastStructure\":1}");
+		File.WriteAllText(Path.Combine(data, "cr1"), "{\"Other\":{\"environmentRotations\":[\"(0.0, 0.7, 0.0, 0.7)\"]},\"Structure\":[{\"isBlueprint\":false,"
+			+ "\"order\":0,\"partName\":\"" + Kit.Torso + "\",\"positionX\":0,\"positionY\":0,\"positionZ\":0,\"rotationX\":0,\"rotationY\":0,\"rotationZ\":0,"
+			+ "\"rotationW\":1,\"paintMaterial\":\"" + Kit.Paint + "\",\"jointConnectedParts\":[],\"socketConnectedParts\":[],\"displacerData\":{}}]}");
+		File.WriteAllText(Path.Combine(data, "cr2"), "");
+		App.Launch(typeof(PersistenceTests), nameof(LegacyUnderCommaDecimals), data);
+	}
+
+	public static void LegacyUnderCommaDecimals(string data)
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Start(data);
+			Assert.False(File.Exists(Path.Combine(data, "localstate")));
+			Assert.True(File.Exists(Path.Combine(data, "localstate.bak")));
+			Structure model = Model(ProtoLoader.loadObjectFromPath<SelectorState>("localstate.bin").LastUsedModelGuid);
+			Assert.Equal(Kit.Torso, Assert.Single(model.Parts).PartName);
+			Assert.Equal(0.7f, Assert.Single(model.EnvironmentRotations).Y);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void GalleryListsTheModelsInTheirSavedOrderScrollsSnapsAndSwitchesTabs()
 	{
 		App.Launch(typeof(PersistenceTests), nameof(Gallery), App.NewDataFolder());
@@ -91,6 +124,25 @@ public class PersistenceTests
 		Player.Press("UserGalleryTab");
 		App.Frames(5);
 		Assert.Equal(2, Entries().Count(e => !string.IsNullOrEmpty(e.Structure.Guid)));
+	}
+
+	[Fact]
+	public void AGalleryOrderFileCutShortStillListsTheModelsOnTheNextStart()
+	{
+		string data = App.NewDataFolder();
+		App.Launch(typeof(PersistenceTests), nameof(FirstRun), data);
+		File.WriteAllText(Path.Combine(data, "SelectorPositions"), "{\"");
+		App.Launch(typeof(PersistenceTests), nameof(GalleryWithoutOrder), data);
+	}
+
+	public static void GalleryWithoutOrder(string data)
+	{
+		Start(data);
+		Assert.Equal(Index().OrderBy(g => g), Entries().Select(e => e.Structure.Guid).OrderBy(g => g));
+		Assert.Same(Entries()[0], Focus());
+		Drag(new Vector2(700, 300), new Vector2(550, 300), 0);
+		App.Frames(40);
+		Assert.Same(Entries()[1], Focus());
 	}
 
 	[Fact]
