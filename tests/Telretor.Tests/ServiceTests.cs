@@ -299,6 +299,13 @@ public class ServiceTests
 			Assert.Equal(served, Entries(google.Files.Where(f => f.Parent == folder.Id).Select(f => f.Data)));
 			Assert.Equal(new[] { "GET /drive/v2/files", "POST /drive/v2/files", "POST /drive/v2/files", "POST /upload/drive/v2/files", "POST /upload/drive/v2/files" },
 				google.Requests.Where(r => r.Contains("/drive/")).Skip(1));
+
+			// The next Make! after the access token expired: the account is disconnected and the settings ask to connect again
+			BuildTests.Tap(Cancel);
+			google.ExpireAccessTokens();
+			BuildTests.Tap(Make);
+			Until(() => settings.open);
+			Assert.StartsWith("ThingMaker Design can no longer reach your Google Drive account (401", settings.CurrentMessage);
 		}
 	}
 
@@ -339,6 +346,34 @@ public class ServiceTests
 			Assert.False(UnityEngine.Object.FindObjectOfType<RealizerPane>().GetComponentsInChildren<SlidePane>(true).First(p => p.name == "UploadPane").open);
 			Assert.Single(dropbox.Files);
 			Assert.Equal(puts + 1, dropbox.Requests.Count(r => r.StartsWith("PUT")));
+		}
+	}
+
+	[Fact]
+	public void MakeAgainWhileACancelledUploadIsStillUnderWayUploadsEachPlateOnce()
+	{
+		Model(nameof(CancelAndMakeAgain), PrintTests.Green);
+	}
+
+	public static void CancelAndMakeAgain(string data)
+	{
+		using (var dropbox = new DropboxServer())
+		{
+			OpenPrintSettings(data, "service_address:www.dropbox.com", dropbox.Address, "service_address:api-content.dropbox.com", dropbox.Address);
+			ChooseOutput(1);
+			BuildTests.Tap(Connect);
+			OpenAppURL(Browse(Engine.OpenedURLs.Last()));
+			BuildTests.Tap(Close);
+			dropbox.Hold = true;
+			BuildTests.Tap(Make);
+			Until(() => dropbox.Requests.Any(r => r.StartsWith("PUT")));
+			BuildTests.Tap(Cancel);
+			BuildTests.Tap(Make);
+			dropbox.Hold = false;
+			Until(() => UploadText.StartsWith("Uploaded"));
+			string[] again = dropbox.Requests.Where(r => r.StartsWith("PUT")).Skip(1).ToArray();
+			Assert.Equal(2, again.Length);
+			Assert.Equal(again.Distinct(), again);
 		}
 	}
 }
