@@ -207,6 +207,35 @@ public class PrintTests
 		Assert.True(Vector3.Distance(plates[0].transform.position, BuildTests.Bot.Parts[0].buildPlateClone.transform.position) < 1f);
 	}
 
+	[Fact]
+	public void ChangingUnitsWithASizeLeftEmptyStillConvertsTheOtherSizes()
+	{
+		Figure(nameof(UnitsWithAnEmptySize));
+	}
+
+	// Other in centimetres: 20 and 30 cm typed, the width emptied, inches chosen and the width typed as 4 in
+	public static void UnitsWithAnEmptySize(string data)
+	{
+		EnterPrint(data);
+		SettingsPane settings = Object.FindObjectOfType<SettingsPane>();
+		BuildTests.Tap(new Vector2(840f, 50f)); // Settings
+		BuildTests.Tap(new Vector2(317f, 594f)); // Other, in centimetres
+		BuildTests.Tap(new Vector2(317f, 464f));
+		BuildTests.Tap(new Vector2(472f, 524f));
+		BuildTests.Tap(new Vector2(332f, 524f));
+		Type("\b\b\b\b\b20");
+		BuildTests.Tap(new Vector2(402f, 524f));
+		Type("\b\b\b\b\b30");
+		BuildTests.Tap(new Vector2(262f, 524f));
+		Type("\b\b\b\b\b");
+		BuildTests.Tap(new Vector2(542f, 524f)); // inches
+		BuildTests.Tap(new Vector2(262f, 524f));
+		Type("4");
+		BuildTests.Tap(new Vector2(782f, 604f)); // closed: saved
+		Assert.Equal(1, settings.units);
+		Assert.True(Vector3.Distance(new Vector3(10.16f, 20f, 30f), settings.PrinterSize) < 0.01f, settings.PrinterSize.ToString());
+	}
+
 	// A request of the app's web server answered while the app runs its frames
 	private static T Fetch<T>(System.Threading.Tasks.Task<T> request)
 	{
@@ -294,6 +323,13 @@ public class PrintTests
 			Assert.All(entries, e => Assert.Equal(84 + 50 * new BinaryReader(e.Open()).ReadBytes(84).Skip(80).Select((b, k) => b << (8 * k)).Sum(), e.Length));
 		}
 		Assert.True(realizer.ferrisWheel.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void BoundsTurnedForTheSprueOrderHoldJustTheirCorners()
+	{
+		Bounds turned = Telretor.ObjExtensions.TransformedBy(new Bounds(new Vector3(2f, 2f, 2f), new Vector3(2f, 2f, 2f)), Matrix4x4.identity);
+		Assert.Equal(new[] { Vector3.one, new Vector3(3f, 3f, 3f) }, new[] { turned.min, turned.max });
 	}
 
 	private static Dictionary<string, object> Settings(string data)
