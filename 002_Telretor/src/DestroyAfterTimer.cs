@@ -19,9 +19,9 @@ public class DestroyAfterTimer : MonoBehaviour {
 	public void StartTimer() {
 		if (!DOTween.IsTweening(transform)) {
 			startScale = transform.localScale;
-			float unshrunkTimerLength = ((100 - shrinkPercentage) / 100) * timerLength;
-			float shrinkingTimerLength = timerLength - unshrunkTimerLength;
-			transform.DOScale (0, unshrunkTimerLength).SetDelay (shrinkingTimerLength).SetEase (Ease.InSine).OnComplete (DestroyAndSave);
+			float shrinkingTimerLength = ((100 - shrinkPercentage) / 100) * timerLength;
+			float unshrunkTimerLength = timerLength - shrinkingTimerLength;
+			transform.DOScale (0, shrinkingTimerLength).SetDelay (unshrunkTimerLength).SetEase (Ease.InSine).OnComplete (DestroyAndSave);
 		}
 	}
 
