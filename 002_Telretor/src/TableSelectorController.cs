@@ -982,7 +982,7 @@ public class TableSelectorController : Controller
 	#region Canvas Event Handlers
 	public void CreateNewJewelryButtonHandler()
 	{
-		Tracking.LogSelectorNewJewllereeyeClicked ();
+		Tracking.LogSelectorNewJewelleryClicked ();
 		NewCreation (Structure.StructureCategory.JEWELRY);
 	}
 

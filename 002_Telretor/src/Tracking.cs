@@ -81,7 +81,7 @@ public static class Tracking
 	public static void LogSelectorItemDuplicated() { Send("selector_item_duplicated"); }
 	public static void LogSelectorItemCreated(string category) { Send("selector_item_created", Props("category", category)); }
 	public static void LogSelectorNewCharacterClicked() { Send("selector_new_character"); }
-	public static void LogSelectorNewJewllereeyeClicked() { Send("selector_new_jewellery"); }
+	public static void LogSelectorNewJewelleryClicked() { Send("selector_new_jewellery"); }
 	public static void LogEditorEntered() { Send("editor_entered"); }
 	public static void LogConstructionModeEntered(string blueprint) { Send("construction_entered", Props("blueprint", blueprint)); }
 	public static void LogConstructionModeResumed(string blueprint) { Send("construction_resumed", Props("blueprint", blueprint)); }
