@@ -150,13 +150,13 @@ public abstract class BaseUploader
     
     public string GetDescription()
     {
-        int tenths = (int)(partSize * 100);
+        int sizePercent = (int)(partSize * 100);
 
         return string.Format(
             TKPLocalizationManager.Instance.GetTranslationForKey("REALIZER_MODEL_TEXT"),
 			"ThingMaker Design",
             plates.Count,
-            tenths,
+            sizePercent,
 			"ThingMaker Design",
 			"http://design.example/");
     }

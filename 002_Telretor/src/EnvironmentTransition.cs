@@ -160,9 +160,9 @@ public class EnvironmentTransition : MonoBehaviour {
 
 
     public void EndAnimations(){
-        Animator shuttle = GetComponent<Animator>();
-        AnimatorStateInfo state = shuttle.GetCurrentAnimatorStateInfo(0);
-        shuttle.Play(state.fullPathHash, 0, 1.0f);
+        Animator animator = GetComponent<Animator>();
+        AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
+        animator.Play(state.fullPathHash, 0, 1.0f);
     }
 
 

@@ -72,25 +72,25 @@ public static class FileControl
 
     private static void AddDefaultModel(Dictionary<string, object> orderDict, int order, string resourcePath)
     {
-        Structure bling = ProtoLoader.loadObjectFromResources<Structure>(resourcePath);
-        bling.Guid = GetShortGuid();
-        bling.Type = Structure.StructureType.MODEL; //blueprint being converted to model
-        bling.blueprintID = -1;
+        Structure model = ProtoLoader.loadObjectFromResources<Structure>(resourcePath);
+        model.Guid = GetShortGuid();
+        model.Type = Structure.StructureType.MODEL; //blueprint being converted to model
+        model.blueprintID = -1;
 
-        foreach (Part part in bling.Parts)
+        foreach (Part part in model.Parts)
         {
             part.IsBlueprint = false;
         }
 
 
-        ProtoLoader.saveObjectToPath<Structure>("Models/" + bling.Guid + ".bin", bling);
+        ProtoLoader.saveObjectToPath<Structure>("Models/" + model.Guid + ".bin", model);
 
 
-        SelectorState.ModelGuids.Add(bling.Guid);
+        SelectorState.ModelGuids.Add(model.Guid);
 
         WriteState();
 
-        orderDict.Add(bling.Guid, order);
+        orderDict.Add(model.Guid, order);
     }
 
     public static Structure GetStructureFromGuid(string guid)

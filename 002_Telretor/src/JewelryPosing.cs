@@ -95,7 +95,7 @@ public class JewelryPosing : PosingInterface {
     // Does not touch the bot's gameobject rotation
     // BotControl can handle the bot in any rotation state
     private void PoseJewelry(JewelryPose pose) {
-        Vector3 initialBotForward = rootPart.GetPosition();
+        Vector3 initialRootPosition = rootPart.GetPosition();
 
         jewelryLoop.GenerateSpline();
 
@@ -109,7 +109,7 @@ public class JewelryPosing : PosingInterface {
         desiredChainSpline.Scale(scale);
         jewelryLoop.AlignChainToSpline(desiredChainSpline, pose.JewelryChain.Orientations);
 
-        rootPart.MoveWithAtomicChildrenToTarget(initialBotForward);
+        rootPart.MoveWithAtomicChildrenToTarget(initialRootPosition);
     }
 
     public JewelryCachedKeyframe CacheKeyframe(string filename) {

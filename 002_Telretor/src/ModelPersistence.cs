@@ -542,9 +542,9 @@ public class ModelPersistence : MonoBehaviour {
                 // Keep create tool tiles linked to the Grid Cube.
                 if(!GC.Init())
                 {
-                    GameObject prettyBoi = GameObject.FindGameObjectWithTag(Tags.ROOT);
-                    prettyBoi.transform.rotation = root.transform.rotation;
-                    prettyBoi.transform.position = root.transform.position;
+                    GameObject modelRoot = GameObject.FindGameObjectWithTag(Tags.ROOT);
+                    modelRoot.transform.rotation = root.transform.rotation;
+                    modelRoot.transform.position = root.transform.position;
                 }
             }
         }

@@ -24,7 +24,7 @@ public class PartController : Controller {
     // the arrays are indexed together
     readonly List<Finger> activeFingers = new List<Finger>();
     readonly List<PartControl> activeParts = new List<PartControl>();
-    readonly List<bool>posePartoolChain = new List<bool>();
+    readonly List<bool>activePosing = new List<bool>();
 
     private int rotatingGrabbedFinger = -1;
     private float rotateGrabbedDist = 2.5f;
@@ -310,9 +310,9 @@ public class PartController : Controller {
         }
 
         PartControl pC = this.activeParts[index];
-        if (this.posePartoolChain[index]) {
+        if (this.activePosing[index]) {
             if (!pC.Pose(finger)) {
-                this.posePartoolChain[index] = false;
+                this.activePosing[index] = false;
                 if (this.CountPosing() == 0) {
                     PosingEvent pe = new PosingEvent();
                     pe.isPosing = false;
@@ -346,7 +346,7 @@ public class PartController : Controller {
         }
 
         PartControl partControl = this.activeParts[index];
-        if (this.posePartoolChain[index]) {
+        if (this.activePosing[index]) {
             this.EndPose(partControl, finger);
         } else if (index == this.rotatingGrabbedFinger) {
             this.rotatingGrabbedFinger = -1;
@@ -404,19 +404,19 @@ public class PartController : Controller {
     public void Add(PartControl partControl, Finger finger, bool posing) {
         this.activeFingers.Add(finger);
         this.activeParts.Add(partControl);
-        this.posePartoolChain.Add(posing);
+        this.activePosing.Add(posing);
     }
 
     public void Remove(Finger finger) {
         int index = this.activeFingers.IndexOf(finger);
         this.activeFingers.RemoveAt(index);
         this.activeParts.RemoveAt(index);
-        this.posePartoolChain.RemoveAt(index);
+        this.activePosing.RemoveAt(index);
     }
 
     public int CountPosing() {
         int posing = 0;
-        foreach (bool currently in this.posePartoolChain)
+        foreach (bool currently in this.activePosing)
             if (currently) posing++;
         return posing;
     }

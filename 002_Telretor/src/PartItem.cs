@@ -48,9 +48,9 @@ public class PartItem : DrawerItem {
 
         var managers = GameObject.FindWithTag(Tags.MANAGERS);
 
-        ModelPersistence flipper = managers.GetComponent<ModelPersistence>();
-        currentBotControl = flipper.activeBotControl;
-        currentBot = flipper.activeBot;
+        ModelPersistence modelPersistence = managers.GetComponent<ModelPersistence>();
+        currentBotControl = modelPersistence.activeBotControl;
+        currentBot = modelPersistence.activeBot;
 
 
         var audio = GameObject.FindWithTag(Tags.AUDIO);

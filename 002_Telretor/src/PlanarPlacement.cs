@@ -52,9 +52,9 @@ public class PlanarPlacement : Controller
 				if (m_pControl.HasFocus ()) {
 						Ray r = new Ray (m_pControl.m_focus.transform.position, -m_pControl.m_focus.transform.up);
 
-						Plane sneaky = new Plane (this.m_placementGrid.forward, this.m_placementGrid.position);
+						Plane gridPlane = new Plane (this.m_placementGrid.forward, this.m_placementGrid.position);
 						float distance = 0.0f;
-						if (sneaky.Raycast (r, out distance)) {
+						if (gridPlane.Raycast (r, out distance)) {
 								this.transform.position = r.GetPoint (distance);
 						}
 				}

@@ -285,9 +285,9 @@ public class RealizerPane : Controller
             if (displacer != null)
             {
                 printWeight[i] = displacer.weight;
-                var hourglass = Mathf.Floor(displacer.time);
-                var newMins = (displacer.time - hourglass) * 100;
-                printTime[i] = hourglass * 60 * 60 + newMins * 60;
+                var hours = Mathf.Floor(displacer.time);
+                var newMins = (displacer.time - hours) * 100;
+                printTime[i] = hours * 60 * 60 + newMins * 60;
             }
             dispComplexity[i] = DisplacementComplexity(displacer);
 
@@ -2312,20 +2312,20 @@ public class RealizerPane : Controller
         List<PiecePlace> pcs = new List<PiecePlace>(modelPieces);
 
         // first, consider as many parts as might ever go onto a plate
-        int numImagine = modelPieces.Length;
+        int numToPlace = modelPieces.Length;
         int numChosen = 0;
         List<PiecePlace[]> layout = new List<PiecePlace[]>();
         for (int i = 0; i < pcs.Count; ++i)
         {
             // if we can't possibly fit this at all, put it into Fail list
-            // (also, if it's omitted, decrement numImagine)
+            // (also, if it's omitted, decrement numToPlace)
             piece = pcs[i];
             piece.plateIndex = -1;
             piece.fitted = false;
 
             if (piece.omit)
             {
-                numImagine--;
+                numToPlace--;
             }
             else if (piece.height > plateDims.y || piece.width > plateDims.x)
             {
@@ -2337,7 +2337,7 @@ public class RealizerPane : Controller
 
                 PiecePlace[] single = { piece };
                 layout.Add(single);
-                numImagine--;
+                numToPlace--;
             }
             else // normal case where it's possible to fit in a plate
             {
@@ -2352,7 +2352,7 @@ public class RealizerPane : Controller
         plates.Add(new MaxRectsBinPack((int)plateDims.x, (int)plateDims.y, allowRotations));
 
         // keep going until all parts are placed
-        while (numChosen < numImagine)
+        while (numChosen < numToPlace)
         {
             // find best fit for all the parts
             int bestY = int.MaxValue;

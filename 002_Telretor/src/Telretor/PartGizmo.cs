@@ -358,8 +358,8 @@ namespace Telretor {
                     int nConnections = SearchConnections().nConnections;
                     Part.transform.rotation = Quaternion.Inverse(rotClosest) * Part.transform.rotation;
 
-                    float catheterLength = Vector3.Distance(Part.transform.position, closestPosition);
-                    Vector3 desiredPosition = Part.transform.position + toConnected.normalized * catheterLength;
+                    float closestDistance = Vector3.Distance(Part.transform.position, closestPosition);
+                    Vector3 desiredPosition = Part.transform.position + toConnected.normalized * closestDistance;
                     Vector2 desiredPositionScreen = Part.botControl.editorCamera.WorldToScreenPoint(desiredPosition);
 
                     if (Vector2.Distance(connectedPositionScreen, desiredPositionScreen) > connectorLineMaxLength * Screen.width
