@@ -7,10 +7,10 @@ namespace Telretor.Extensions
         // Getting a local matrix from a game object
         public static Matrix4x4 localMatrix(this Transform xform)
         {
-            Vector3 s = xform.localPosition;
+            Vector3 t = xform.localPosition;
             Quaternion r = xform.localRotation;
-            Vector3 t = xform.localScale;
-            return Matrix4x4.TRS(s, r, t);
+            Vector3 s = xform.localScale;
+            return Matrix4x4.TRS(t, r, s);
         }
     }
 }
