@@ -4,8 +4,8 @@ public static class SnapshotCamera {
 
     public static Texture2D TakeSnapshot(Vector3 position, Quaternion rotation, float pHeight, float width, float height, int mask, Material skyBoxMat) {
         RenderTexture currentRT = RenderTexture.active;
-        float pWidth = (height / pHeight);
-        RenderTexture renderTexture = new RenderTexture((int)((width / height) * pWidth), (int)pWidth, 16, RenderTextureFormat.ARGB32);
+        float renderHeight = (height / pHeight);
+        RenderTexture renderTexture = new RenderTexture((int)((width / height) * renderHeight), (int)renderHeight, 16, RenderTextureFormat.ARGB32);
         renderTexture.Create();
 
         GameObject go = new GameObject("ScreenShotCamera");
@@ -35,7 +35,7 @@ public static class SnapshotCamera {
         RenderTexture.active = renderTexture;
 
         Texture2D image = new Texture2D((int)width, (int)height, TextureFormat.ARGB32, true);
-        image.ReadPixels(new Rect(((width / height) * pWidth) / 2 - width / 2, pWidth / 2 - height / 2, width, height), 0, 0);
+        image.ReadPixels(new Rect(((width / height) * renderHeight) / 2 - width / 2, renderHeight / 2 - height / 2, width, height), 0, 0);
         TextureScale.Bilinear(image, image.width / 2, image.height / 2);
         image.Apply();
 
