@@ -6,7 +6,7 @@ namespace Telretor.Extensions
     {
         /**
          * Serialize
-         * Takes in a structure Object, uses the proto-net library to serialize the data
+         * Takes in a structure Object, uses the protobuf-net library to serialize the data
          * into a Protocol Buffer format. Returns the structure as a byte array
          */
         public static byte[] Serialize(this TelretorData.Structure structure)
@@ -16,7 +16,7 @@ namespace Telretor.Extensions
 
         /**
          * Serialize
-         * Takes in a part Object, uses the proto-net library to serialize the data
+         * Takes in a part Object, uses the protobuf-net library to serialize the data
          * into a Protocol Buffer format. Returns the part as a byte array
          */
         public static byte[] Serialize(this TelretorData.Part part)
