@@ -43,15 +43,15 @@ public class GeomFileEntry : ArchiveEntry {
 		}
 		
 		PartMesh dispPart = new PartMesh();
-		float sizeFactor = size * 50;
+		float sizeFactor = size * Const.PRINT_SIZE_RATIO;
 
 		if ( dispMap != null ) {
-			int maxNewVerts = 120000;
+			int maxNewVerts = Const.MAX_PRINT_VERTS;
 			int maxNewTids = 600000;
 			
 			dispPart.DeepCopyFrom( mesh, maxNewVerts, maxNewTids, sizeFactor, true );
 			
-			float maxel = size <= 1 ? 0.5f : 0.5f * (1 + (size-1) * 0.7f);
+			float maxel = size <= 1 ? Const.PRINT_MAXEL : Const.PRINT_MAXEL * (1 + (size-1) * Const.MAXEL_GROWTH);
 			
 			Geometry.Tesselate( dispPart, maxel, 0.01f, SubDivisionConstant.SUBDIVLEV_PRINT );
 			
@@ -97,15 +97,15 @@ public class GeomFileEntry : ArchiveEntry {
 		}
 		
 		PartMesh dispPart = new PartMesh();
-		float sizeFactor = size * 50;
+		float sizeFactor = size * Const.PRINT_SIZE_RATIO;
 
 		if ( dispMap != null ) {
-			int maxNewVerts = 120000;
+			int maxNewVerts = Const.MAX_PRINT_VERTS;
 			int maxNewTids = 600000;
 			
 			dispPart.DeepCopyFrom( mesh, maxNewVerts, maxNewTids, sizeFactor, true );
 			
-			float maxel = size <= 1 ? 0.5f : 0.5f * (1 + (size-1) * 0.7f);
+			float maxel = size <= 1 ? Const.PRINT_MAXEL : Const.PRINT_MAXEL * (1 + (size-1) * Const.MAXEL_GROWTH);
 			
 			Geometry.Tesselate( dispPart, maxel, 0.01f, SubDivisionConstant.SUBDIVLEV_PRINT );
 			
