@@ -356,7 +356,7 @@ public class RealizerPane : Controller
 
             ferrisWheel.gameObject.SetActive(true);         // enable wheel mesh (and rotation)
             layoutPane.open = true;
-            if (makeOutputType == 0)
+            if (makeOutputType == SettingsPane.OUTPUT_LOCALWEB)
             {
                 downloadPane.open = true;
             }
@@ -636,10 +636,10 @@ public class RealizerPane : Controller
 
         float fancyScale = 0;
         if (partSize < 2 ) { 
-            fancyScale = Mathf.Pow(scaleFactor, 2.7f);
+            fancyScale = Mathf.Pow(scaleFactor, Const.MATERIAL_EXPONENT_SMALL);
         }
         else {
-            fancyScale = Mathf.Pow(scaleFactor, 2.3f);
+            fancyScale = Mathf.Pow(scaleFactor, Const.MATERIAL_EXPONENT);
         }
 
         for (int i = 0; i < this.parts.Length; ++i)
@@ -1085,7 +1085,7 @@ public class RealizerPane : Controller
                     {
                         timeCancelBegan = Time.time;
                     }
-                    else if (Time.time - timeCancelBegan > 15.0f)
+                    else if (Time.time - timeCancelBegan > Const.CANCEL_TIMEOUT)
                     {
                         Debug.Log("Giving up on prior cancellation, starting a new one");
                         timeCancelBegan = 0.0f;
@@ -1204,7 +1204,7 @@ public class RealizerPane : Controller
     {
         EventMessenger.SendEvent<PrintModeEnterEvent>(new PrintModeEnterEvent(true));
 
-        if(settings.OutputType != 0 && 
+        if(settings.OutputType != SettingsPane.OUTPUT_LOCALWEB && 
             string.IsNullOrEmpty(settings.CurrentAuthToken))
         {
             settings.Show(settings.OutputType, settings.CurrentMessage);
@@ -1226,7 +1226,7 @@ public class RealizerPane : Controller
         // entry names carry the part color only when plates are not split by color
         this.CreateGeomArchive(layout, plateDimensions, geoms, archives, manifests, !splitByColor ? this.materials : null);
 
-        if (settings.OutputType == 0)
+        if (settings.OutputType == SettingsPane.OUTPUT_LOCALWEB)
         {
             downloadPane.open = true;
         }
@@ -1256,13 +1256,13 @@ public class RealizerPane : Controller
 
         switch (settings.OutputType)
         {
-            case 0:     // download
+            case SettingsPane.OUTPUT_LOCALWEB:     // download
                 EnterDownloadMode(archives, manifests);
                 break;
-            case 1:     // Dropbox
+            case SettingsPane.OUTPUT_DROPBOX:     // Dropbox
                 EnterDropboxMode(archives, manifests);
                 break;
-            case 2:     // Google Drive
+            case SettingsPane.OUTPUT_GOOGLEDRIVE:     // Google Drive
                 EnterGoogleDriveMode(archives, manifests);
                 break;
 
@@ -1280,7 +1280,7 @@ public class RealizerPane : Controller
         {
 			Tracking.LogUploadStarted( this.splitByColor, settings.PrinterMaker, settings.PrinterType, settings.OutputTypeDesc, NumPlaced);
             downloadPane.open = true;
-            makeOutputType = 0;
+            makeOutputType = SettingsPane.OUTPUT_LOCALWEB;
             CancelMeshRequests();
 
             string fileList = string.Empty;
@@ -1402,7 +1402,7 @@ public class RealizerPane : Controller
     private void EnterDropboxMode(List<ArchiveEntry[]> geoms, List<byte[]> manifests)
     {
         uploadPane.open = true;
-        makeOutputType = 1;
+        makeOutputType = SettingsPane.OUTPUT_DROPBOX;
         uploadDone = false;
         http = new Http();
 
@@ -1499,7 +1499,7 @@ public class RealizerPane : Controller
     private void EnterGoogleDriveMode(List<ArchiveEntry[]> geoms, List<byte[]> manifests)
     {
         uploadPane.open = true;
-        makeOutputType = 2;    // GDRIVE
+        makeOutputType = SettingsPane.OUTPUT_GOOGLEDRIVE;    // GDRIVE
         uploadDone = false;
         http = new Http();
 
@@ -1604,7 +1604,7 @@ public class RealizerPane : Controller
         }
 
         // Report completed OR aborted Download as complete
-        if (makeOutputType == 0)
+        if (makeOutputType == SettingsPane.OUTPUT_LOCALWEB)
         {
             Tracking.LogUploadCompleted( this.splitByColor, settings.PrinterMaker, settings.PrinterType, settings.OutputTypeDesc, GeomFileEntry.numGenerated);
         }
@@ -2721,7 +2721,7 @@ public class RealizerPane : Controller
             {
                 GameObject plateObject = cars[layout.Count - piece.plateIndex - 1];      // ferris plates in reverse order as built
                 newXform = plateObject.transform;
-                localOff = new Vector3(piece.offset.x * partScale, -0.08f, piece.offset.y * partScale);
+                localOff = new Vector3(piece.offset.x * partScale, Const.PART_Y_ADJUST, piece.offset.y * partScale);
 
                 ferrisWheelPos = newXform.TransformPoint(localOff);
 
