@@ -118,10 +118,10 @@ public class AlphaFader {
 
 	private Material Initialize(Material curr, Material mapped) {
 		if(mapped == null) {
-			Material alphaReplacement 							= GameObject.Instantiate(alphaMaterial != null ? alphaMaterial : curr) as Material;
+			Material alphaReplacement 							= GameObject.Instantiate(alphaMaterial != null ? alphaMaterial : curr);
 			Material original									= null;
 			if(colorCurve != null) { // need to mutate source material
-				original 										= GameObject.Instantiate(curr) as Material;
+				original 										= GameObject.Instantiate(curr);
 				original.color 									= colorCurve.VColor(Time.time);
 			} else { // can mutate source safely
 				original										= curr;

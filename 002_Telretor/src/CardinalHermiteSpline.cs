@@ -59,7 +59,7 @@ public class CardinalHermiteSpline: ICardinalHermiteSpline {
 		var inbetween = 0f;
 		var last = controlPoints[start];
 		for(int segment = 0; segment <= steps; segment++) {
-			var t = (float)segment / (float)steps;
+			var t = segment / (float)steps;
 			var try1 = CalculateSegmentPositionAt(start, end, t, tangents);
 			inbetween += (try1 - last).magnitude;
 			last = try1;

@@ -71,7 +71,7 @@ public class CardinalHermiteSplineComponent : MonoBehaviour, ICardinalHermiteSpl
 	void DrawSplineSegmentGizmo(int start, int end, int steps, List<Vector3> tangents) {
 		var lastP = spline.controlPoints[start];
 		for(int segment = 0; segment <= steps; segment++) {
-			var t = (float)segment / (float)steps;
+			var t = segment / (float)steps;
 			var p = CalculateSegmentPositionAt(start, end, t, tangents);
 			Gizmos.color = gizmoColor;
 			Gizmos.DrawLine(lastP, p);

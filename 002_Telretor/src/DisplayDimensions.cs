@@ -14,7 +14,7 @@ public class DisplayDimensions : MonoBehaviour
     {
         m_scale = 1.0f;
         m_dimensionsPrefab = Resources.Load("Prefabs/DimensionEffect") as GameObject;
-        m_dimensionObject = (GameObject)Instantiate(m_dimensionsPrefab);
+        m_dimensionObject = Instantiate(m_dimensionsPrefab);
         m_dimensionObject.transform.SetParent(gameObject.transform);
         m_dimensionObject.SetActive(false);
 

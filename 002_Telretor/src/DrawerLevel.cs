@@ -76,7 +76,7 @@ public class DrawerLevel : MonoBehaviour {
 	
 	public void Init(int level)
 	{
-		Material material = (Material)Resources.Load<Material>("Drawers/LayerWheel_" + level);
+		Material material = Resources.Load<Material>("Drawers/LayerWheel_" + level);
 		
 		materials = new Material[1];
 		for(int i=0; i<materials.Length; ++i)
@@ -204,8 +204,8 @@ public class DrawerLevel : MonoBehaviour {
 					while(e.MoveNext()) {
 						DrawerItem item = e.Current as DrawerItem;
 
-                        item.SetPosition((int)(initialOffsetPosition.x - (float)itemScreenWidth * 0.5f),
-                            (int)(initialOffsetPosition.y - (float)itemScreenWidth * 0.5f),
+                        item.SetPosition((int)(initialOffsetPosition.x - itemScreenWidth * 0.5f),
+                            (int)(initialOffsetPosition.y - itemScreenWidth * 0.5f),
 							        	    itemScreenWidth, itemScreenWidth, rootPosition);
 						item.SetAlpha(appear);
 				
@@ -397,8 +397,8 @@ public class DrawerLevel : MonoBehaviour {
 		this.arc = arc;
 		
 		if(items != null) {
-            minArcPosition = (itemSpacing < 0 ? arcStart : arcStart - ((float)items.Length * itemArc - arc));
-            maxArcPosition = (itemSpacing < 0 ? arcStart - ((float)items.Length * itemArc - arc) : arcStart);
+            minArcPosition = (itemSpacing < 0 ? arcStart : arcStart - (items.Length * itemArc - arc));
+            maxArcPosition = (itemSpacing < 0 ? arcStart - (items.Length * itemArc - arc) : arcStart);
 
             maxArcPosition = Mathf.Max(minArcPosition, maxArcPosition);
 		}
@@ -408,8 +408,8 @@ public class DrawerLevel : MonoBehaviour {
 		this.items = items;
 		
 		if(items != null) {
-            minArcPosition = (itemSpacing < 0 ? arcStart : arcStart - ((float)items.Length * itemArc - arc));
-            maxArcPosition = (itemSpacing < 0 ? arcStart - ((float)items.Length * itemArc - arc) : arcStart);
+            minArcPosition = (itemSpacing < 0 ? arcStart : arcStart - (items.Length * itemArc - arc));
+            maxArcPosition = (itemSpacing < 0 ? arcStart - (items.Length * itemArc - arc) : arcStart);
 
             maxArcPosition = Mathf.Max(minArcPosition, maxArcPosition);
 

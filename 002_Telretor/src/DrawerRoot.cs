@@ -370,7 +370,7 @@ public class DrawerRoot : Controller {
                     return true;
                 } else if (open && levels[fingers[finger.fingerId]].Move(finger)) {
                     r = editorCamera.WorldToScreenPoint(transform.position);
-                    dot = Vector2.Dot((finger.position - (Vector2)r).normalized, (finger.position - finger.startPosition).normalized);
+                    dot = Vector2.Dot((finger.position - r).normalized, (finger.position - finger.startPosition).normalized);
                     if (!turning && Vector2.Distance(finger.position, finger.startPosition) > Util.CmToPixels(0.4f)) {
                         if (dragging || dot < -0.7f) {
                             DragLevels(finger);
@@ -406,7 +406,7 @@ public class DrawerRoot : Controller {
                 }
             } else if (!open) {
                 r = editorCamera.WorldToScreenPoint(transform.position);
-                dot = Vector2.Dot((finger.position - (Vector2)r).normalized, (finger.position - finger.startPosition).normalized);
+                dot = Vector2.Dot((finger.position - r).normalized, (finger.position - finger.startPosition).normalized);
 
                 if (Vector2.Distance(finger.position, finger.startPosition) > Util.CmToPixels(0.3f)) {
                     if (dragging || dot > 0.3f) {
@@ -684,7 +684,7 @@ public class DrawerRoot : Controller {
 
     public void SetLevel(int level, DrawerItem[] items, bool openingAll) {
         while (levels.Count <= level) {
-            levels.Add((Instantiate(levelObject) as GameObject).GetComponent<DrawerLevel>());
+            levels.Add(Instantiate(levelObject).GetComponent<DrawerLevel>());
             if (levels[levels.Count - 1] == null) {
                 Debug.Log("Bad levelObject, DrawerLevel component missing.");
                 return;
@@ -856,7 +856,7 @@ public class DrawerRoot : Controller {
 
     public void SetOverlay(Texture2D texture, Vector3 offset) {
         if (overlay == null) {
-            overlay = UnityEngine.Object.Instantiate(overlayObject) as GameObject;
+            overlay = UnityEngine.Object.Instantiate(overlayObject);
             overlay.transform.localScale = Vector3.one * rootRadius * 0.2f;
             Hide();
         }

@@ -246,7 +246,7 @@ public class Http
         );
 
       SslStream sslStream = new SslStream(
-          ( Stream ) ( connection.GetStream() ),
+          connection.GetStream(),
           true,
           null,
           null

@@ -40,7 +40,7 @@ public class IntroCanvasController : MonoBehaviour
 	{
 		if(LoadingIndicatorPrefab != null)
 		{
-			LoadingIndicator = Instantiate(LoadingIndicatorPrefab) as GameObject;
+			LoadingIndicator = Instantiate(LoadingIndicatorPrefab);
 			DontDestroyOnLoad(LoadingIndicator);
 			LoadingIndicator.transform.SetParent(transform, false);
 		}

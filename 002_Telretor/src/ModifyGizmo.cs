@@ -33,7 +33,7 @@ public class ModifyGizmo : Controller
 		
 		for (int i = 0; i < stateIndicators.Length; i++)
 		{
-            stateIndicators[i] = (GameObject)Instantiate(stateIndicator);
+            stateIndicators[i] = Instantiate(stateIndicator);
         }
 	}
 		

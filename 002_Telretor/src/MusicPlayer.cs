@@ -23,7 +23,7 @@ public class MusicPlayer : MonoBehaviour {
 	
 	// Use this for initialization
 	public void Start () {
-		audioSource = gameObject.AddComponent<AudioSource>() as AudioSource;
+		audioSource = gameObject.AddComponent<AudioSource>();
 		Random.seed = (int)System.DateTime.Now.Ticks;
 		songIndex = Mathf.FloorToInt(Random.value * songs.Length);		
 	}

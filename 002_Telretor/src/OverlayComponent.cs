@@ -11,7 +11,7 @@ public class OverlayComponent : MonoBehaviour
 	{
 		if (overlayObject == null && overlayPrefab != null)
 		{
-			overlayObject = GameObject.Instantiate(overlayPrefab) as GameObject;
+			overlayObject = GameObject.Instantiate(overlayPrefab);
 			
 			Rect pi = overlayObject.GetComponent<GUITexture>().pixelInset;
 			pi.width = Screen.width;

@@ -1657,7 +1657,7 @@ public abstract class PartControl : MonoBehaviour
 	}
 
 	public PartControl DuplicatePartAndChildren() {
-		GameObject partGO = Instantiate(this.gameObject) as GameObject;
+		GameObject partGO = Instantiate(this.gameObject);
 		partGO.name = this.gameObject.name;
 		partGO.transform.position = this.transform.position;
 		partGO.transform.rotation = this.transform.rotation;

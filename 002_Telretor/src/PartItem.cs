@@ -92,7 +92,7 @@ public class PartItem : DrawerItem {
 			if(part == null)
 				return;
 			
-			part = (GameObject)GameObject.Instantiate(part);
+			part = GameObject.Instantiate(part);
 			part.GetComponent<PartControl>().InDrawer = true;
 			Util.SetLayerRecursively(part, LayerMask.NameToLayer("DrawerOverlay"));
 			wait = true;
@@ -259,7 +259,7 @@ public class PartItem : DrawerItem {
                 }
 
 				// Create real part
-				var realPart = (GameObject)GameObject.Instantiate(part, ray.GetPoint(dist), Quaternion.identity);
+				var realPart = GameObject.Instantiate(part, ray.GetPoint(dist), Quaternion.identity);
 				realPart.transform.rotation = Quaternion.identity;
 				
 				realPart.name = realPart.name.Substring(0, realPart.name.Length - 7);

@@ -193,9 +193,9 @@ public class PrintSettingsCanvas : MonoBehaviour
 		OutputCell.OnPrintSettingsCellClickHandler += PrintOutputConnectServicesButtonHandler;
 
 		string connectButtonText =  string.Format(TKPLocalizationManager.Instance.GetTranslationForKey("PRINT_SETTINGS_OUTPUT_UPLOAD_BUTTON"), 
-		                                          (OutputOption) CurrentPrintOutput);
+		                                          CurrentPrintOutput);
 		string disconnectButtonText =  string.Format(TKPLocalizationManager.Instance.GetTranslationForKey("PRINT_SETTINGS_OUTPUT_UPLOAD_DISCONNECT"),
-		                                             (OutputOption) CurrentPrintOutput);
+		                                             CurrentPrintOutput);
 
 		if (CurrentPrintOutput == OutputOption.LocalWeb) {
 
@@ -263,7 +263,7 @@ public class PrintSettingsCanvas : MonoBehaviour
 	{
 		try
 		{
-			TextAsset asset = Resources.Load<TextAsset>("Info/PrinterTypes.json") as TextAsset;
+			TextAsset asset = Resources.Load<TextAsset>("Info/PrinterTypes.json");
 
 			if (asset == null)
 			{

@@ -37,7 +37,7 @@ public class DuplicatePropButton : BaseContextItem
 				propControl.CloseContext ();
 				GameObject prop = m_target.transform.parent.gameObject;
 
-				GameObject box = (GameObject)GameObject.Instantiate (prop, prop.transform.position, prop.transform.rotation);
+				GameObject box = GameObject.Instantiate (prop, prop.transform.position, prop.transform.rotation);
 				box.transform.SetParent (GameObject.FindGameObjectWithTag (Tags.GRID_CUBE).transform);
 			
 				UnityEngine.Object.Destroy (box.GetComponentInChildren<PropContextWheel> ());

@@ -243,7 +243,7 @@ public class PropControl : Controller
 						PropControl propControl = focus.GetComponentInChildren<PropControl> ();
 						
 						//only close context if it isn't this incase of the actions being called when multiple menus are active
-						if (propControl != (PropControl)this) {
+						if (propControl != this) {
 								if (propControl != null) {
 										propControl.CloseContext ();
 								}

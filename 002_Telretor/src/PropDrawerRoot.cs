@@ -62,7 +62,7 @@ public class PropDrawerRoot : DrawerRoot
 		{
 			bool recalculate = false;
 			if (prop == null) {
-				prop = GameObject.Instantiate (this.m_prefab) as GameObject;
+				prop = GameObject.Instantiate (this.m_prefab);
 				PropControl pc = (PropControl)prop.GetComponentInChildren(typeof(PropControl));
 				pc.isDrawerItem = true;
 				Util.SetLayerRecursively (prop, LayerMask.NameToLayer ("DrawerLayer2"));
@@ -119,7 +119,7 @@ public class PropDrawerRoot : DrawerRoot
 
 		public void CreateProp(){
 
-			m_copy = GameObject.Instantiate (m_prefab) as GameObject;
+			m_copy = GameObject.Instantiate (m_prefab);
 			GameObject grid_cube = GameObject.FindGameObjectWithTag (Tags.GRID_CUBE);
 			
 			m_placementGrid = grid_cube.transform.Find ("PlacementGrid").gameObject;

@@ -788,7 +788,7 @@ public class RealizerPane : Controller
 
         if (sprueUIPrefab != null)
         {
-            sprueUI = (GameObject)UnityEngine.Object.Instantiate(sprueUIPrefab);
+            sprueUI = UnityEngine.Object.Instantiate(sprueUIPrefab);
             sprueUI.GetComponent<SprueUI>().realizer = this;
         }
 
@@ -2615,7 +2615,7 @@ public class RealizerPane : Controller
             for (int j = 0; j < carDelta; j++)
             {
                 // (add extra plates here)
-                GameObject newPlate = (GameObject)UnityEngine.Object.Instantiate(protoPlate);
+                GameObject newPlate = UnityEngine.Object.Instantiate(protoPlate);
                 int cx = c + j;
 
                 newPlate.name = "Plate" + cx;
@@ -2825,7 +2825,7 @@ public class RealizerPane : Controller
     {
         GameObject original = part.GetMeshFilterChild();
 
-        GameObject retVal = (GameObject)GameObject.Instantiate(original);
+        GameObject retVal = GameObject.Instantiate(original);
         Util.SetLayerRecursively(retVal, ferrisWheel.gameObject.layer);
 
         BoxCollider boxInner = retVal.AddComponent<BoxCollider>();   // collider for clicks on the floating part

@@ -91,7 +91,7 @@ public class ReplacementGizmo : ModifyGizmo {
 			Destroy(stateIndicatorParts[state]);
 		}
 
-		stateIndicatorParts[state] = (GameObject)Instantiate(PartSupplier.GetPart(partID));
+		stateIndicatorParts[state] = Instantiate(PartSupplier.GetPart(partID));
 		PartControl part = stateIndicatorParts[state].GetComponent<PartControl>();
 		part.nonInteractive = true;
 		part.Start();
@@ -137,7 +137,7 @@ public class ReplacementGizmo : ModifyGizmo {
             yield return null;
         }
         
-		GameObject newPart = (GameObject) Instantiate(PartSupplier.GetPart(states[state]));
+		GameObject newPart = Instantiate(PartSupplier.GetPart(states[state]));
 		PartControl newPartControl = newPart.GetComponent<PartControl>();
 		
 		states[state] = poser.GetPartIDString();

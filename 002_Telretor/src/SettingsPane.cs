@@ -251,7 +251,7 @@ public class SettingsPane : SlidePane {
 
   public void Awake() {
     GameObject managers = GameObject.FindWithTag(Tags.MANAGERS);
-    musicPlayer = (MusicPlayer)managers.GetComponent<MusicPlayer>();
+    musicPlayer = managers.GetComponent<MusicPlayer>();
     this.realizer = (RealizerPane)this.realizerPane;
     _instance = this;
     DefineLocalizationForServices();
@@ -889,7 +889,7 @@ public class SettingsPane : SlidePane {
   // Load the printers from the instructions file
   public void LoadPrinters() {
     try {
-      TextAsset printerFile = (TextAsset) Resources.Load<TextAsset>("Info/PrinterTypes.json");
+      TextAsset printerFile = Resources.Load<TextAsset>("Info/PrinterTypes.json");
       if (printerFile == null) throw new Exception("Failed to read PrinterTypes.json");
 
       StreamReader reader = new StreamReader(new MemoryStream(printerFile.bytes));

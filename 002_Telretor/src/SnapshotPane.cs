@@ -158,12 +158,12 @@ public class SnapshotPane : SlidePane
         {
             this.screenshotOverlay.SetActive(true);
         }
-        Texture2D snap = SnapshotCamera.TakeSnapshot(this.editorCamera.transform.position, this.editorCamera.transform.rotation, 1f, (float)Screen.width, (float)Screen.height, 1 << LayerMask.NameToLayer("Grid") | 1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("Extends") | 1 << LayerMask.NameToLayer("Shadow"), skyboxMaterial);
+        Texture2D snap = SnapshotCamera.TakeSnapshot(this.editorCamera.transform.position, this.editorCamera.transform.rotation, 1f, Screen.width, Screen.height, 1 << LayerMask.NameToLayer("Grid") | 1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("Extends") | 1 << LayerMask.NameToLayer("Shadow"), skyboxMaterial);
         if (this.screenshotOverlay != null)
         {
             this.screenshotOverlay.SetActive(false);
         }
-        if (mmb != (UnityEngine.Object) null)
+        if (mmb != null)
         {
             mmb.GetComponent<MeshRenderer>().enabled = true;
         }
@@ -240,7 +240,7 @@ public class SnapshotPane : SlidePane
         {
             this.screenshotOverlay.SetActive(false);
         }
-        if (mmb != (UnityEngine.Object) null)
+        if (mmb != null)
         {
             mmb.GetComponent<MeshRenderer>().enabled = true;
         }

@@ -105,7 +105,7 @@ public class StateControl : MonoBehaviour {
         guiController = GetComponent<GUIController>();
         modelPersistence = GetComponent<ModelPersistence>();
 		GameObject aud = GameObject.FindWithTag( Tags.AUDIO );
-		guiAudio = aud.GetComponent<GUIAudio>() as GUIAudio;
+		guiAudio = aud.GetComponent<GUIAudio>();
         mode = Modes.selectorView;
     }
 
@@ -321,7 +321,7 @@ public class StateControl : MonoBehaviour {
 		if(!paused) {
 			if( Screen.width < Util.Screen.width) {
 				paused = true;
-				pauseScreen = (GameObject)GameObject.Instantiate( fullScreenSplash );
+				pauseScreen = GameObject.Instantiate( fullScreenSplash );
 			}
 		}
 	}

@@ -87,7 +87,7 @@ public static class StructureLoader {
 
 			var asyncPartLoadingOperation = new SimpleInventory.AsyncInventoryPartLoadingOperation(part.PartName);
 			yield return _coroutineDummy.StartCoroutine(asyncPartLoadingOperation.Start());
-			GameObject partObject = UnityEngine.Object.Instantiate(asyncPartLoadingOperation.Result) as GameObject;
+			GameObject partObject = UnityEngine.Object.Instantiate(asyncPartLoadingOperation.Result);
 			partObject.BroadcastMessage("SetLOD", lodLevel, SendMessageOptions.DontRequireReceiver);
 			if (partObject == null) {
 				Debug.Log("No part found with name " + part.PartName);
@@ -174,7 +174,7 @@ public static class StructureLoader {
 				continue;
 			}
 
-			GameObject partObject  =  UnityEngine.Object.Instantiate(PartSupplier.GetPart(part.PartName)) as GameObject;
+			GameObject partObject  =  UnityEngine.Object.Instantiate(PartSupplier.GetPart(part.PartName));
 			partObject.BroadcastMessage("SetLOD", lodLevel, SendMessageOptions.DontRequireReceiver);
 			if (partObject == null) {
 				Debug.Log("No part found with name " + part.PartName);

@@ -29,7 +29,7 @@ public class TermsAndConditions : MonoBehaviour {
 
         if(page != null && LegalPageFieldPrefab != null)
 		{
-			Text textField = Instantiate(LegalPageFieldPrefab) as Text;
+			Text textField = Instantiate(LegalPageFieldPrefab);
 			textField.transform.SetParent(ScrollViewContainer.transform, false);
             textField.text = page.text;
 		}

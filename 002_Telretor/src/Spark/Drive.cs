@@ -131,7 +131,7 @@ namespace Spark
             yield return StartCoroutine (publish);
 
             // Update the spark asset id
-            Structure mymodel = (Structure)ProtoLoader.loadObjectFromPath<Structure> (path);
+            Structure mymodel = ProtoLoader.loadObjectFromPath<Structure> (path);
             SparkAsset sparkAsset = new SparkAsset ();
             sparkAsset.IsPublic = true;
             sparkAsset.SparkAssetID = asset_id;

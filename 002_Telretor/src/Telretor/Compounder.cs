@@ -177,7 +177,7 @@ namespace Telretor {
 				childPart.transform.localRotation = childLocalRotation;
 				childPart.transform.localPosition = childLocalPosition;
 				
-				int childIndex = System.Array.IndexOf(compoundPart.SubParts, (PartControl)childPart);
+				int childIndex = System.Array.IndexOf(compoundPart.SubParts, childPart);
 				if (childIndex >= 0) {
 					compoundPart.subPartPositions[childIndex] = childLocalPosition;
 					compoundPart.subPartRotations[childIndex] = childLocalRotation;

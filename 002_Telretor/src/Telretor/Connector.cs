@@ -213,7 +213,7 @@ namespace Telretor
     public GameObject GenerateGameObject(Vector3 pos, Quaternion rot)
     {
       var partMesh  = Util.GetMeshFilterChild(Part.gameObject);
-      var resultGO  = GameObject.Instantiate(partMesh) as GameObject;
+      var resultGO  = GameObject.Instantiate(partMesh);
 
       resultGO.transform.position = partMesh.transform.localPosition - Position;
       resultGO.transform.rotation = partMesh.transform.localRotation;
