@@ -207,9 +207,7 @@ public class CharacterPosing : PosingInterface
 		GenerateSplines ();
 
 		// Build from general objects
-		CharacterPose pose = new CharacterPose(spine, limbs);
-
-		return pose;
+		return new CharacterPose(spine, limbs);
 	}
 
 	public override void Remove(string filename)

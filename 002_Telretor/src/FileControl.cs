@@ -95,9 +95,7 @@ public static class FileControl
 
     public static Structure GetStructureFromGuid(string guid)
     {
-        Structure foundStructure = ProtoLoader.loadObjectFromPath<Structure>("Models/" + guid + ".bin");
-
-        return foundStructure;
+        return ProtoLoader.loadObjectFromPath<Structure>("Models/" + guid + ".bin");
     }
 
     public static List<T> GetProtoDataFromPathByType<T>(string path) where T : ProtoBuf.IExtensible
@@ -451,8 +449,7 @@ public static class FileControl
             return null;
         }
 
-        Dictionary<string, object> modelData = Json.Deserialize(json) as Dictionary<string, object>;
-        return modelData;
+        return Json.Deserialize(json) as Dictionary<string, object>;
     }
 
 #endregion

@@ -324,8 +324,7 @@ public class ModelPersistence : MonoBehaviour {
 
     public string NewCreation(TelretorData.Structure.StructureCategory category) 
     {        
-	    string id = StructureLoader.NewCreation(category);
-		return id;
+	    return StructureLoader.NewCreation(category);
     }
     
     public string CopyCreation(GameObject go) 
@@ -337,15 +336,12 @@ public class ModelPersistence : MonoBehaviour {
         }
 
         Structure structure = control.GetStructureData();
-        string id = StructureLoader.CopyCreation(structure);
-        
-        return id;
+        return StructureLoader.CopyCreation(structure);
     }
 
     public string CopyCreation(string modelID) 
     {
-        string id = StructureLoader.CopyCreation(modelID);
-        return id;
+        return StructureLoader.CopyCreation(modelID);
     }
 
     public void DeleteStructure(string modelID) 

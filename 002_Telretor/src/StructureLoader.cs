@@ -415,8 +415,7 @@ public static class StructureLoader {
 		}
 
 		var history = structureDataHistory[structure.Guid][historyPosition[structure.Guid]];
-		var currentConfiguration = structure;
-		if(history == currentConfiguration) {
+		if(history == structure) {
 			while(structureDataHistory[structure.Guid].Count > historyPosition[structure.Guid]+1) {
 				structureDataHistory[structure.Guid].RemoveAt(structureDataHistory[structure.Guid].Count-1);
 			}
@@ -470,8 +469,7 @@ public static class StructureLoader {
 			InitilizeSceneHistory(scene, scene.Guid);
 		}
 		var history = sceneDataHistory[scene.Guid][sceneHistoryPosition[scene.Guid]];
-		var currentConfiguration = scene;
-		if(history == currentConfiguration) {
+		if(history == scene) {
 			while(sceneDataHistory[scene.Guid].Count > sceneHistoryPosition[scene.Guid]+1) {
 				sceneDataHistory[scene.Guid].RemoveAt(sceneDataHistory[scene.Guid].Count-1);
 			}
