@@ -9,6 +9,10 @@ using Xunit;
 /// <summary>Models and scenes saved and loaded, undo and redo, and the home gallery, as a person uses them from the start.</summary>
 public class PersistenceTests
 {
+	// A part as the legacy model files hold it: name %N, height %Y, joints %J, sockets %S, displacer data %D
+	private const string LegacyPart = "{\"isBlueprint\":false,\"order\":0,\"partName\":\"%N\",\"positionX\":0,\"positionY\":%Y,\"positionZ\":0,\"rotationX\":0,\"rotationY\":0,"
+		+ "\"rotationZ\":0,\"rotationW\":1,\"paintMaterial\":\"" + Kit.Paint + "\",\"jointConnectedParts\":[%J],\"socketConnectedParts\":[%S],\"displacerData\":{%D}}";
+
 	[Fact]
 	public void FirstRunWritesTheDefaultModelsAndMigratesTheLegacyState()
 	{
@@ -16,13 +20,11 @@ public class PersistenceTests
 		string data = App.NewDataFolder();
 		Directory.CreateDirectory(data);
 		File.WriteAllText(Path.Combine(data, "localstate"), "{\"Structures\":[\"universal\",\"cr1\"],\"LastStructure\":1}");
-		string part = "{\"isBlueprint\":false,\"order\":0,\"partName\":\"%N\",\"positionX\":0,\"positionY\":%Y,\"positionZ\":0,\"rotationX\":0,\"rotationY\":0,"
-			+ "\"rotationZ\":0,\"rotationW\":1,\"paintMaterial\":\"" + Kit.Paint + "\",\"jointConnectedParts\":[%J],\"socketConnectedParts\":[%S],\"displacerData\":{%D}}";
 		string layer = "\"layers\":[{\"blendFunc\":0,\"blendParam1\":0,\"blendParam2\":0,\"blendParam3\":0,\"blendImages\":false,\"blendWeights\":false,"
 			+ "\"tileRows\":1,\"tileColumns\":2,\"weights\":[],\"tileKits\":[0,0],\"tileIDs\":[7,8],\"tileXs\":[1,2],\"tileYs\":[3,4]}]";
 		File.WriteAllText(Path.Combine(data, "cr1"), "{\"Other\":{\"skyIndex\":2},\"Structure\":["
-			+ part.Replace("%N", Kit.Torso).Replace("%Y", "0").Replace("%J", "1,-1,-1,-1,-1").Replace("%S", "").Replace("%D", layer) + ","
-			+ part.Replace("%N", Kit.Head).Replace("%Y", "0.9").Replace("%J", "").Replace("%S", "0").Replace("%D", "") + "]}");
+			+ LegacyPart.Replace("%N", Kit.Torso).Replace("%Y", "0").Replace("%J", "1,-1,-1,-1,-1").Replace("%S", "").Replace("%D", layer) + ","
+			+ LegacyPart.Replace("%N", Kit.Head).Replace("%Y", "0.9").Replace("%J", "").Replace("%S", "0").Replace("%D", "") + "]}");
 		App.Launch(typeof(PersistenceTests), nameof(Legacy), data);
 	}
 
@@ -62,9 +64,8 @@ public class PersistenceTests
 		string data = App.NewDataFolder();
 		Directory.CreateDirectory(data);
 		File.WriteAllText(Path.Combine(data, "localstate"), "{\"Structures\":[\"universal\",\"cr1\",\"cr2\",\"cr3\"],\"LastStructure\":1}");
-		File.WriteAllText(Path.Combine(data, "cr1"), "{\"Other\":{\"environmentRotations\":[\"(0.0, 0.7, 0.0, 0.7)\"]},\"Structure\":[{\"isBlueprint\":false,"
-			+ "\"order\":0,\"partName\":\"" + Kit.Torso + "\",\"positionX\":0,\"positionY\":0,\"positionZ\":0,\"rotationX\":0,\"rotationY\":0,\"rotationZ\":0,"
-			+ "\"rotationW\":1,\"paintMaterial\":\"" + Kit.Paint + "\",\"jointConnectedParts\":[],\"socketConnectedParts\":[],\"displacerData\":{}}]}");
+		File.WriteAllText(Path.Combine(data, "cr1"), "{\"Other\":{\"environmentRotations\":[\"(0.0, 0.7, 0.0, 0.7)\"]},\"Structure\":["
+			+ LegacyPart.Replace("%N", Kit.Torso).Replace("%Y", "0").Replace("%J", "").Replace("%S", "").Replace("%D", "") + "]}");
 		File.WriteAllText(Path.Combine(data, "cr2"), "");
 		App.Launch(typeof(PersistenceTests), nameof(LegacyUnderCommaDecimals), data);
 	}

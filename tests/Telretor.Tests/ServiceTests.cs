@@ -309,6 +309,17 @@ public class ServiceTests
 		}
 	}
 
+	// The print settings on a Dropbox stand-in, Dropbox chosen and connected, the settings closed
+	private static SettingsPane ConnectDropbox(string data, DropboxServer dropbox)
+	{
+		SettingsPane settings = OpenPrintSettings(data, "service_address:www.dropbox.com", dropbox.Address, "service_address:api-content.dropbox.com", dropbox.Address);
+		ChooseOutput(1);
+		BuildTests.Tap(Connect);
+		OpenAppURL(Browse(Engine.OpenedURLs.Last()));
+		BuildTests.Tap(Close);
+		return settings;
+	}
+
 	[Fact]
 	public void AnExpiredTokenDisconnectsAndAsksToConnectAgainAndCancelStopsTheUpload()
 	{
@@ -319,11 +330,7 @@ public class ServiceTests
 	{
 		using (var dropbox = new DropboxServer())
 		{
-			SettingsPane settings = OpenPrintSettings(data, "service_address:www.dropbox.com", dropbox.Address, "service_address:api-content.dropbox.com", dropbox.Address);
-			ChooseOutput(1);
-			BuildTests.Tap(Connect);
-			OpenAppURL(Browse(Engine.OpenedURLs.Last()));
-			BuildTests.Tap(Close);
+			SettingsPane settings = ConnectDropbox(data, dropbox);
 			dropbox.RevokeTokens();
 			BuildTests.Tap(Make);
 			Until(() => settings.open);
@@ -359,11 +366,7 @@ public class ServiceTests
 	{
 		using (var dropbox = new DropboxServer())
 		{
-			OpenPrintSettings(data, "service_address:www.dropbox.com", dropbox.Address, "service_address:api-content.dropbox.com", dropbox.Address);
-			ChooseOutput(1);
-			BuildTests.Tap(Connect);
-			OpenAppURL(Browse(Engine.OpenedURLs.Last()));
-			BuildTests.Tap(Close);
+			ConnectDropbox(data, dropbox);
 			dropbox.Hold = true;
 			BuildTests.Tap(Make);
 			Until(() => dropbox.Requests.Any(r => r.StartsWith("PUT")));
