@@ -66,7 +66,7 @@ public class MusicPlayer : MonoBehaviour {
 				{
 					audioSource.PlayOneShot(song, musicVolume);
 				}
-				songPlaying = true;
+				songPlaying = song != null;
 				songTimer = 0;
 			}
 		}

@@ -352,6 +352,10 @@ public class PrintTests
 		MusicButton button = Object.FindObjectOfType<MusicButton>();
 		Assert.True(music.musicOn);
 		Assert.Same(button.m_onIcon, button.GetComponent<UnityEngine.UI.Image>().sprite);
+		// a song list left unassigned: no song plays, and the frames after the pause go on without an error
+		music.songs = new AudioClip[2];
+		App.Frames((int)(3f * music.songPause / Engine.DeltaTime));
+		Assert.DoesNotContain(Debug.Lines, line => line.StartsWith("[Error]"));
 		Player.Press("MusicButton");
 		Assert.False(music.musicOn);
 		Assert.Equal(false, ((Dictionary<string, object>)Settings(data)["ui"])["musicOn"]);
