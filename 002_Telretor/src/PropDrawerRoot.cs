@@ -242,15 +242,14 @@ public class PropDrawerRoot : DrawerRoot
 				if (plane.Raycast (ray2, out d)) {
 					Vector3 towardsRoot = ray2.GetPoint (d);
 					m_copy.transform.position = towardsRoot + GetOffset (m_copy);
-
-					
-					m_drawerRoot.m_pControl.SetFocus (m_copy);
-					PropControl propControl = m_copy.GetComponentInChildren<PropControl> ();
-					propControl.OpenContext ();
-					//opened context
-					
-					PlacementControl.SetControlsActive (true);
 				}
+
+				m_drawerRoot.m_pControl.SetFocus (m_copy);
+				PropControl propControl = m_copy.GetComponentInChildren<PropControl> ();
+				propControl.OpenContext ();
+				//opened context
+
+				PlacementControl.SetControlsActive (true);
 
 
 			} 

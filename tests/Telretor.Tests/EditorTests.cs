@@ -351,6 +351,13 @@ public class EditorTests
 		TelretorData.Prop kept = Assert.Single(saved().Props);
 		Assert.True(Vector3.Distance(a.localPosition, new Vector3(kept.Position.X, kept.Position.Y, kept.Position.Z)) < 1e-4f);
 		Assert.Equal(90f, new Quaternion(kept.Rotation.X, kept.Rotation.Y, kept.Rotation.Z, kept.Rotation.W).eulerAngles.y, 2);
+		// a block let go low on the screen, below the floor: it still gets the focus, its wheel and the placement controls
+		BuildTests.Drag(drawer.levels[1].GetItems()[0].GetRect().center, new Vector2(500, 20), 20);
+		Transform c = bot.props[1].transform.parent;
+		Assert.True(c.position.y < floor);
+		Assert.Same(c.gameObject, Object.FindObjectOfType<PlacementControl>().GetFocus());
+		Assert.True(PlacementControl.GetControlsActive());
+		Assert.Equal(new[] { "Delete", "Duplicate" }, Wheel());
 	}
 
 	[Fact]
