@@ -326,6 +326,34 @@ public class PrintTests
 	}
 
 	[Fact]
+	public void TheShorterColumnOfASprueIsSpreadEvenlyTowardsTheTallerOnesTop()
+	{
+		App.Launch(typeof(PrintTests), nameof(SprueColumns), App.NewDataFolder());
+	}
+
+	public static void SprueColumns(string data)
+	{
+		// the universal figure from the gallery of a first start, printed on a sprue: three parts on each side
+		App.StartMain(data);
+		App.Frames(50);
+		BuildTests.Tap(new Vector2(512f, 244f));
+		App.Frames(90);
+		BuildTests.Tap(new Vector2(548f, 42f));
+		App.Frames(50);
+		Player.Press("ClosePrintHelp");
+		Player.Press("SprueToggle");
+		App.Frames(5);
+		Transform sprue = Object.FindObjectOfType<Telretor.SpruePart>().transform;
+		Bounds[][] columns = Enumerable.Range(0, sprue.childCount).Select(i => sprue.GetChild(i).GetComponentInChildren<MeshRenderer>())
+			.GroupBy(r => r.transform.position.x < 0f, r => r.bounds).Select(c => c.OrderBy(b => b.min.y).ToArray())
+			.OrderBy(c => c.Last().max.y).ToArray();
+		float[][] gaps = columns.Select(c => c.Skip(1).Select((b, i) => b.min.y - c[i].max.y).ToArray()).ToArray();
+		Assert.Equal(new[] { 3, 3 }, columns.Select(c => c.Length));
+		Assert.Equal(gaps[0][0], gaps[0][1], 4);
+		Assert.True(gaps[0][0] > gaps[1].Max() + 0.01f);
+	}
+
+	[Fact]
 	public void BoundsTurnedForTheSprueOrderHoldJustTheirCorners()
 	{
 		Bounds turned = Telretor.ObjExtensions.TransformedBy(new Bounds(new Vector3(2f, 2f, 2f), new Vector3(2f, 2f, 2f)), Matrix4x4.identity);

@@ -615,13 +615,13 @@ namespace Telretor
                 return connTotalHeight;
             };
 
+            ProcessConnections(connections, 1, fn2, scaling);
+
             float leftLast = 0; //height we begin with on our left side; left height (last left sprue connection)
             if (rightIdx > 0)
                 leftLast = sprueHeights[rightIdx - 1]; //sprue height is the height below (coord center)
-            var rightLast = sprueHeights.Last(); //right height (last right sprue connection)
+            var rightLast = sprueHeights[rightIdx]; //right height (last right sprue connection)
 
-
-            ProcessConnections(connections, 1, fn2, scaling);
 
             var commonHeight = rightLast - leftLast;
             var connectorCeiling = Mathf.Max(leftLast, commonHeight);
