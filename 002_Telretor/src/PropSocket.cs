@@ -22,10 +22,10 @@ public class PropSocket : MonoBehaviour
 
 				if (other.tag == Tags.PROP_SOCKET) {	
 						if (other.gameObject.name != gameObject.name) {
-								otherSocket = other.GetComponent<PropSocket>();
 								PropControl control = other.transform.parent.gameObject.GetComponentInChildren<PropControl> ();
 			
 								if (control != owningControl) {
+										otherSocket = other.GetComponent<PropSocket>();
 										float dot = Vector3.Dot (other.transform.forward, transform.forward);
 
 										if (1.0f - dot < 0.01f && !Mathf.Approximately (Vector3.Distance (other.transform.position, transform.position), 0)) {
